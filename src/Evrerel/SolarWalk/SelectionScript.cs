@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Evrerel.MathLib;
 using Evrerel.Sky;
-using Evrerel.Sky.Resources;
 using BenLLib.Extensions;
 using Evrerel;
 using App.Settings;
