@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Evrerel.Interface;
+using Sprite = Evrerel.Interface.Sprite;
 using Evrerel.Sky;
 using Evrerel.Module;
 using Evrerel.Engine;

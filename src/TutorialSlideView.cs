@@ -1,5 +1,6 @@
 using UnityEngine;
 using Evrerel.Interface;
+using Sprite = Evrerel.Interface.Sprite;
 using Evrerel.MathLib;
 
 public class TutorialSlideInfo {
@@ -78,7 +79,7 @@ public class TutorialSlide : Control {
         Header.DesignSize.x = Header.sufficientSize().x;
 
         // Content takes whatever height the header and its borders leave.
-        Content.DesignSize.y = size().y - Header.DesignSize.y - Header.BorderMax.y - Header.BorderMin.y;
+        Content.DesignSize.y = size.y - Header.DesignSize.y - Header.BorderMax.y - Header.BorderMin.y;
     }
 }
 

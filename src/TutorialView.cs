@@ -152,19 +152,19 @@ public class TutorialView : Panel
     {
         if (clipPanel != null)
         {
-            var panelSize = size();
+            var panelSize = size;
             // Side fades cover the gap beside the slide but never exceed one slide width; clip
             // width is at most three slides.
             var sidesFade = Mathf.Min((panelSize.x - slideView.size().x) / 2, slideView.size().x);
             clipPanel.leftFade = sidesFade;
             clipPanel.rightFade = sidesFade;
 
-            clipPanel.DesignSize.x = Mathf.Min(size().x, 3 * slideView.size().x);
+            clipPanel.DesignSize.x = Mathf.Min(size.x, 3 * slideView.size.x);
         }
 
         if (pageIndicator != null)
         {
-            var panelSize = size();
+            var panelSize = size;
             // In landscape the indicator sits at the bottom; in portrait it is raised by the
             // button height minus half the indicator height.
             if (panelSize.x > panelSize.y) {

@@ -58,7 +58,7 @@ namespace Evrerel.Sky
             var selectedObject = SkyCoreBase.SelectedObject;
             var infoFade = InfoState.infoFade;
 
-            var color = VisualState.GetColorByKey("FilterColor");
+            var color = VisualState.GetColorByKey("FilterColor", null);
             // Fully opaque while selected; otherwise the model follows the info-panel fade.
             color.a = selectedObject != santa ? infoFade : 1;
 

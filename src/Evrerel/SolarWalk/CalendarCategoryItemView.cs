@@ -3,6 +3,7 @@ using UnityEngine;
 using ICSharpCode.SharpZipLib;
 using Evrerel.MathLib;
 using Evrerel.Interface;
+using Sprite = Evrerel.Interface.Sprite;
 using Evrerel.Lang;
 using Evrerel.Network;
 using Evrerel.Download;

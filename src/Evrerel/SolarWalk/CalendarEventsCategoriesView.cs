@@ -277,7 +277,7 @@ namespace Evrerel.SolarWalk
 
 		void TimePickerButtonClicked(Button sender)
 		{
-			var subview = CalendarView.GetCalendarSubview<CalendarTimePickView>();
+			var subview = CalendarView.GetCalendarSubview<CalendarTimePickView>("TimePickView");
 			if (subview == null)
 				return;
 
@@ -313,7 +313,7 @@ namespace Evrerel.SolarWalk
 			if (e.Index >= _categoryList.Categories.Count)
 				return;
 
-			var subview = CalendarView.GetCalendarSubview<CalendarCategoryView>();
+			var subview = CalendarView.GetCalendarSubview<CalendarCategoryView>("CategoryView");
 
 			if (subview == null)
 				return;
@@ -332,7 +332,7 @@ namespace Evrerel.SolarWalk
 			if (e.Index >= _categoryList.Categories.Count)
 				return;
 
-			var subview = CalendarView.GetCalendarSubview<CalendarCategoryView>();
+			var subview = CalendarView.GetCalendarSubview<CalendarCategoryView>("CategoryView");
 
 			if (subview == null)
 				return;

@@ -29,7 +29,7 @@ namespace Evrerel.SolarWalk
 
 		#region MonoBehaviour Implementation
 		
-		void Awake()
+		public override void Awake()
 		{
 		}
 		

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Evrerel.Interface;
+using Sprite = Evrerel.Interface.Sprite;
 
 using Evrerel.MathLib;
 
@@ -346,7 +347,7 @@ namespace Evrerel.SolarWalk
 
 				"InfoButton", Control.anchor.CENTER, Control.anchor.MIN_SIDE, this.transform, new Button.OnClickDelegate(OnButtonClick));
 
-			infoButton.SetAlpha(0.0f);
+			infoButton.SetAlpha(0.0f, true);
 
 			infoButton.interfaceAnimationSpeed = 10.0f;
 
@@ -1517,7 +1518,7 @@ namespace Evrerel.SolarWalk
 
 				{
 
-					GameObjectExtensions.SetLayerRecursively(child.gameObject, menuScrollView.ItemLayer);
+					Utils.SetLayerRecursively(child.gameObject, menuScrollView.ItemLayer);
 
 				}
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Linq;
 using Evrerel.Interface;
+using Sprite = Evrerel.Interface.Sprite;
 
 namespace Evrerel.SolarWalk
 {

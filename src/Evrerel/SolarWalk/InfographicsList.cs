@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Evrerel.Interface;
+using Sprite = Evrerel.Interface.Sprite;
 
 namespace Evrerel.SolarWalk
 {

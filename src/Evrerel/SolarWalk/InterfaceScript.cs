@@ -272,7 +272,7 @@ namespace Evrerel.SolarWalk
 					StartCoroutine(AllowExit(stateMachine.ActivePanel == StateMachine.Panel.Tutorial));
 					if(mouse2pad != null)
 					{
-						if(stateMachine.ActivePanel == StateMachine.Panel.Main)
+						if(stateMachine.ActivePanel == StateMachine.Panel.Sky)
 						{
 							mouse2pad.actionRetranslator = GetComponentInChildren<CameraControl>();
 							SolarWalkTimeManager.Instance.IsOptimal(true);
@@ -2167,8 +2167,8 @@ namespace Evrerel.SolarWalk
                 {"Value", value.ToString()}
             });
             States.isCalendarNotificationOn = value;
-			// force: true reschedules the notifications at once to match the new setting.
-			CalendarProvider.Instance.UpdateCalendarNotifications(States.isCalendarNotificationOn, force: true);
+			// forced: true reschedules the notifications at once to match the new setting.
+			CalendarProvider.Instance.UpdateCalendarNotifications(States.isCalendarNotificationOn, forced: true);
 		}
 
 		private void SendFeedback()

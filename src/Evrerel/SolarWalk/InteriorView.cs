@@ -4,6 +4,7 @@ using Evrerel.Sky;
 using UnityEngine;
 using Evrerel.MathLib;
 using Evrerel.Interface;
+using Sprite = Evrerel.Interface.Sprite;
 using Evrerel.Module;
 using Evrerel.Engine;
 

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Evrerel.Interface
+{
+	/// <summary>
+	/// Keys and remote buttons. The back key (Escape) goes to the last BackPressed subscriber only,
+	/// that is the screen opened last; D-pad presses made by other controls (ExternalDPadPress)
+	/// raise DPadPressed.
+	/// </summary>
+	public static class HardwareInputManager
+	{
+		public enum DPad { Up, Down, Left, Right }
+
+		public enum HardwareButton { Back, Play, Menu, Click }
+
+		public delegate void EventHardwareInputManagerHandler();
+
+		public delegate void DPadHandler(DPad direction);
+
+		static readonly List<EventHardwareInputManagerHandler> backHandlers = new List<EventHardwareInputManagerHandler>();
+
+		public static event EventHardwareInputManagerHandler BackPressed {
+			add { backHandlers.Add(value); }
+			remove { backHandlers.Remove(value); }
+		}
+
+		public static event DPadHandler DPadPressed;
+
+		// Set by MouseToDPadControl while a drag is under way.
+		public static bool BlockDPadBorderPress;
+
+		public static void Update()
+		{
+			if (Input.GetKeyUp(KeyCode.Escape))
+				RaiseBack();
+		}
+
+		static void RaiseBack()
+		{
+			if (backHandlers.Count > 0)
+				backHandlers[backHandlers.Count - 1]();
+		}
+
+		public static void ExternalDPadPress(DPad direction)
+		{
+			if (DPadPressed != null)
+				DPadPressed(direction);
+		}
+
+		/// <summary>Only Back has a meaning here; the other remote buttons have no listener.</summary>
+		public static void ExternalClick(HardwareButton button)
+		{
+			if (button == HardwareButton.Back)
+				RaiseBack();
+		}
+	}
+}
