@@ -4,8 +4,7 @@ using UnityEngine;
 
 namespace Evrerel.Interface
 {
-	[Serializable]
-	public class AppIdentifier
+	public class AppIdentifier : MonoBehaviour
 	{
 		public string ApplicationIdentifier = "";
 	}
@@ -17,7 +16,7 @@ namespace Evrerel.Interface
 	/// </summary>
 	public class AlertManager : MonoBehaviour
 	{
-		public AppIdentifier appIdentifier = new AppIdentifier();
+		public AppIdentifier appIdentifier;
 		public Func<bool> IgnoreAlert;
 		public string rateUrl = "https://market.example/details?id=";
 

@@ -28,7 +28,7 @@ namespace Evrerel.Sky
                 // The parent's orbit at JD 0 is used only to supply its body math as the reference
                 // frame for the mission orbit.
                 var body = new BodyMath(orbit, null, BodyMath.EquatorFrame, parent.baseObject.OrbitByJD(0).bodyMath);
-                baseObject = new BaseSolarObject(mission.name, body, parent.baseObject, 10);
+                baseObject = new BaseSolarObject(mission.name, body, parent.baseObject, 10, true);
             }
 
             if (lander != null)

@@ -74,7 +74,7 @@ namespace Evrerel.Sky
                 Vector3D center = (Vector3D)transform.position - satelliteObject.position;
                 double nearPlane = 0;
                 double farPlane = 0;
-                OrbitTrajectoryObject.GetLocalNearFar(transform.position, SkyCoreBase.Viewer, satelliteObject.SurfaceRadius * 5, out nearPlane, out farPlane);
+                OrbitTrajectoryObject.GetLocalNearFar(transform.position, SkyCoreBase.Viewer, satelliteObject.SurfaceRadius * 5, ref nearPlane, ref farPlane);
                 SkyCoreBase.UpdateMatrix(ref mvp1, SkyCoreBase.Viewer.Position + center, transform.localToWorldMatrix, nearPlane, farPlane);
                 transform.UpdateMaterialRecursively((x) => x.SetMatrix("mvp1", mvp1));
             }

@@ -369,7 +369,7 @@ namespace Evrerel.Sky
 
 			if (index == -1)
 			{
-				SatelliteSolarObject newSatellite = new SatelliteSolarObject(id, name, tle1, tle2);
+				SatelliteSolarObject newSatellite = new SatelliteSolarObject(new MissionData { noradID = id, name = name }, tle1, tle2);
 				
 				if (category != null)
 				{

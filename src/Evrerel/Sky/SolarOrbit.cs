@@ -49,6 +49,9 @@ namespace Evrerel.Sky {
             this.regularOrbit = regularOrbit;
         }
 
+        public SolarOrbit(string name, BaseSolarObject parent, OrbitType orbitType, IBodyMath bodyMath) : this(name, parent, orbitType, bodyMath, false) {
+        }
+
         /// <summary>
         /// Copies share the other orbit's cache and body math rather than creating new ones. The JD
         /// window is not copied and resets to unbounded.

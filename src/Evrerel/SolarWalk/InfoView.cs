@@ -759,7 +759,7 @@ namespace Evrerel.SolarWalk
 
 			                     || (activeSliderGameObject != this.missionView.gameObject)
 
-			                     || (SliderState != SliderState.CLOSED && SliderState != SliderState.HIDDEN)) ? 0.0f : 1.0f * switchObjectAnimation.Current);
+			                     || (SliderState != SliderState.CLOSED && SliderState != SliderState.HIDDEN)) ? 0.0f : 1.0f * switchObjectAnimation.Current, false);
 
 			infoButton.MouseControl = (infoButton.alpha > 0.5f);
 

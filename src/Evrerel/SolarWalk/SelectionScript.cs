@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Evrerel.MathLib;
 using Evrerel.Sky;
-using BenLLib.Extensions;
 using Evrerel;
-using App.Settings;
 
 namespace Evrerel.SolarWalk
 {

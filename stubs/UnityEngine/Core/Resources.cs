@@ -2,7 +2,7 @@
 // A GameObject comes from "<path>.prefab.json" (PrefabLoader.cs). Art (textures, materials, sounds, meshes...)
 // is a blank placeholder named after the path's last part: for Load<T> / Load(path, type) always (missing art);
 // for the untyped Load(path) when a file of that name exists (kind by extension) or the path starts with
-// Textures/, Materials/ or Sounds/. A PNG file gives the placeholder texture its size. Each path loads once.
+// Textures/, Materials/ or Sounds/. A TextAsset is the text of the file of that name (any extension). A PNG file gives the placeholder texture its size. Each path loads once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +27,9 @@ namespace UnityEngine {
         }
 
         public static Object Load(string path, Type systemTypeInstance) {
+            if (path == null) {
+                return null;
+            }
             string key = systemTypeInstance.FullName + ":" + path;
             Object asset;
             if (!loaded.TryGetValue(key, out asset)) {
@@ -59,7 +62,12 @@ namespace UnityEngine {
                 }
             }
             Object asset;
-            if (type.IsAssignableFrom(typeof(Texture2D))) {
+            if (type == typeof(TextAsset)) {
+                if (found == null) {
+                    return null;
+                }
+                asset = new TextAsset(File.ReadAllText(found));
+            } else if (type.IsAssignableFrom(typeof(Texture2D))) {
                 int width = 1, height = 1;
                 PngSize(found, ref width, ref height);
                 asset = new Texture2D(width, height);

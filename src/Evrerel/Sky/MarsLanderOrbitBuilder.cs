@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Evrerel.Sky {
+    /// <summary>
+    /// A Mars lander or rover: launch, cruise, descent to the site of the mission's latitude and longitude.
+    /// The cruise takes 205 days unless the elements' epoch gives the arrival.
+    /// </summary>
+    public class MarsLanderOrbitBuilder : TransferOrbitBuilder {
+        public override List<SolarOrbit> CreateOrbits(SolarObject obj, MissionData missionData, SolarObject parent) {
+            return Lander(obj, missionData, parent, 205);
+        }
+    }
+}
