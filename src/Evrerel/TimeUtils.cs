@@ -8,6 +8,8 @@ namespace Evrerel {
     public static class TimeUtils {
         static readonly DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         const double UnixEpochJD = 2440587.5;
+        // 0001-01-02: the first days a DateTime holds, with a day's margin for delta T.
+        const double FirstDateTimeJD = 1721426.5;
 
         public static double UtcToJD(DateTime utc) {
             return UnixEpochJD + (utc.ToUniversalTime() - unixEpoch).TotalDays;
@@ -28,9 +30,10 @@ namespace Evrerel {
 
         /// <summary>
         /// Offset of the local time zone from UTC in hours at that date (daylight saving included).
+        /// Dates before year 1 (the time range starts in -1000) take the offset of year 1.
         /// </summary>
         public static double LocalZoneHour(double jd) {
-            DateTime utc = UtcTime(jd);
+            DateTime utc = UtcTime(Math.Max(jd, FirstDateTimeJD));
             return TimeZoneInfo.Local.GetUtcOffset(utc).TotalHours;
         }
 
