@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Evrerel.Interface;
+using Evrerel.SolarWalk;
 
 // The start: does the host player's part. It builds the scene, then reads commands, one a line,
 // from the file named as its argument or from standard input, feeding the engine's input and frames:
@@ -141,6 +142,10 @@ public static class Program {
             SpriteText text = c as SpriteText;
             if (text != null && !string.IsNullOrEmpty(text.Text)) {
                 line += "  \"" + text.Text.Replace("\n", "\\n") + "\"";
+            }
+            TextDrum drum = c as TextDrum;
+            if (drum != null && drum.GetString != null) {
+                line += "  \"" + drum.GetString(drum.CurrentIndex) + "\"";
             }
             output.WriteLine(line);
         }
