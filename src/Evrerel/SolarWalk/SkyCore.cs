@@ -92,6 +92,8 @@ namespace Evrerel.SolarWalk
             Objects.Instance.UpdatePositions(jd, skyViewer.ZeroPoint);
 
             skyViewer.cameraManager.Update();
+            // Every frame, so that the slider follows a fixed speed (now or optimal).
+            UpdateSpeedForCurrentView(false);
             skyViewer.UpdateFollowedObject();
             skyViewer.UpdateZeroPoint();
 
