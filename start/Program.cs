@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -122,10 +123,16 @@ public static class Program {
     }
 
     // Every active, visible control, depth first in scene order: path, rectangle (x y width height,
-    // from the lower-left corner) and text.
+    // from the lower-left corner) and text; then what OnGUI drew.
     public static void PrintScreen(TextWriter output) {
         foreach (GameObject root in EngineLoop.GetRootGameObjects()) {
             Print(root.transform, root.name, output);
+        }
+        // What OnGUI drew last frame (the frame-rate meter), turned to the same corner.
+        foreach (KeyValuePair<Rect, string> item in GUI.Drawn) {
+            Rect r = item.Key;
+            output.WriteLine(string.Format(CultureInfo.InvariantCulture, "GUI  [{0:0} {1:0} {2:0} {3:0}]  \"{4}\"",
+                r.x, Screen.height - r.y - r.height, r.width, r.height, item.Value));
         }
     }
 

@@ -39,6 +39,7 @@ namespace UnityEngine {
             SendToLive(SceneGraph.components.ToArray(), "LateUpdate");
             DestroyQueued();
             Render();
+            GUI.BeginFrame();
             SendToLive(SceneGraph.components.ToArray(), "OnGUI");
             foreach (Coroutine co in coroutines.ToArray()) {
                 if (!co.done && co.endOfFrame) {
