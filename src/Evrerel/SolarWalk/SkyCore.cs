@@ -50,6 +50,7 @@ namespace Evrerel.SolarWalk
 
             States.Load();
             PathManagerTune.Init();
+            Dispatcher.Init();
             // The time manager must be the app's one before anything reads TimeManager.Instance.
             TimeManager.Instance = SolarWalkTimeManager.Instance;
 
