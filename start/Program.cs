@@ -7,7 +7,7 @@ using Evrerel.Interface;
 // The start: does the host player's part. It builds the scene, then reads commands, one a line,
 // from the file named as its argument or from standard input, feeding the engine's input and frames:
 //   frames N | tap X Y | tap PATH | drag X1 Y1 X2 Y2 | pinch X Y FACTOR | wheel X Y DELTA
-//   key NAME (escape is the back key) | screen | quit
+//   key NAME (escape is the back key) | type TEXT (into the edit field on screen) | screen | quit
 // Screen points are pixels from the lower-left corner, as the engine's.
 public static class Program {
     public static int Main(string[] args) {
@@ -33,7 +33,8 @@ public static class Program {
                 Frames(int.Parse(w[1]));
                 break;
             case "tap":
-                Vector2 p = w.Length == 2 ? Centre(w[1]) : new Vector2(F(w[1]), F(w[2]));
+                float x;
+                Vector2 p = !float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x) ? Centre(line.Trim().Substring(4).Trim()) : new Vector2(x, F(w[2]));
                 Mouse(p, true);
                 Mouse(p, false);
                 break;
@@ -59,6 +60,10 @@ public static class Program {
                 Input.SetKey(key, true);
                 Frames(1);
                 Input.SetKey(key, false);
+                Frames(1);
+                break;
+            case "type":
+                UnityEngine.Object.FindObjectOfType<EditText>().SetText(line.Trim().Substring(4).Trim());
                 Frames(1);
                 break;
             case "screen":
