@@ -347,7 +347,7 @@ namespace Evrerel.Interface
 			tabs.DesignSize.y = 48;
 			for (int i = 0; i < provider.Tabs.Count; i++) {
 				int index = i;
-				Button b = SearchList.NewRow(tabs.transform, "Tab" + i, provider.Tabs[i].Title, null);
+				Button b = SearchList.NewRow(tabs.transform, "Tab" + i, Localization.Localize(provider.Tabs[i].Title), null);
 				b.Anchor = new anchor[] { anchor.MIN_SIDE, anchor.BOTH_SIDE };
 				b.DesignSize.x = 120;
 				b.BorderMin.x = i * 120;
