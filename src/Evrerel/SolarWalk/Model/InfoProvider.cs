@@ -48,7 +48,10 @@ namespace Evrerel.SolarWalk {
         public bool ShowInfoButton;
         public string InfoButtonCaption;
         public bool FactsAvailable;
-        public bool RateAvailable;
+        // The rate stars show from the third launch until the user rates or closes them.
+        public bool RateAvailable {
+            get { return RunApplication.Count >= 3 && !PlayerPrefs.HasKey("RateValue"); }
+        }
         public bool HasImagesInInfographics;
         public bool CameraAnimationProcessing;
         public float infoCameraLastActionTime;
@@ -150,7 +153,6 @@ namespace Evrerel.SolarWalk {
             wikiUrlString = Text("wiki_" + Tag);
             ShowInfoButton = false;
             InfoButtonCaption = null;
-            RateAvailable = false;
             objectMissions = MissionDataProvider.Instance.GetMissionsForObject(obj);
             calendarEvents = info != null ? CalendarProvider.Instance.GetEvents(info) : new List<CalendarEvent>();
 
