@@ -34,7 +34,13 @@ namespace Evrerel.Interface
 				Update2(pos);
 				return;
 			}
-			lastPos2 = null;
+			if (lastPos2 != null) {
+				// The fingers are lifted: the two-finger gesture ends.
+				if (target != null)
+					target.OnEnd();
+				target = null;
+				lastPos2 = null;
+			}
 			bool down = touches == 1 || Input.GetMouseButton(0);
 			Vector2 p = touches == 1 ? Input.GetTouch(0).position : (Vector2)Input.mousePosition;
 			if (down && !pressed)
@@ -118,19 +124,19 @@ namespace Evrerel.Interface
 
 		static void Update2(Vector2[] pos)
 		{
-			if (pressed) {
-				// A second finger turns a touch into a two-finger gesture.
-				if (target != null)
+			if (lastPos2 == null) {
+				// A second finger turns a touch into a two-finger gesture, which begins on the
+				// control under the fingers' midpoint.
+				if (pressed && target != null)
 					target.OnEnd();
 				pressed = false;
 				target = ControlAt((pos[0] + pos[1]) / 2);
-			}
-			if (lastPos2 != null && target != null) {
+				if (target != null)
+					target.OnBegin((pos[0] + pos[1]) / 2);
+			} else if (target != null) {
 				Vector2[] delta = new Vector2[] { pos[0] - lastPos2[0], pos[1] - lastPos2[1] };
 				if (delta[0] != Vector2.zero || delta[1] != Vector2.zero)
 					target.OnMove2(pos, delta);
-			} else if (target == null) {
-				target = ControlAt((pos[0] + pos[1]) / 2);
 			}
 			lastPos2 = pos;
 		}
