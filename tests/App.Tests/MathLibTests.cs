@@ -111,12 +111,15 @@ namespace App.Tests {
         }
 
         [Fact]
-        public void GoTo_ReturnsFalseWhileMovingAndTrueOnTheTarget() {
+        public void GoTo_ReturnsFalseWhileMovingAndTrueOnceOnTheTarget() {
             float value = 0;
             Assert.False(MathEx.go_to(ref value, 1, 0.4f));
             Assert.False(MathEx.go_to(ref value, 1, 0.4f));
-            Assert.True(MathEx.go_to(ref value, 1, 0.4f));
+            // The step that lands on the target still counts as moving (InterfaceScript applies
+            // the orrery progress only while go_to returns false).
+            Assert.False(MathEx.go_to(ref value, 1, 0.4f));
             Assert.Equal(1f, value);
+            Assert.True(MathEx.go_to(ref value, 1, 0.4f));
         }
     }
 }

@@ -19,15 +19,17 @@ namespace Evrerel.MathLib {
         }
 
         /// <summary>
-        /// Moves value towards target by at most step. Returns true once value equals target,
-        /// false while still moving.
+        /// Moves value towards target by at most step. Returns true when value already equals
+        /// target, false while still moving (the step that lands on the target included, so a
+        /// caller that applies the value only while moving applies the final one too).
         /// </summary>
         public static bool go_to(ref float value, float target, float step) {
-            if (Math.Abs(target - value) <= step) {
-                value = target;
+            if (value == target)
                 return true;
-            }
-            value += value < target ? step : -step;
+            if (Math.Abs(target - value) <= step)
+                value = target;
+            else
+                value += value < target ? step : -step;
             return false;
         }
 
