@@ -79,6 +79,11 @@ namespace Evrerel.SolarWalk
             solar.Init();
             selection.UpdateSelection += HandleSelectionUpdated;
 
+            // The opening flight frames the first body at the saved mode's sizes (orrery or real).
+            objects.ResetGlobalMultiplier(States.isOrreryMode);
+            objects.FakeSizeProgress = States.isOrreryMode ? 1 : 0;
+            skyViewer.InvalidateCaches();
+
             InitialFlight = true;
             selection.SelectedObject = objects.FindSolarObjectById(3);
             if (InitialFlightChanged != null)
