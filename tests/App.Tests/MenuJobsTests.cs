@@ -99,8 +99,9 @@ namespace App.Tests {
             Assert.Contains(screen, l => l.StartsWith(Row + "Imperial/Value") && l.EndsWith("\"Imperial\""));
             Assert.Contains(screen, l => l.StartsWith(Row + "Fahrenheit/Value") && l.EndsWith("\"Fahrenheit\""));
 
-            // Effects: no planet sound plays, no spacecraft is shown, the calendar notifications
-            // are cleared.
+            // Effects: only the selected body's orbit is left, no planet sound plays, no spacecraft
+            // is shown, the calendar notifications are cleared.
+            Assert.True(GameObject.Find("Sky/Trajectories").transform.childCount <= 1);
             SpaceSound[] sounds = GameObject.Find("Sky").GetComponentsInChildren<SpaceSound>(true);
             Assert.NotEmpty(sounds);
             Assert.DoesNotContain(sounds, s => s.GetComponent<AudioSource>().isPlaying);
@@ -159,6 +160,24 @@ namespace App.Tests {
 
             Run("tap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "Help\nframes 5\n", out log);
             Assert.Same(Resources.Load<AudioClip>("Sounds/Click"), Audio.LastPlayed);
+        }
+
+        // The back key closes the open panel: the search, the store; in the menu it first goes
+        // back up a page.
+        [Fact]
+        public void BackKeyClosesOpenPanel() {
+            Start(true);
+            string log;
+            string[] screens = Screens(Run("frames 300\ntap Interface/SearchButton\nframes 60\nscreen\nkey escape\nframes 60\nscreen\n" +
+                "tap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "Settings\nframes 30\nkey escape\nframes 30\nscreen\n" +
+                "key escape\nframes 60\nscreen\n", out log));
+
+            Assert.Contains(screens[1].Split('\n'), l => l.StartsWith("PanelManager/SearchView"));
+            Assert.DoesNotContain(screens[2].Split('\n'), l => l.StartsWith("PanelManager/SearchView"));
+            string[] menu = screens[3].Split('\n');
+            Assert.Contains(menu, l => l.StartsWith(Row + "Settings/Title"));
+            Assert.DoesNotContain(menu, l => l.StartsWith(Row + "Sound"));
+            Assert.DoesNotContain(screens[4].Split('\n'), l => l.StartsWith("PanelManager/NewMenuView"));
         }
     }
 }
