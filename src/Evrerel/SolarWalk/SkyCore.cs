@@ -50,6 +50,7 @@ namespace Evrerel.SolarWalk
 
             States.Load();
             PathManagerTune.Init();
+            Dispatcher.Init();
             // The time manager must be the app's one before anything reads TimeManager.Instance.
             TimeManager.Instance = SolarWalkTimeManager.Instance;
 
@@ -77,6 +78,11 @@ namespace Evrerel.SolarWalk
 
             skyViewer.Init();
             solar.Init();
+            // Earth's craft: the satellite catalogue, the bundled copy first, then the download.
+            // Their trajectories are drawn from their orbits like every other body's: the
+            // trajectory line and the camera ask for the orbit at a date, which only that kind gives.
+            SatelliteSolarObject.UseOrbitTrajectory = false;
+            SatellitesCollection.LoadCategory(SolarScript.MainCategoryName, true);
             selection.UpdateSelection += HandleSelectionUpdated;
 
             InitialFlight = true;
@@ -113,6 +119,9 @@ namespace Evrerel.SolarWalk
         void EndInitialFlight()
         {
             InitialFlight = false;
+            // The camera starts at the opening view at once; from then on it flies between bodies
+            // (only a time change jumps, SelectionScript.SelectObjectFromSearch).
+            skyViewer.cameraManager.NoAnimation = false;
             if (InitialFlightChanged != null)
                 InitialFlightChanged(false);
         }
