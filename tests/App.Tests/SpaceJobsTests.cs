@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Evrerel;
+using Evrerel.Interface;
+using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+namespace App.Tests {
+    // Spacecraft, Earth satellites and stars, tried through the start's scene and commands.
+    public class SpaceJobsTests : IDisposable {
+        const string OpenSearch = "frames 300\ntap Interface/SearchButton\nframes 60\n";
+        const string StarsTab = "tap PanelManager/SearchView/Tabs/Tab1\nframes 30\n";
+        const string CraftTab = "tap PanelManager/SearchView/Tabs/Tab2\nframes 30\n";
+
+        // A scene of its own (the previous one taken down): own saved state, the tutorial
+        // already seen; paid only through the test's own purchase.
+        static void Start(bool paid) {
+            foreach (GameObject root in EngineLoop.GetRootGameObjects())
+                UnityEngine.Object.DestroyImmediate(root);
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "space-tests-" + Guid.NewGuid().ToString("N"));
+            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            Billing.Instance.ClearPurchases();
+            if (paid)
+                Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            StartScene.Build();
+        }
+
+        // Leaves no purchase and the clock back at now for the tests that follow.
+        public void Dispose() {
+            Billing.Instance.ClearPurchases();
+            TimeManager.Instance.NowMode = true;
+            Run("frames 1\n");
+        }
+
+        static string[] Run(string commands) {
+            StringWriter output = new StringWriter();
+            Program.Run(new StringReader(commands + "screen\n"), output);
+            string text = output.ToString();
+            return text.Substring(text.LastIndexOf("> screen")).Split('\n');
+        }
+
+        // A tap on the middle of the row whose text is name, as `screen` showed it.
+        static string TapRow(string[] screen, string name) {
+            string line = screen.First(l => l.Contains("/SearchList/") && l.EndsWith("\"" + name + "\""));
+            string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');
+            float x = float.Parse(r[0], CultureInfo.InvariantCulture) + float.Parse(r[2], CultureInfo.InvariantCulture) / 2;
+            float y = float.Parse(r[1], CultureInfo.InvariantCulture) + float.Parse(r[3], CultureInfo.InvariantCulture) / 2;
+            return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}\n", x, y);
+        }
+
+        static string Title(string[] screen) {
+            string line = screen.First(l => l.StartsWith("Interface/TopBar(Clone)/Title "));
+            return line.Substring(line.IndexOf('"')).Trim('"');
+        }
+
+        static int Year(string[] screen) {
+            string line = screen.First(l => l.StartsWith("Interface/TextClock(Clone)/Year"));
+            return int.Parse(line.Substring(line.IndexOf('"')).Trim('"'));
+        }
+
+        // Job 13: a mission picked in the satellites/missions tab is locked while unpaid (the
+        // store or the offer opens); paid, it is selected and time moves into its flight.
+        [Fact]
+        public void MissionFromSearchOpensStoreOrFliesInItsTime() {
+            Start(false);
+            string[] tab = Run(OpenSearch + CraftTab);
+            Assert.Contains(tab, l => l.EndsWith("\"Earth satellite\""));
+            string[] locked = Run(TapRow(tab, "Explorer 1") + "frames 30\n");
+            Assert.Contains(locked, l => l.StartsWith("PanelManager/PremiumView ") || l.StartsWith("PanelManager/LTOScreen "));
+
+            Start(true);
+            tab = Run(OpenSearch + CraftTab);
+            string[] flown = Run(TapRow(tab, "Explorer 1") + "frames 300\n");
+            Assert.Equal("Explorer 1", Title(flown));
+            // Explorer 1 flew from February 1958 to March 1970.
+            Assert.InRange(Year(flown), 1958, 1970);
+            MissionSolarObject craft = (MissionSolarObject)SkyCore.selection.SelectedObject;
+            Assert.InRange(TimeManager.Instance.JD, craft.LaunchJD, craft.StopJD);
+        }
+
+        // Job 13: the info view's missions list of a body: a row for each mission the data links
+        // to it, named and typed.
+        [Fact]
+        public void InfoMissionsListNamesTheMoonsMissions() {
+            Start(false);
+            Run("frames 30\n");
+            List<MissionData> missions = MissionDataProvider.Instance.GetMissionsForObject(Objects.Instance.FindSolarObjectById(31));
+            MissionView view = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Interface/Info/MissionView"))).GetComponent<MissionView>();
+            MissionList list = view.transform.Find("CommonList").GetComponent<MissionList>();
+            list.SetActive(true);
+            view.Prepare(missions);
+            List<ListItem> rows = Enumerable.Range(0, list.ItemCount(0)).Select(i => list.CreateItem(0, i).GetComponent<ListItem>()).ToList();
+            Assert.Contains(rows, r => r.Text == "Luna 2" && r.Comment == "Lunar impactor");
+            Assert.Contains(rows, r => r.Text == "Lunar Reconnaissance Orbiter" && r.Comment == "Lunar orbiter");
+        }
+
+        // Job 14: the bundled catalogue makes the satellites Earth's craft: listed under Earth,
+        // captioned (masked while unpaid) and, paid, selected from the list.
+        [Fact]
+        public void SatellitesFromCatalogueAreEarthCraft() {
+            Start(false);
+            string[] tab = Run(OpenSearch + CraftTab);
+            Assert.Contains(Objects.Instance.satellitesObj, s => s.id == 25544);
+            Assert.Contains(tab, l => l.EndsWith("\"ISS (ZARYA)\""));
+            Assert.Contains(tab, l => l.StartsWith("Captions/") && l.EndsWith("\"Satellite\""));
+
+            Start(true);
+            tab = Run(OpenSearch + CraftTab);
+            string[] flown = Run(TapRow(tab, "HST") + "frames 300\n");
+            Assert.Equal("HST", Title(flown));
+            Assert.IsType<SatelliteSolarObject>(SkyCore.selection.SelectedObject);
+        }
+
+        // Job 15: the brightest star heads the stars tab by its name; picked, the camera flies
+        // out through the Sun and on to the star, which the top bar names.
+        [Fact]
+        public void StarFromSearchFliesThroughTheSun() {
+            Start(false);
+            string[] tab = Run(OpenSearch + StarsTab);
+            string first = tab.First(l => l.Contains("/SearchList/Row") && l.Contains("/Text "));
+            Assert.EndsWith("\"Sirius\"", first);
+
+            Run(TapRow(tab, "Sirius"));
+            // Each leg of the flight names its destination as the info state's object.
+            List<SkyObject> legs = new List<SkyObject>();
+            for (int i = 0; i < 200; i++) {
+                Run("frames 1\n");
+                if (SkyCore.skyViewer.cameraManager.Flying && (legs.Count == 0 || legs[legs.Count - 1] != InfoState.skyObject))
+                    legs.Add(InfoState.skyObject);
+            }
+            Assert.False(SkyCore.skyViewer.cameraManager.Flying);
+            Star sirius = (Star)SkyCore.selection.SelectedObject;
+            Assert.Equal(new SkyObject[] { Objects.sun, sirius }, legs);
+            Assert.Equal("Sirius", Title(Run("")));
+        }
+    }
+}
