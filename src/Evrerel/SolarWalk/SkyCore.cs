@@ -78,6 +78,11 @@ namespace Evrerel.SolarWalk
 
             skyViewer.Init();
             solar.Init();
+            // Earth's craft: the satellite catalogue, the bundled copy first, then the download.
+            // Their trajectories are drawn from their orbits like every other body's: the
+            // trajectory line and the camera ask for the orbit at a date, which only that kind gives.
+            SatelliteSolarObject.UseOrbitTrajectory = false;
+            SatellitesCollection.LoadCategory(SolarScript.MainCategoryName, true);
             selection.UpdateSelection += HandleSelectionUpdated;
 
             // The opening flight frames the first body at the saved mode's sizes (orrery or real).
@@ -121,6 +126,9 @@ namespace Evrerel.SolarWalk
         void EndInitialFlight()
         {
             InitialFlight = false;
+            // The camera starts at the opening view at once; from then on it flies between bodies
+            // (only a time change jumps, SelectionScript.SelectObjectFromSearch).
+            skyViewer.cameraManager.NoAnimation = false;
             if (InitialFlightChanged != null)
                 InitialFlightChanged(false);
         }
