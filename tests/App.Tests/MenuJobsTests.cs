@@ -158,7 +158,7 @@ namespace App.Tests {
             SkyCore.selection.SelectedObject = Objects.Instance.solarObjects.First(o => o.type == SkyObjectType.Comet);
             Assert.Contains(Audio.LastPlayed, Enumerable.Range(1, 3).Select(i => Resources.Load<AudioClip>("Sounds/Stars/" + i)));
 
-            Run("tap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "Help\nframes 5\n", out log);
+            Run("frames 400\ntap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "Help\nframes 5\n", out log);
             Assert.Same(Resources.Load<AudioClip>("Sounds/Click"), Audio.LastPlayed);
         }
 
