@@ -68,6 +68,11 @@ namespace Evrerel.SolarWalk {
             get { return objects.Count > 0 ? objects[objects.Count - 1] : null; }
         }
 
+        // The object the panel shows: the top of the stack, or the selected one when info opened from the top bar.
+        private SkyObject Shown {
+            get { return Current != null ? Current : SkyCoreBase.SelectedObject; }
+        }
+
         // The panel gets the callback that opens an item ("MenuInterior") or, with null, closes it.
         public void Init(out OnInfoItemOpenDelegate onOpen) {
             onOpen = OpenItem;
@@ -76,7 +81,7 @@ namespace Evrerel.SolarWalk {
         private void OpenItem(string itemName) {
             InfoMode = itemName;
             if (OnInfoModeChanged != null)
-                OnInfoModeChanged(itemName != null && itemName.StartsWith("Menu") ? itemName.Substring(4) : itemName, Current as IInfoObject);
+                OnInfoModeChanged(itemName != null && itemName.StartsWith("Menu") ? itemName.Substring(4) : itemName, Shown as IInfoObject);
         }
 
         // Shows the selected object in the info panel.
@@ -118,7 +123,7 @@ namespace Evrerel.SolarWalk {
         // Reads everything the panel shows of the current object; full also rebuilds the lists
         // that do not change with time (texts, missions, events, facts).
         public void UpdateData(bool full) {
-            SkyObject obj = Current != null ? Current : SkyCoreBase.SelectedObject;
+            SkyObject obj = Shown;
             IInfoObject info = obj as IInfoObject;
             if (obj == null)
                 return;
@@ -206,12 +211,12 @@ namespace Evrerel.SolarWalk {
         }
 
         public bool IsInteriorAvailable() {
-            SolarObject solar = Current as SolarObject;
+            SolarObject solar = Shown as SolarObject;
             return solar != null && ObjectsDB.GetInteriorObjectsBySolarObject(solar).Count > 0;
         }
 
         public bool ObjectLocked() {
-            return Current.IsLocked() || FreeManager.IsObjectLocked(Current);
+            return Shown.IsLocked() || FreeManager.IsObjectLocked(Shown);
         }
 
         // Items past the free ones need the premium access.
