@@ -50,6 +50,8 @@ namespace Evrerel.SolarWalk
 
             States.Load();
             PathManagerTune.Init();
+            // Downloads and worker threads hand their results back through the Dispatcher's runner.
+            Dispatcher.Init();
             // The time manager must be the app's one before anything reads TimeManager.Instance.
             TimeManager.Instance = SolarWalkTimeManager.Instance;
 
