@@ -48,10 +48,12 @@ namespace Evrerel.Interface
 
 		protected virtual void OnEnable()
 		{
+			OnEnableImplEvrerel();
 		}
 
 		protected virtual void OnDisable()
 		{
+			OnDisableImplEvrerel();
 		}
 
 		public virtual void OnEnableImplEvrerel()
