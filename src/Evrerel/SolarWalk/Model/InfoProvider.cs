@@ -30,8 +30,8 @@ namespace Evrerel.SolarWalk {
         public event Action PopulateGallery;
         public event Action StoreSelected;
 
-        private static readonly string[] Items = { "GenInfo", "Figures", "Infographics", "Interior", "Atlas", "Missions", "Gallery", "Calendar", "Myth", "Wiki" };
-        private static readonly string[] FreeItems = { "GenInfo", "Figures", "Infographics" };
+        private static readonly string[] Items = { "Object", "GenInfo", "Figures", "Infographics", "Interior", "Atlas", "Missions", "Gallery", "Calendar", "Myth", "Wiki" };
+        private static readonly string[] FreeItems = { "Object", "GenInfo", "Figures", "Infographics" };
 
         private readonly List<SkyObject> objects = new List<SkyObject>();
         private int factIndex;
@@ -181,6 +181,7 @@ namespace Evrerel.SolarWalk {
 
         private bool IsAvailable(string item, SkyObject obj, IInfoObject info) {
             switch (item) {
+                case "Object": return true;
                 case "GenInfo": return generalInfoBody != null;
                 case "Figures": return figuresKeys.Count > 0;
                 case "Infographics": return infographicsItemsInfo.Count > 0;
@@ -226,6 +227,12 @@ namespace Evrerel.SolarWalk {
             if (FreeItems.Contains(item))
                 return false;
             return Unlocker.PremiumAccessEnabled != null && !Unlocker.PremiumAccessEnabled();
+        }
+
+        // A locked item or fact was tapped.
+        public void OpenStore() {
+            if (StoreSelected != null)
+                StoreSelected();
         }
 
         public string LocalizeItem(string item) {
