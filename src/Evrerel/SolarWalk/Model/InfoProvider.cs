@@ -175,8 +175,12 @@ namespace Evrerel.SolarWalk {
             FactsAvailable = facts.Length > 0;
 
             availableItems = Items.Where(x => IsAvailable(x, obj, info)).ToList();
-            if (PopulateGallery != null)
-                PopulateGallery();
+            // The gallery's index comes from the server; the panel fills its list once it is here.
+            string galleryTag = GalleryTag;
+            infoGalleryProvider.MediaListByObjectTag(galleryTag, list => {
+                if (PopulateGallery != null && galleryTag == GalleryTag)
+                    PopulateGallery();
+            });
         }
 
         private bool IsAvailable(string item, SkyObject obj, IInfoObject info) {
