@@ -43,7 +43,7 @@ namespace Evrerel.SolarWalk {
         public string Tag;
         public string Title;
         public string GalleryTag;
-        public double Radius;
+        public double Radius;   // km
         public bool Allowed3D;
         public bool ShowInfoButton;
         public string InfoButtonCaption;
@@ -147,7 +147,7 @@ namespace Evrerel.SolarWalk {
             GalleryTag = info != null ? info.galleryTag : obj.tag;
             Allowed3D = info != null && info.Allowed3D;
             SolarObject solar = obj as SolarObject;
-            Radius = solar != null ? solar.baseObject.Radius : 0;
+            Radius = solar != null ? solar.baseObject.Radius * Evrerel.Astronomy.AstroConstants.EarthRadiusKM : 0;
             generalInfoBody = Text("geninfo_" + Tag);
             interiorBody = Text("interior_" + Tag);
             mythBody = Text("myth_" + Tag);
