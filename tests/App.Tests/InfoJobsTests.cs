@@ -1,0 +1,83 @@
+using System.IO;
+using System.Linq;
+using Evrerel;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+namespace App.Tests {
+    public class InfoJobsTests {
+        const string Menu = "tap PanelManager/InfoView/PanelMenu/MenuScrollView/Menu";
+
+        // The start's scene with its own saved state (tutorial seen): after the opening flight to
+        // Earth the top bar's info button opens the info view, then the given commands run.
+        static string[] RunInfo(string commands) {
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "info-tests-" + System.Guid.NewGuid().ToString("N"));
+            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            StartScene.Build();
+            StringWriter output = new StringWriter();
+            Program.Run(new StringReader("frames 300\ntap Interface/TopBar(Clone)/InfoButton\nframes 120\n" + commands + "quit\n"), output);
+            return output.ToString().Split('\n');
+        }
+
+        static string[] Screen(string[] lines, int n) {
+            int start = Enumerable.Range(0, lines.Length).Where(i => lines[i] == "> screen").ElementAt(n);
+            return lines.Skip(start + 1).TakeWhile(l => !l.StartsWith(">")).ToArray();
+        }
+
+        static string Text(string[] screen, string pathEnd) {
+            string line = screen.First(l => l.Contains(pathEnd + "  ["));
+            return line.Substring(line.IndexOf('"')).Trim('"');
+        }
+
+        // Unpaid: the info view opens on the object with a fact, a tap shows the next one, the free
+        // items show their texts and figures, and a locked item opens the store. Then, with premium
+        // access (recorded by this test only), the interior labels its layers and the missions list
+        // names the object's missions. One scene: the engine stand-in keeps one scene per process.
+        [Fact]
+        public void InfoViewShowsItsItemsAndLockedOnesOpenTheStore() {
+            string[] lines = RunInfo("screen\ntap PanelManager/InfoView/FactView\nframes 5\nscreen\n"
+                + Menu + "GenInfo\nframes 100\nscreen\n" + Menu + "Infographics\nframes 100\nscreen\n"
+                + Menu + "Interior\nframes 100\nscreen\n");
+
+            string[] first = Screen(lines, 0);
+            Assert.Contains(first, l => l.Contains("TopBar(Clone)/Title") && l.EndsWith("\"Earth\""));
+            Assert.Contains(first, l => l.Contains("MenuInterior/locked"));
+            Assert.Contains(first, l => l.StartsWith("PanelManager/InfoView/PanelMenu  [0 0 60 724]"));
+            string fact = Text(first, "FactView/text");
+            Assert.Contains(fact, Enumerable.Range(1, 3).Select(n => Localization.Localize("fact_Earth_" + n, "info")));
+            Assert.NotEqual(fact, Text(Screen(lines, 1), "FactView/text"));
+
+            string[] genInfo = Screen(lines, 2);
+            Assert.Contains(genInfo, l => l.Contains("TopBar(Clone)/Title") && l.EndsWith("\"Earth - General info\""));
+            Assert.Contains(genInfo, l => l.Contains("MainView/TextList/Row 0") && l.Contains("third planet from the Sun"));
+
+            string[] figures = Screen(lines, 3);
+            Assert.Contains(figures, l => l.Contains("/Key  [") && l.EndsWith("\"Radius\""));
+            Assert.Contains(figures, l => l.Contains("/Value  [") && l.EndsWith("\"6371 km\""));
+            Assert.Contains(figures, l => l.Contains("/Value  [") && l.EndsWith("\"15 °C\""));
+
+            string[] store = Screen(lines, 4);
+            Assert.Contains(store, l => l.Contains("PremiumView/NavigationBar/Title") && l.EndsWith("\"Premium Access\""));
+            Assert.DoesNotContain(store, l => l.StartsWith("PanelManager/InfoView"));
+
+            Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            try {
+                StringWriter output = new StringWriter();
+                Program.Run(new StringReader("key escape\nframes 60\ntap Interface/TopBar(Clone)/InfoButton\nframes 120\n"
+                    + Menu + "Interior\nframes 900\nscreen\n" + Menu + "Missions\nframes 100\nscreen\nquit\n"), output);
+                lines = output.ToString().Split('\n');
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
+            string[] interior = Screen(lines, 0);
+            string[] labels = interior.Where(l => l.Contains("InteriorView/InteriorText(Clone)  [")).ToArray();
+            Assert.Equal(new[] { "\"Inner core\"", "\"Outer core\"", "\"Mantle\"", "\"Crust\"" }, labels.Select(l => l.Substring(l.IndexOf('"'))));
+            Assert.Equal(4, interior.Count(l => l.Contains("InteriorView/InteriorSprite(Clone)")));
+
+            string[] missions = Screen(lines, 1);
+            Assert.Contains(missions, l => l.Contains("CommonList/ListItem(Clone)/Text") && l.EndsWith("\"Explorer 1\""));
+            Assert.Contains(missions, l => l.Contains("CommonList/ListItem(Clone)/Comment") && l.EndsWith("\"Orbiter\""));
+        }
+    }
+}
