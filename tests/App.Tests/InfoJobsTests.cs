@@ -14,6 +14,9 @@ namespace App.Tests {
         static string[] RunInfo(string commands) {
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "info-tests-" + System.Guid.NewGuid().ToString("N"));
             PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            // A scene another test left behind would take the taps meant for this one.
+            foreach (GameObject root in EngineLoop.GetRootGameObjects())
+                Object.DestroyImmediate(root);
             StartScene.Build();
             StringWriter output = new StringWriter();
             Program.Run(new StringReader("frames 300\ntap Interface/TopBar(Clone)/InfoButton\nframes 120\n" + commands + "quit\n"), output);
@@ -52,10 +55,11 @@ namespace App.Tests {
             Assert.Contains(genInfo, l => l.Contains("TopBar(Clone)/Title") && l.EndsWith("\"Earth - General info\""));
             Assert.Contains(genInfo, l => l.Contains("MainView/TextList/Row 0") && l.Contains("third planet from the Sun"));
 
+            // The text rows (the image rows wait for the download, which a test has not).
             string[] figures = Screen(lines, 3);
-            Assert.Contains(figures, l => l.Contains("/Key  [") && l.EndsWith("\"Radius\""));
-            Assert.Contains(figures, l => l.Contains("/Value  [") && l.EndsWith("\"6371 km\""));
-            Assert.Contains(figures, l => l.Contains("/Value  [") && l.EndsWith("\"15 °C\""));
+            Assert.Contains(figures, l => l.Contains("InfographicsTextRow(Clone)/LeftContainer/Key") && l.EndsWith("\"Distance from the Sun\""));
+            Assert.Contains(figures, l => l.Contains("InfographicsTextRow(Clone)/LeftContainer/Key") && l.EndsWith("\"Moons\""));
+            Assert.Contains(figures, l => l.Contains("InfographicsTextRow(Clone)/RightContainer/Value") && l.EndsWith("\"1\""));
 
             string[] store = Screen(lines, 4);
             Assert.Contains(store, l => l.Contains("PremiumView/NavigationBar/Title") && l.EndsWith("\"Premium Access\""));
