@@ -40,7 +40,7 @@ namespace App.Tests {
         [Fact]
         public void InfoViewShowsItsItemsAndLockedOnesOpenTheStore() {
             string[] lines = RunInfo("screen\ntap PanelManager/InfoView/FactView\nframes 5\nscreen\n"
-                + Menu + "GenInfo\nframes 100\nscreen\n" + Menu + "Infographics\nframes 100\nscreen\n"
+                + Menu + "GenInfo\nframes 100\nscreen\n" + Menu + "Figures\nframes 100\nscreen\n"
                 + Menu + "Interior\nframes 100\nscreen\n");
 
             string[] first = Screen(lines, 0);
@@ -55,11 +55,11 @@ namespace App.Tests {
             Assert.Contains(genInfo, l => l.Contains("TopBar(Clone)/Title") && l.EndsWith("\"Earth - General info\""));
             Assert.Contains(genInfo, l => l.Contains("MainView/TextList/Row 0") && l.Contains("third planet from the Sun"));
 
-            // The text rows (the image rows wait for the download, which a test has not).
             string[] figures = Screen(lines, 3);
-            Assert.Contains(figures, l => l.Contains("InfographicsTextRow(Clone)/LeftContainer/Key") && l.EndsWith("\"Distance from the Sun\""));
-            Assert.Contains(figures, l => l.Contains("InfographicsTextRow(Clone)/LeftContainer/Key") && l.EndsWith("\"Moons\""));
-            Assert.Contains(figures, l => l.Contains("InfographicsTextRow(Clone)/RightContainer/Value") && l.EndsWith("\"1\""));
+            Assert.Contains(figures, l => l.Contains("TableList/Row 0/Key") && l.EndsWith("\"Radius\""));
+            Assert.Contains(figures, l => l.Contains("TableList/Row 0/Value") && l.EndsWith("\"6371 km\""));
+            Assert.Contains(figures, l => l.Contains("TableList/Row 3/Value") && l.EndsWith("\"15 °C\""));
+            Assert.Contains(figures, l => l.Contains("TableList/Row 5/Key") && l.EndsWith("\"Moons\""));
 
             string[] store = Screen(lines, 4);
             Assert.Contains(store, l => l.Contains("PremiumView/NavigationBar/Title") && l.EndsWith("\"Premium Access\""));

@@ -134,7 +134,7 @@ namespace Evrerel.SolarWalk {
             figuresKeys = new List<string>();
             figuresValues = new List<string>();
             foreach (InfographicsItemInfo item in infographicsItemsInfo) {
-                if (item.Type == InfographicsItemType.Text && !string.IsNullOrEmpty(item.LocalizedValue)) {
+                if (!string.IsNullOrEmpty(item.LocalizedValue)) {
                     figuresKeys.Add(item.LocalizedName);
                     figuresValues.Add(item.LocalizedValue);
                 }
