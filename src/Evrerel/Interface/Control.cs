@@ -48,10 +48,12 @@ namespace Evrerel.Interface
 
 		protected virtual void OnEnable()
 		{
+			OnEnableImplEvrerel();
 		}
 
 		protected virtual void OnDisable()
 		{
+			OnDisableImplEvrerel();
 		}
 
 		public virtual void OnEnableImplEvrerel()
@@ -132,6 +134,7 @@ namespace Evrerel.Interface
 					DesignSize[i] = size[i] / scale;
 					position[i] = (min - max) / 2;
 					break;
+				case anchor.NONE:
 				case anchor.MIN_SIDE:
 				case anchor.ANCHOR_TOP:
 				case anchor.ANCHOR_LEFT:
@@ -145,10 +148,6 @@ namespace Evrerel.Interface
 				case anchor.CENTER:
 					size[i] = DesignSize[i] * scale;
 					position[i] = (min - max) / 2;
-					break;
-				default:
-					size[i] = DesignSize[i] * scale;
-					position[i] = i == 0 ? transform.localPosition.x : transform.localPosition.y;
 					break;
 				}
 			}

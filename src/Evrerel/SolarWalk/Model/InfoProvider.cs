@@ -30,8 +30,8 @@ namespace Evrerel.SolarWalk {
         public event Action PopulateGallery;
         public event Action StoreSelected;
 
-        private static readonly string[] Items = { "GenInfo", "Figures", "Infographics", "Interior", "Atlas", "Missions", "Gallery", "Calendar", "Myth", "Wiki" };
-        private static readonly string[] FreeItems = { "GenInfo", "Figures", "Infographics" };
+        private static readonly string[] Items = { "Object", "GenInfo", "Figures", "Infographics", "Interior", "Atlas", "Missions", "Gallery", "Calendar", "Myth", "Wiki" };
+        private static readonly string[] FreeItems = { "Object", "GenInfo", "Figures", "Infographics" };
 
         private readonly List<SkyObject> objects = new List<SkyObject>();
         private int factIndex;
@@ -43,7 +43,7 @@ namespace Evrerel.SolarWalk {
         public string Tag;
         public string Title;
         public string GalleryTag;
-        public double Radius;
+        public double Radius;   // km
         public bool Allowed3D;
         public bool ShowInfoButton;
         public string InfoButtonCaption;
@@ -71,6 +71,11 @@ namespace Evrerel.SolarWalk {
             get { return objects.Count > 0 ? objects[objects.Count - 1] : null; }
         }
 
+        // The object the panel shows: the top of the stack, or the selected one when info opened from the top bar.
+        private SkyObject Shown {
+            get { return Current != null ? Current : SkyCoreBase.SelectedObject; }
+        }
+
         // The panel gets the callback that opens an item ("MenuInterior") or, with null, closes it.
         public void Init(out OnInfoItemOpenDelegate onOpen) {
             onOpen = OpenItem;
@@ -79,7 +84,7 @@ namespace Evrerel.SolarWalk {
         private void OpenItem(string itemName) {
             InfoMode = itemName;
             if (OnInfoModeChanged != null)
-                OnInfoModeChanged(itemName != null && itemName.StartsWith("Menu") ? itemName.Substring(4) : itemName, Current as IInfoObject);
+                OnInfoModeChanged(itemName != null && itemName.StartsWith("Menu") ? itemName.Substring(4) : itemName, Shown as IInfoObject);
         }
 
         // Shows the selected object in the info panel.
@@ -121,7 +126,7 @@ namespace Evrerel.SolarWalk {
         // Reads everything the panel shows of the current object; full also rebuilds the lists
         // that do not change with time (texts, missions, events, facts).
         public void UpdateData(bool full) {
-            SkyObject obj = Current != null ? Current : SkyCoreBase.SelectedObject;
+            SkyObject obj = Shown;
             IInfoObject info = obj as IInfoObject;
             if (obj == null)
                 return;
@@ -132,7 +137,7 @@ namespace Evrerel.SolarWalk {
             figuresKeys = new List<string>();
             figuresValues = new List<string>();
             foreach (InfographicsItemInfo item in infographicsItemsInfo) {
-                if (item.Type == InfographicsItemType.Text && !string.IsNullOrEmpty(item.LocalizedValue)) {
+                if (!string.IsNullOrEmpty(item.LocalizedValue)) {
                     figuresKeys.Add(item.LocalizedName);
                     figuresValues.Add(item.LocalizedValue);
                 }
@@ -145,7 +150,7 @@ namespace Evrerel.SolarWalk {
             GalleryTag = info != null ? info.galleryTag : obj.tag;
             Allowed3D = info != null && info.Allowed3D;
             SolarObject solar = obj as SolarObject;
-            Radius = solar != null ? solar.baseObject.Radius : 0;
+            Radius = solar != null ? solar.baseObject.Radius * Evrerel.Astronomy.AstroConstants.EarthRadiusKM : 0;
             generalInfoBody = Text("geninfo_" + Tag);
             interiorBody = Text("interior_" + Tag);
             mythBody = Text("myth_" + Tag);
@@ -172,12 +177,17 @@ namespace Evrerel.SolarWalk {
             FactsAvailable = facts.Length > 0;
 
             availableItems = Items.Where(x => IsAvailable(x, obj, info)).ToList();
-            if (PopulateGallery != null)
-                PopulateGallery();
+            // The gallery's index comes from the server; the panel fills its list once it is here.
+            string galleryTag = GalleryTag;
+            infoGalleryProvider.MediaListByObjectTag(galleryTag, list => {
+                if (PopulateGallery != null && galleryTag == GalleryTag)
+                    PopulateGallery();
+            });
         }
 
         private bool IsAvailable(string item, SkyObject obj, IInfoObject info) {
             switch (item) {
+                case "Object": return true;
                 case "GenInfo": return generalInfoBody != null;
                 case "Figures": return figuresKeys.Count > 0;
                 case "Infographics": return infographicsItemsInfo.Count > 0;
@@ -208,12 +218,12 @@ namespace Evrerel.SolarWalk {
         }
 
         public bool IsInteriorAvailable() {
-            SolarObject solar = Current as SolarObject;
+            SolarObject solar = Shown as SolarObject;
             return solar != null && ObjectsDB.GetInteriorObjectsBySolarObject(solar).Count > 0;
         }
 
         public bool ObjectLocked() {
-            return Current.IsLocked() || FreeManager.IsObjectLocked(Current);
+            return Shown.IsLocked() || FreeManager.IsObjectLocked(Shown);
         }
 
         // Items past the free ones need the premium access.
@@ -223,6 +233,12 @@ namespace Evrerel.SolarWalk {
             if (FreeItems.Contains(item))
                 return false;
             return Unlocker.PremiumAccessEnabled != null && !Unlocker.PremiumAccessEnabled();
+        }
+
+        // A locked item or fact was tapped.
+        public void OpenStore() {
+            if (StoreSelected != null)
+                StoreSelected();
         }
 
         public string LocalizeItem(string item) {
