@@ -134,7 +134,6 @@ namespace Evrerel.Interface
 					DesignSize[i] = size[i] / scale;
 					position[i] = (min - max) / 2;
 					break;
-				case anchor.NONE:
 				case anchor.MIN_SIDE:
 				case anchor.ANCHOR_TOP:
 				case anchor.ANCHOR_LEFT:
@@ -148,6 +147,10 @@ namespace Evrerel.Interface
 				case anchor.CENTER:
 					size[i] = DesignSize[i] * scale;
 					position[i] = (min - max) / 2;
+					break;
+				default:
+					size[i] = DesignSize[i] * scale;
+					position[i] = i == 0 ? transform.localPosition.x : transform.localPosition.y;
 					break;
 				}
 			}
