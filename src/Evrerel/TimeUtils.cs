@@ -30,6 +30,9 @@ namespace Evrerel {
         /// Offset of the local time zone from UTC in hours at that date (daylight saving included).
         /// </summary>
         public static double LocalZoneHour(double jd) {
+            // Dates outside DateTime's years 1..9999 (the time range reaches 1000 BC) take the standard offset.
+            if (jd < 1721426.5 || jd > 5373483.5)
+                return TimeZoneInfo.Local.BaseUtcOffset.TotalHours;
             DateTime utc = UtcTime(jd);
             return TimeZoneInfo.Local.GetUtcOffset(utc).TotalHours;
         }

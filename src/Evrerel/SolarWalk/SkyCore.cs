@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Evrerel.MathLib;
+using Evrerel.Interface;
 using Evrerel.Sky;
 
 namespace Evrerel.SolarWalk
@@ -78,6 +79,11 @@ namespace Evrerel.SolarWalk
             skyViewer.Init();
             solar.Init();
             selection.UpdateSelection += HandleSelectionUpdated;
+            // A calendar event's "View": the panels close and its object is selected at its start.
+            CalendarProvider.Instance.OnShowEvent = e => {
+                GameObject.Find("PanelManager").GetComponent<PanelManager>().CloseAll();
+                selection.SelectObjectFromSearch(e.SelectedObject, SelectTime.Exact(e.StartDate.Value));
+            };
 
             InitialFlight = true;
             selection.SelectedObject = objects.FindSolarObjectById(3);

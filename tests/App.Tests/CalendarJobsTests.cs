@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Linq;
+using Evrerel;
+using Evrerel.Interface;
+using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+namespace App.Tests {
+    public class CalendarJobsTests {
+        // The start's own scene (an earlier test's scene removed first) with its own saved state, the
+        // tutorial already seen, after the opening flight.
+        static void StartApp() {
+            foreach (GameObject root in EngineLoop.GetRootGameObjects())
+                UnityEngine.Object.DestroyImmediate(root);
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "calendar-tests-" + Guid.NewGuid().ToString("N"));
+            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            StartScene.Build();
+            Run("frames 300");
+        }
+
+        static string[] Run(string commands) {
+            StringWriter output = new StringWriter();
+            Program.Run(new StringReader(commands + "\nscreen\nquit\n"), output);
+            return output.ToString().Split('\n');
+        }
+
+        static string Text(string[] lines, string path) {
+            return lines.Where(l => l.StartsWith(path + "  ")).Select(l => l.Substring(l.IndexOf(']') + 1).Trim()).FirstOrDefault();
+        }
+
+        static CalendarView Calendar() {
+            return GameObject.Find("PanelManager").GetComponent<PanelManager>().GetPanel<CalendarView>(false);
+        }
+
+        const string Events = "PanelManager/CalendarView/ListClippingPanel/EventsCategoriesView/";
+
+        // Job 12: the calendar opens on the events list with the "today" row in today's slot, between the
+        // events before and after now; categories and the search list work; unpaid, an event opens the store.
+        [Fact]
+        public void CalendarListsEventsAroundTodayAndGreyedEventOpensStore() {
+            StartApp();
+            string[] lines = Run("tap Interface/NowButton\nframes 60");
+
+            string today = lines.First(l => l.StartsWith(Events + "EventList/TodayRow(Clone)  "));
+            string slot = lines.First(l => l.StartsWith(Events + "EventList/DummyRow  "));
+            Assert.Equal(slot.Substring(slot.IndexOf('[')), today.Substring(today.IndexOf('[')));
+            Assert.Equal("\"Now\"", Text(lines, Events + "EventList/TodayRow(Clone)/CurrentTimeButton/Title"));
+            CalendarProvider provider = CalendarProvider.Instance;
+            var list = provider.GetEvents();
+            int next = provider.FindTodayIndex(list);
+            Assert.Contains(lines, l => l.StartsWith(Events + "EventList/EventItem(Clone)/Text") && l.EndsWith("\"" + list[next].Name + "\""));
+            Assert.Contains(lines, l => l.StartsWith(Events + "EventList/EventItem(Clone)/Text") && l.EndsWith("\"" + list[next - 1].Name + "\""));
+
+            lines = Run("tap " + Events + "Tabs/Categories\nframes 30");
+            Assert.Contains(lines, l => l.StartsWith(Events + "CategoryList/CategoryItem(Clone)/Text") && l.EndsWith("\"Jupiter\""));
+
+            // The search field has no keyboard here: its text is set as typing would.
+            GameObject.Find(Events + "SearchBar/SearchBar/EditField").GetComponent<EditText>().SetText("full");
+            lines = Run("frames 30");
+            string[] found = lines.Where(l => l.StartsWith(Events + "SearchList/EventItem(Clone)/Text")).ToArray();
+            Assert.NotEmpty(found);
+            Assert.All(found, l => Assert.EndsWith("\"Full Moon\"", l));
+
+            // Unpaid: every event is greyed, and picking one opens the store.
+            GameObject.Find(Events + "SearchBar/SearchBar/EditField").GetComponent<EditText>().SetText("");
+            lines = Run("frames 30\ntap " + Events + "Tabs/Events\nframes 30");
+            string row = lines.First(l => l.StartsWith(Events + "EventList/EventItem(Clone)/Text"));
+            lines = Run("tap " + Centre(row) + "\nframes 60");
+            Assert.Equal("\"Premium Access\"", Text(lines, "PanelManager/PremiumView/NavigationBar/Title"));
+            Assert.DoesNotContain(lines, l => l.StartsWith("PanelManager/CalendarView  "));
+        }
+
+        // The centre of a control from its `screen` line, as "X Y".
+        static string Centre(string line) {
+            string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');
+            return (float.Parse(r[0]) + float.Parse(r[2]) / 2) + " " + (float.Parse(r[1]) + float.Parse(r[3]) / 2);
+        }
+
+        // Job 12 with the base unlock (recorded by this test only): an event in the next 30 days shows its
+        // details, and View closes the calendar and flies to the event's object at the event's time.
+        [Fact]
+        public void OpenEventShowsDetailsAndViewShowsItInTheSky() {
+            StartApp();
+            Billing.Instance.RecordPurchase(StoreManager.UnlockBaseID);
+            try {
+                Run("tap Interface/NowButton\nframes 60");
+                CalendarProvider provider = CalendarProvider.Instance;
+                CalendarEvent ev = provider.GetEvents().First(e => !provider.Formatter.IsGrayedOut(e) && e.SelectedObject != null);
+                CalendarEventView.PresentEventViewAnimated(Calendar(), ev);
+                string view = "PanelManager/CalendarView/ListClippingPanel/EventView/";
+                string[] lines = Run("frames 60");
+                Assert.Equal("\"" + ev.Description + "\"", Text(lines, view + "InfoList/TextItem/Text"));
+                Assert.Equal("\"View\"", Text(lines, view + "InfoList/ViewButtonItem/ViewButton/Title"));
+
+                lines = Run("tap " + view + "InfoList/ViewButtonItem/ViewButton\nframes 300");
+                Assert.DoesNotContain(lines, l => l.StartsWith("PanelManager/CalendarView  "));
+                Assert.Same(ev.SelectedObject, SkyCore.selection.SelectedObject);
+                Assert.InRange(TimeManager.Instance.JD, ev.StartDate.Value - 0.01, ev.StartDate.Value + 1);
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
+        }
+    }
+}
