@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Evrerel.MathLib;
+using Evrerel.Interface;
 using Evrerel.Sky;
 
 namespace Evrerel.SolarWalk
@@ -85,6 +86,11 @@ namespace Evrerel.SolarWalk
             SatelliteSolarObject.UseOrbitTrajectory = false;
             SatellitesCollection.LoadCategory(SolarScript.MainCategoryName, true);
             selection.UpdateSelection += HandleSelectionUpdated;
+            // A calendar event's "View": the panels close and its object is selected at its start.
+            CalendarProvider.Instance.OnShowEvent = e => {
+                GameObject.Find("PanelManager").GetComponent<PanelManager>().CloseAll();
+                selection.SelectObjectFromSearch(e.SelectedObject, SelectTime.Exact(e.StartDate.Value));
+            };
 
             // The opening flight frames the first body at the saved mode's sizes (orrery or real).
             objects.ResetGlobalMultiplier(States.isOrreryMode);
