@@ -73,6 +73,32 @@ namespace App.Tests {
             Assert.DoesNotContain(lines, l => l.StartsWith("PanelManager/CalendarView  "));
         }
 
+        // Job 12: the start asks for the calendar download. The tests run without the stand-in server, so
+        // it fails (the error path): the update reports failure, and the list keeps every event it had,
+        // opening on now.
+        [Fact]
+        public void FailedCalendarDownloadKeepsTheEvents() {
+            CalendarProvider provider = CalendarProvider.Instance;
+            int before = provider.GetEvents().Count;
+            bool? success = null;
+            EventHandler<CalendarDataRequestFinishedEventArgs> finished = (sender, e) => success = e.Success;
+            provider.DataRequestFinished += finished;
+            try {
+                StartApp();
+                for (int i = 0; i < 100 && success == null; i++)
+                    Run("frames 10");
+                Assert.False(success);
+                Assert.True(provider.FailedToUpdateData);
+                Assert.Equal(before, provider.GetEvents().Count);
+                string[] lines = Run("tap Interface/NowButton\nframes 60");
+                string today = lines.First(l => l.StartsWith(Events + "EventList/TodayRow(Clone)  "));
+                string slot = lines.First(l => l.StartsWith(Events + "EventList/DummyRow  "));
+                Assert.Equal(slot.Substring(slot.IndexOf('[')), today.Substring(today.IndexOf('[')));
+            } finally {
+                provider.DataRequestFinished -= finished;
+            }
+        }
+
         // The centre of a control from its `screen` line, as "X Y".
         static string Centre(string line) {
             string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');

@@ -91,6 +91,8 @@ namespace Evrerel.SolarWalk
                 GameObject.Find("PanelManager").GetComponent<PanelManager>().CloseAll();
                 selection.SelectObjectFromSearch(e.SelectedObject, SelectTime.Exact(e.StartDate.Value));
             };
+            // The calendar, like the satellites: the bundled copy (read above), then the download.
+            CalendarProvider.Instance.UpdateData(null);
 
             // The opening flight frames the first body at the saved mode's sizes (orrery or real).
             objects.ResetGlobalMultiplier(States.isOrreryMode);
