@@ -15,10 +15,7 @@ namespace App.Tests {
         // The start's own scene (an earlier test's scene removed first) with its own saved state, the
         // tutorial already seen, after the opening flight.
         static void StartApp() {
-            foreach (GameObject root in EngineLoop.GetRootGameObjects())
-                UnityEngine.Object.DestroyImmediate(root);
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "deepsky-tests-" + Guid.NewGuid().ToString("N"));
-            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            AppScene.NewScene();
             StartScene.Build();
             Run("frames 300");
         }

@@ -12,11 +12,7 @@ namespace App.Tests {
         // The start's scene with its own saved state (tutorial seen): after the opening flight to
         // Earth the top bar's info button opens the info view, then the given commands run.
         static string[] RunInfo(string commands) {
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "info-tests-" + System.Guid.NewGuid().ToString("N"));
-            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
-            // A scene another test left behind would take the taps meant for this one.
-            foreach (GameObject root in EngineLoop.GetRootGameObjects())
-                Object.DestroyImmediate(root);
+            AppScene.NewScene();
             StartScene.Build();
             StringWriter output = new StringWriter();
             Program.Run(new StringReader("frames 300\ntap Interface/TopBar(Clone)/InfoButton\nframes 120\n" + commands + "quit\n"), output);

@@ -12,13 +12,7 @@ namespace App.Tests {
         // Starts the scene through the start's own code with its own saved state, in place of
         // an earlier test's scene; tutorialSeen false is a first start.
         static void Start(bool tutorialSeen) {
-            foreach (GameObject root in EngineLoop.GetRootGameObjects()) {
-                UnityEngine.Object.DestroyImmediate(root);
-            }
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "menu-jobs-" + Guid.NewGuid().ToString("N"));
-            if (tutorialSeen) {
-                PlayerPrefs.SetInt("ShouldShowTutorial", 0);
-            }
+            AppScene.NewScene(tutorialSeen);
             StartScene.Build();
         }
 

@@ -16,12 +16,7 @@ namespace App.Tests {
 
         // A fresh scene with its own saved state (the tutorial already seen), after the opening flight.
         static void StartApp(string folder = null) {
-            foreach (GameObject root in EngineLoop.GetRootGameObjects()) {
-                Object.DestroyImmediate(root);
-            }
-            TimeManager.Instance = null;
-            Application.persistentDataPath = folder ?? NewFolder();
-            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            AppScene.NewScene(true, folder ?? NewFolder());
             StartScene.Build();
             Run("frames 300\n");
         }

@@ -20,10 +20,7 @@ namespace App.Tests {
         // A scene of its own (the previous one taken down): own saved state, the tutorial
         // already seen; paid only through the test's own purchase.
         static void Start(bool paid) {
-            foreach (GameObject root in EngineLoop.GetRootGameObjects())
-                UnityEngine.Object.DestroyImmediate(root);
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "space-tests-" + Guid.NewGuid().ToString("N"));
-            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            AppScene.NewScene();
             Billing.Instance.ClearPurchases();
             if (paid)
                 Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);

@@ -14,8 +14,7 @@ namespace App.Tests {
         // selected body and the clock shows today. Own saved state, the tutorial already seen.
         [Fact]
         public void StartShowsTitleAndClock() {
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "start-tests-" + System.Guid.NewGuid().ToString("N"));
-            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            AppScene.NewScene();
             StartScene.Build();
             StringWriter output = new StringWriter();
             Program.Run(new StringReader("frames 300\nscreen\nquit\n"), output);

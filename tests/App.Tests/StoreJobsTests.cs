@@ -13,12 +13,9 @@ namespace App.Tests {
         // Builds a fresh scene over the saved files given (name, text) and runs the commands;
         // returns the screen and log lines.
         static string[] Run(string commands, params string[] files) {
-            foreach (GameObject root in EngineLoop.GetRootGameObjects())
-                UnityEngine.Object.DestroyImmediate(root);
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
+            AppScene.NewScene();
             for (int i = 0; i < files.Length; i += 2)
                 File.WriteAllText(Path.Combine(Application.persistentDataPath, files[i]), files[i + 1]);
-            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);

@@ -17,12 +17,7 @@ namespace App.Tests {
 
         // A fresh scene with its own saved state (the tutorial already seen), after the opening flight.
         static void StartApp() {
-            foreach (GameObject root in EngineLoop.GetRootGameObjects()) {
-                Object.DestroyImmediate(root);
-            }
-            TimeManager.Instance = null;
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "time-tests-" + System.Guid.NewGuid().ToString("N"));
-            PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+            AppScene.NewScene();
             StartScene.Build();
             Run("frames 300\n");
         }
