@@ -170,7 +170,8 @@ namespace UnityEngine {
         public static GameObject CreatePrimitive(PrimitiveType type) {
             GameObject go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
+            // With the engine's default material, as the engine gives it.
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             return go;
         }
 
