@@ -5,8 +5,8 @@ namespace Evrerel.Interface
 {
 	/// <summary>
 	/// Keys and remote buttons. The back key (Escape) goes to the last BackPressed subscriber only,
-	/// that is the screen opened last; D-pad presses made by other controls (ExternalDPadPress)
-	/// raise DPadPressed.
+	/// that is the screen opened last; the remote's D-pad (the arrow keys) and D-pad presses made
+	/// by other controls (ExternalDPadPress) raise DPadPressed.
 	/// </summary>
 	public static class HardwareInputManager
 	{
@@ -34,6 +34,14 @@ namespace Evrerel.Interface
 		{
 			if (Input.GetKeyUp(KeyCode.Escape))
 				RaiseBack();
+			if (Input.GetKeyUp(KeyCode.UpArrow))
+				ExternalDPadPress(DPad.Up);
+			if (Input.GetKeyUp(KeyCode.DownArrow))
+				ExternalDPadPress(DPad.Down);
+			if (Input.GetKeyUp(KeyCode.LeftArrow))
+				ExternalDPadPress(DPad.Left);
+			if (Input.GetKeyUp(KeyCode.RightArrow))
+				ExternalDPadPress(DPad.Right);
 		}
 
 		static void RaiseBack()

@@ -14,7 +14,11 @@ namespace UnityEngine {
         None = 0,
         Escape = 27,
         C = 99,
-        O = 111
+        O = 111,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276
     }
 
     public enum TouchPhase {
