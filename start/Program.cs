@@ -10,11 +10,18 @@ using Evrerel.SolarWalk;
 // from the file named as its argument or from standard input, feeding the engine's input and frames:
 //   frames N | tap X Y | tap PATH | drag X1 Y1 X2 Y2 | pinch X Y FACTOR | wheel X Y DELTA
 //   key NAME (escape is the back key) | type TEXT (into the edit field on screen) | screen | quit
-// Screen points are pixels from the lower-left corner, as the engine's.
+// Screen points are pixels from the lower-left corner, as the engine's. With --tv first, it builds
+// the TV dock scene instead (StartScene.BuildTv); the arrow keys are the remote's D-pad.
 public static class Program {
     public static int Main(string[] args) {
-        StartScene.Build();
-        using (TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In) {
+        bool tv = args.Length > 0 && args[0] == "--tv";
+        if (tv) {
+            StartScene.BuildTv();
+        } else {
+            StartScene.Build();
+        }
+        int file = tv ? 1 : 0;
+        using (TextReader input = args.Length > file ? File.OpenText(args[file]) : Console.In) {
             Run(input, Console.Out);
         }
         return 0;
