@@ -7,10 +7,7 @@ namespace App.Tests {
     public class TvJobsTests {
         // The TV dock scene (the start's --tv), in place of an earlier test's scene.
         static void StartTv() {
-            foreach (GameObject root in EngineLoop.GetRootGameObjects()) {
-                Object.DestroyImmediate(root);
-            }
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "tv-tests-" + System.Guid.NewGuid().ToString("N"));
+            AppScene.NewScene(false);
             StartScene.BuildTv();
         }
 
