@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (headless): Application paths (settable by the start), platform and names.
-// Defaults: streamingAssetsPath = <repo>/src/StreamingAssets and dataPath = <repo>/src, <repo> found by walking
-// up from the program's folder to one holding src/StreamingAssets or src/Resources; persistentDataPath and
+// Defaults: streamingAssetsPath = <repo>/src/StreamingAssets, <repo> found by walking up
+// from the program's folder to one holding src/StreamingAssets or src/Resources; persistentDataPath and
 // temporaryCachePath = folders under the system temp folder. Setting a path creates the folder.
 using System;
 using System.IO;
@@ -17,7 +17,6 @@ namespace UnityEngine {
         static string streamingAssets;
         static string persistentData;
         static string temporaryCache;
-        static string data;
 
         internal static string SourceFolder() {
             for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir)) {
@@ -37,11 +36,6 @@ namespace UnityEngine {
         public static string streamingAssetsPath {
             get { return streamingAssets ?? (streamingAssets = Path.Combine(SourceFolder(), "StreamingAssets")); }
             set { streamingAssets = value; }
-        }
-
-        public static string dataPath {
-            get { return data ?? (data = SourceFolder()); }
-            set { data = value; }
         }
 
         public static string persistentDataPath {

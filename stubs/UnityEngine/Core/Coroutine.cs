@@ -18,9 +18,6 @@ namespace UnityEngine {
     }
 
     public class AsyncOperation : YieldInstruction {
-        public bool isDone {
-            get { return true; }
-        }
     }
 
     // A running coroutine: a stack of iterators (a yielded IEnumerator runs nested) and what it waits for.

@@ -115,10 +115,6 @@ namespace UnityEngine {
             return found.Count > 0 ? found[0] : default(T);
         }
 
-        public T[] GetComponentsInChildren<T>() {
-            return GetComponentsInChildren<T>(false);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive) {
             List<T> found = new List<T>();
             Collect(found, includeInactive, false);

@@ -2,16 +2,15 @@
 //   Input.SetMouse(Vector3 position, bool left, bool right)  mouse position (pixels, origin bottom-left) and
 //                                                            buttons 0 and 1 held
 //   Input.SetTouches(params Touch[] touches)                 the touches of this frame, phase set by the caller
-//                                                            (Began, Moved, Stationary, Ended); Input.SetTouches() = none
+//                                                            (Began, Moved, Ended); Input.SetTouches() = none
 //   Input.SetKey(KeyCode key, bool held)                     a key held or released (KeyCode.Escape = back key)
 //   Input.SetAxis(string axisName, float value)              an axis ("Mouse ScrollWheel", "Horizontal", "Vertical");
 //                                                            it keeps its value until set again
-// GetMouseButtonDown/Up and GetKeyDown/Up compare with the state at the end of the previous frame.
+// GetMouseButtonUp and GetKeyUp compare with the state at the end of the previous frame.
 using System.Collections.Generic;
 
 namespace UnityEngine {
     public enum KeyCode {
-        None = 0,
         Escape = 27,
         C = 99,
         O = 111
@@ -20,9 +19,7 @@ namespace UnityEngine {
     public enum TouchPhase {
         Began = 0,
         Moved = 1,
-        Stationary = 2,
-        Ended = 3,
-        Canceled = 4
+        Ended = 3
     }
 
     public struct Touch {
@@ -81,20 +78,8 @@ namespace UnityEngine {
             return buttons[button];
         }
 
-        public static bool GetMouseButtonDown(int button) {
-            return buttons[button] && !previousButtons[button];
-        }
-
         public static bool GetMouseButtonUp(int button) {
             return !buttons[button] && previousButtons[button];
-        }
-
-        public static bool GetKey(KeyCode key) {
-            return keys.Contains(key);
-        }
-
-        public static bool GetKeyDown(KeyCode key) {
-            return keys.Contains(key) && !previousKeys.Contains(key);
         }
 
         public static bool GetKeyUp(KeyCode key) {

@@ -76,14 +76,5 @@ namespace UnityEngine {
         public static bool HasKey(string key) {
             return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
         }
-
-        public static void DeleteAll() {
-            store = new Store();
-            loadedFrom = FilePath;
-            Write();
-        }
-
-        public static void Save() {
-        }
     }
 }

@@ -77,10 +77,6 @@ namespace UnityEngine {
             return b == 0f ? 0f : a / b;
         }
 
-        public Vector3 TransformDirection(Vector3 direction) {
-            return rotation * direction;
-        }
-
         public Vector3 InverseTransformDirection(Vector3 direction) {
             return Quaternion.Inverse(rotation) * direction;
         }

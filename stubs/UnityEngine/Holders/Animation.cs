@@ -29,7 +29,6 @@ namespace UnityEngine {
     }
 
     public enum WrapMode {
-        Default = 0,
         Loop = 2
     }
 }

@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.AudioSource and AudioClip (headless): no sound; the source keeps its clip, volume, range and playing state.
 namespace UnityEngine {
     public class AudioClip : Object {
-        internal AudioClip() {
-        }
     }
 
     public class AudioSource : Behaviour {

@@ -123,7 +123,6 @@ namespace UnityEngine {
     }
 
     public enum FilterMode {
-        Point = 0,
         Bilinear = 1,
         Trilinear = 2
     }

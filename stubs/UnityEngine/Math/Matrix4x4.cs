@@ -51,16 +51,6 @@ namespace UnityEngine {
             return m;
         }
 
-        public Matrix4x4 transpose {
-            get {
-                Matrix4x4 t = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        t[r, c] = this[c, r];
-                return t;
-            }
-        }
-
         // General inverse (cofactors, in double); zero when the matrix is singular, as Unity.
         public Matrix4x4 inverse {
             get {
@@ -100,18 +90,6 @@ namespace UnityEngine {
             float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
             float w = 1f / (m30 * p.x + m31 * p.y + m32 * p.z + m33);
             return new Vector3(x * w, y * w, z * w);
-        }
-
-        public Vector3 MultiplyPoint3x4(Vector3 p) {
-            return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03,
-                               m10 * p.x + m11 * p.y + m12 * p.z + m13,
-                               m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v) {
-            return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z,
-                               m10 * v.x + m11 * v.y + m12 * v.z,
-                               m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs) {

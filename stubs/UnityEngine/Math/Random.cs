@@ -4,17 +4,9 @@ using System;
 namespace UnityEngine {
     public static class Random {
         static System.Random random = new System.Random();
-        static int lastSeed;
 
         public static void InitState(int seed) {
-            lastSeed = seed;
             random = new System.Random(seed);
-        }
-
-        // The Unity 5 name of InitState.
-        public static int seed {
-            get { return lastSeed; }
-            set { InitState(value); }
         }
 
         // [0, 1]

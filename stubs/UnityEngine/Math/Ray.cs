@@ -8,8 +8,5 @@ namespace UnityEngine {
             m_Origin = origin;
             m_Direction = direction.normalized;
         }
-
-        public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
-        public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
     }
 }
