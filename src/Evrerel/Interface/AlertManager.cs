@@ -52,10 +52,6 @@ namespace Evrerel.Interface
 				ShowAlertOk(Localization.Localize("RATE_THANKS_TITLE"), Localization.Localize("RATE_THANKS_TEXT"));
 		}
 
-		public bool IsShowing {
-			get { return shown != null; }
-		}
-
 		void Update()
 		{
 			if (shown == null && queue.Count > 0 && (IgnoreAlert == null || !IgnoreAlert()))

@@ -13,7 +13,7 @@ namespace Evrerel.Interface
 	{
 		public enum anchor { NONE, MIN_SIDE, MAX_SIDE, CENTER, BOTH_SIDE, ANCHOR_TOP, ANCHOR_LEFT }
 
-		public enum horizontal_align { LEFT, CENTER, RIGHT }
+		public enum horizontal_align { }
 
 		public Vector2 DesignSize;
 		public Vector2 BorderMin;

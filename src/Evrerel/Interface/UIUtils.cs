@@ -58,7 +58,7 @@ namespace Evrerel.Interface
 
 	public class UserInterfaceManager
 	{
-		public enum DesignScale { Phone, Tablet }
+		public enum DesignScale { }
 
 		/// <summary>
 		/// Pixels per design unit: the screen density over 160 dpi in half steps, at least 1 (1 when

@@ -169,15 +169,9 @@ namespace Evrerel.Interface
 	{
 		public event Action<EditText, string> OnTextChanged;
 		string text = "";
-		bool visible = true;
 
 		public void SetVisibility(bool v)
 		{
-			visible = v;
-		}
-
-		public bool IsVisible {
-			get { return visible; }
 		}
 
 		public string GetText()
@@ -197,7 +191,6 @@ namespace Evrerel.Interface
 	public class WebView : Control
 	{
 		public string url;
-		bool visible;
 
 		public void Init()
 		{
@@ -205,11 +198,6 @@ namespace Evrerel.Interface
 
 		public void SetVisibility(bool v)
 		{
-			visible = v;
-		}
-
-		public bool IsVisible {
-			get { return visible; }
 		}
 
 		public void LoadURL(string url)
