@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using Evrerel.Interface;
 using Evrerel.MathLib;
 
 namespace Evrerel.Sky {
@@ -41,7 +38,6 @@ namespace Evrerel.Sky {
     }
 
     public interface ISelection {
-        SkyObject SelectedObject { get; }
     }
 
     // Source of an orbit trajectory's geometry.
@@ -63,16 +59,11 @@ namespace Evrerel.Sky {
         bool Allowed3D { get; }
         bool AtlasAvailability { get; }
         string[] GetFactsIdentifiers();
-        string GetFiguresKind();
         string GetInfographicsKind();
         string GetValueForKey(string key, double JD, SkyObject sun, INavigator navigator);
     }
 
     // An extra, asynchronous source of search results.
     public interface IExternalSearchSource {
-        event Action<IEnumerable<SearchItem>> Found;
-        bool IsSearching { get; }
-        void StartSearching(string searchText);
-        void StopSearching();
     }
 }
