@@ -56,16 +56,6 @@ namespace Evrerel.Astronomy {
         }
 
         /// <summary>
-        /// Position of a body in the common (heliocentric) frame: through its cache when
-        /// SolarOrbit has given it one, else its own parent-relative position.
-        /// </summary>
-        public static Vector3D AbsolutePosition(IBodyMath body, double jd) {
-            if (body.Cache != null)
-                return body.Cache.GetRealPositionFromCache(jd);
-            return body.GetPosition(jd);
-        }
-
-        /// <summary>
         /// Position of body relative to parent: through both caches when they exist (the two may
         /// have different parents), else the body's own parent-relative position.
         /// </summary>

@@ -17,7 +17,7 @@ namespace Evrerel.Astronomy {
         double inclination;
         IBodyMath surfaceStart;
         IBodyMath axisTarget;
-        Vector3D launchUp, planeUp;
+        Vector3D launchUp;
         bool directed;
 
         public LaunchBodyMath(IBodyMath parent, IBodyMath next, double startJD, double finishJD, Vector3D lonLatAlt, double inclination = 0)
@@ -37,7 +37,6 @@ namespace Evrerel.Astronomy {
             : base(parent, startJD, finishJD) {
             this.lonLatAlt = lonLatAlt;
             this.launchUp = launchUp;
-            this.planeUp = up;
             directed = true;
         }
 
