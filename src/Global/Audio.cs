@@ -24,10 +24,6 @@ public static class Audio
 		}
 	}
 
-	public static bool MusicOn {
-		get { return IsMusicOn == null || IsMusicOn(); }
-	}
-
 	static bool SoundsOn {
 		get { return IsSoundsOn == null || IsSoundsOn(); }
 	}

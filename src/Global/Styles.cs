@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Colours and text sizes of the interface by tag, for UIUtils. Two modes: the normal one and a
-/// red night mode (Mode); switching raises OnModeChanged so the screens colour themselves again.
+/// Colours and text sizes of the interface by tag, for UIUtils. The screens listen to OnModeChanged
+/// to colour themselves again; nothing switches the mode here.
 /// </summary>
 public class Styles
 {
@@ -19,8 +19,6 @@ public class Styles
 	}
 
 	public event Action OnModeChanged;
-
-	bool nightMode;
 
 	readonly Dictionary<string, Color> colors = new Dictionary<string, Color> {
 		{ "MainInterface", Color.white },
@@ -42,18 +40,7 @@ public class Styles
 		{ "Small", 11 },
 	};
 
-	public bool NightMode {
-		get { return nightMode; }
-		set {
-			if (nightMode == value)
-				return;
-			nightMode = value;
-			if (OnModeChanged != null)
-				OnModeChanged();
-		}
-	}
-
-	/// <summary>The colour of a tag; white for an unknown tag. Night mode keeps only the red.</summary>
+	/// <summary>The colour of a tag; white for an unknown tag.</summary>
 	public Color ColorByKey(string key)
 	{
 		Color c;
@@ -67,8 +54,6 @@ public class Styles
 		Color c = Color.white;
 		bool known = key != null && colors.TryGetValue(key, out c);
 		color = known ? c : Color.white;
-		if (known && nightMode)
-			color = new Color(Mathf.Max(c.r, Mathf.Max(c.g, c.b)), 0, 0, c.a);
 		return known;
 	}
 

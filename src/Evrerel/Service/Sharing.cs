@@ -21,7 +21,6 @@ namespace Evrerel.Service {
 
         public enum SharingResult {
             Done,
-            Cancelled,
             Error,
         }
 

@@ -116,11 +116,6 @@ public class LimitedTimeOfferEngine {
         private set { PlayerPrefs.SetString(StartKey, value.ToString("R", CultureInfo.InvariantCulture)); }
     }
 
-    /// <summary>Days left of the running offer (0 when none).</summary>
-    public double RemainingDays {
-        get { return IsOfferActive ? CurrentOfferStartJD + periodDays - TimeUtils.GetNowJD() : 0; }
-    }
-
     public bool IsOfferActive {
         get {
             if (!enabled || !isEligible())
