@@ -1,12 +1,7 @@
-// Stand-in for UnityEngine (headless): Bounds
+// Stand-in for UnityEngine (headless): Bounds (meshes keep the ones set; nothing reads them back)
 namespace UnityEngine {
     public struct Bounds {
-        Vector3 m_Center;
-        Vector3 m_Extents;
-
         public Bounds(Vector3 center, Vector3 size) {
-            m_Center = center;
-            m_Extents = size * 0.5f;
         }
     }
 }

@@ -1,12 +1,7 @@
-// Stand-in for UnityEngine (headless): Ray
+// Stand-in for UnityEngine (headless): Ray (nothing reads one back: Physics.Raycast never hits)
 namespace UnityEngine {
     public struct Ray {
-        Vector3 m_Origin;
-        Vector3 m_Direction;
-
         public Ray(Vector3 origin, Vector3 direction) {
-            m_Origin = origin;
-            m_Direction = direction.normalized;
         }
     }
 }
