@@ -47,13 +47,7 @@ namespace Evrerel.Interface
 
 	public class SearchSection
 	{
-		public string Name;
 		public readonly List<SearchItem> Items = new List<SearchItem>();
-
-		public SearchSection(string name)
-		{
-			Name = name;
-		}
 
 		public void AddItem(SearchItem i)
 		{
@@ -75,12 +69,10 @@ namespace Evrerel.Interface
 	public class SearchTab
 	{
 		public string Title;
-		public bool IsSearchable;
 		public SearchTab Parent;
 		public SearchItem NothingFoundItem;
 		public readonly List<SearchSection> Sections = new List<SearchSection>();
 		public event Action Loaded;
-		public bool IsLoaded { get; private set; }
 
 		// The provider whose results this tab shows, when it is the results tab.
 		internal SearchProvider resultsOf;
@@ -89,7 +81,6 @@ namespace Evrerel.Interface
 		public SearchTab(string title, bool isSearchable)
 		{
 			Title = title;
-			IsSearchable = isSearchable;
 		}
 
 		public SearchSection this[int index] {
@@ -98,7 +89,7 @@ namespace Evrerel.Interface
 
 		public SearchSection AddSection(string name = null)
 		{
-			SearchSection s = new SearchSection(name);
+			SearchSection s = new SearchSection();
 			Sections.Add(s);
 			return s;
 		}
@@ -116,7 +107,6 @@ namespace Evrerel.Interface
 
 		public void OnLoaded()
 		{
-			IsLoaded = true;
 			if (Loaded != null)
 				Loaded();
 		}

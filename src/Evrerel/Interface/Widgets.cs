@@ -187,11 +187,9 @@ namespace Evrerel.Interface
 		}
 	}
 
-	/// <summary>A web page inside the interface. Headless it keeps the address and logs it.</summary>
+	/// <summary>A web page inside the interface. Headless it logs the address.</summary>
 	public class WebView : Control
 	{
-		public string url;
-
 		public void Init()
 		{
 		}
@@ -202,7 +200,6 @@ namespace Evrerel.Interface
 
 		public void LoadURL(string url)
 		{
-			this.url = url;
 			Debug.Log("WebView " + name + " loads " + url);
 		}
 	}
