@@ -13,12 +13,7 @@ namespace UnityEngine {
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : Attribute {
-        public readonly float min;
-        public readonly float max;
-
         public RangeAttribute(float min, float max) {
-            this.min = min;
-            this.max = max;
         }
     }
 
