@@ -7,13 +7,8 @@ namespace Zeptomoby.OrbitTools {
     /// A NORAD two-line element set: mean elements at the epoch (TEME frame).
     /// </summary>
     public class Tle {
-        public string Name;
-        public string Line1;
-        public string Line2;
-
         public double EpochJD;            // UTC Julian date
         public double MeanMotionDt2;      // first derivative of mean motion / 2, rev/day^2
-        public double BStar;              // 1/Earth radii
         public double Inclination;        // degrees
         public double RaAscNode;          // degrees
         public double Eccentricity;
@@ -22,16 +17,11 @@ namespace Zeptomoby.OrbitTools {
         public double MeanMotion;         // rev/day
 
         public Tle(string name, string line1, string line2) {
-            Name = name;
-            Line1 = line1;
-            Line2 = line2;
-
             int year = int.Parse(line1.Substring(18, 2).Trim(), CultureInfo.InvariantCulture);
             year += year < 57 ? 2000 : 1900;
             double day = Num(line1.Substring(20, 12));
             EpochJD = JulianJan0(year) + day;
             MeanMotionDt2 = Num(line1.Substring(33, 10));
-            BStar = Exp(line1.Substring(53, 8));
 
             Inclination = Num(line2.Substring(8, 8));
             RaAscNode = Num(line2.Substring(17, 8));
@@ -43,24 +33,6 @@ namespace Zeptomoby.OrbitTools {
 
         static double Num(string s) {
             return double.Parse(s.Trim(), CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>
-        /// The TLE's implied-decimal exponent format, e.g. " 34123-4" = 0.34123e-4.
-        /// </summary>
-        static double Exp(string s) {
-            s = s.Trim();
-            if (s.Length == 0)
-                return 0;
-            double sign = 1;
-            if (s[0] == '-' || s[0] == '+') {
-                if (s[0] == '-') sign = -1;
-                s = s.Substring(1);
-            }
-            int e = s.LastIndexOfAny(new[] { '-', '+' });
-            if (e <= 0)
-                return sign * Num("0." + s);
-            return sign * Num("0." + s.Substring(0, e)) * Math.Pow(10, Num(s.Substring(e)));
         }
 
         /// <summary>
