@@ -169,15 +169,9 @@ namespace Evrerel.Interface
 	{
 		public event Action<EditText, string> OnTextChanged;
 		string text = "";
-		bool visible = true;
 
 		public void SetVisibility(bool v)
 		{
-			visible = v;
-		}
-
-		public bool IsVisible {
-			get { return visible; }
 		}
 
 		public string GetText()
@@ -193,28 +187,19 @@ namespace Evrerel.Interface
 		}
 	}
 
-	/// <summary>A web page inside the interface. Headless it keeps the address and logs it.</summary>
+	/// <summary>A web page inside the interface. Headless it logs the address.</summary>
 	public class WebView : Control
 	{
-		public string url;
-		bool visible;
-
 		public void Init()
 		{
 		}
 
 		public void SetVisibility(bool v)
 		{
-			visible = v;
-		}
-
-		public bool IsVisible {
-			get { return visible; }
 		}
 
 		public void LoadURL(string url)
 		{
-			this.url = url;
 			Debug.Log("WebView " + name + " loads " + url);
 		}
 	}
