@@ -70,9 +70,10 @@ namespace App.Tests {
             screen = Run("tap 200 200\nframes 30\nscreen\n");
             Assert.Equal("Venus", Title(screen));
 
-            SkyObject mission = Objects.Instance.missionObjects.First(m => m.Title == "Venera 7");
+            // Which of Venus's craft show a caption depends on the hour; any of them is locked.
+            SkyObject mission = Objects.Instance.missionObjects.First(m => screen.Any(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"" + m.Title + "\"")));
             Assert.True(mission.IsLocked());
-            screen = Run(TapCaption(screen, "Venera 7") + "frames 60\nscreen\n");
+            screen = Run(TapCaption(screen, mission.Title) + "frames 60\nscreen\n");
             Assert.Contains(screen, l => l.StartsWith("PanelManager/PremiumView  "));
             Assert.Equal("Venus", SkyCore.selection.SelectedObject.Title);
         }

@@ -53,7 +53,7 @@ namespace App.Tests {
         public void CaptionsShowTheBodiesInView() {
             StartApp();
             string[] screen = Run("wheel 512 384 -5\nframes 200\nscreen\n");
-            Assert.Equal("Moon", Text(screen, "Captions/CaptionText(Clone)"));
+            Assert.Contains(screen, l => l.StartsWith("Captions/CaptionText(Clone)  ") && l.EndsWith("\"Moon\""));
         }
 
         // Job 2: up speeds time on with the frames, pause holds it and hides the knob, pause again
