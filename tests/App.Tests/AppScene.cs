@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Evrerel.Sky;
 using UnityEngine;
 
@@ -15,6 +16,25 @@ namespace App.Tests {
             Application.persistentDataPath = folder ?? Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
             if (tutorialSeen)
                 PlayerPrefs.SetInt("ShouldShowTutorial", 0);
+        }
+
+        // The start's own scene, after the opening flight.
+        public static void StartApp() {
+            NewScene();
+            StartScene.Build();
+            Run("frames 300");
+        }
+
+        // Runs the commands, then returns the screen.
+        public static string[] Run(string commands) {
+            StringWriter output = new StringWriter();
+            Program.Run(new StringReader(commands + "\nscreen\nquit\n"), output);
+            return output.ToString().Split('\n');
+        }
+
+        // What the screen shows at that path (the text in quotes), or null.
+        public static string Text(string[] lines, string path) {
+            return lines.Where(l => l.StartsWith(path + "  ")).Select(l => l.Substring(l.IndexOf(']') + 1).Trim()).FirstOrDefault();
         }
     }
 }

@@ -8,26 +8,10 @@ using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
 
+using static App.Tests.AppScene;
+
 namespace App.Tests {
     public class CalendarJobsTests {
-        // The start's own scene (an earlier test's scene removed first) with its own saved state, the
-        // tutorial already seen, after the opening flight.
-        static void StartApp() {
-            AppScene.NewScene();
-            StartScene.Build();
-            Run("frames 300");
-        }
-
-        static string[] Run(string commands) {
-            StringWriter output = new StringWriter();
-            Program.Run(new StringReader(commands + "\nscreen\nquit\n"), output);
-            return output.ToString().Split('\n');
-        }
-
-        static string Text(string[] lines, string path) {
-            return lines.Where(l => l.StartsWith(path + "  ")).Select(l => l.Substring(l.IndexOf(']') + 1).Trim()).FirstOrDefault();
-        }
-
         static CalendarView Calendar() {
             return GameObject.Find("PanelManager").GetComponent<PanelManager>().GetPanel<CalendarView>(false);
         }

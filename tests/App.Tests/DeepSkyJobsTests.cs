@@ -8,28 +8,12 @@ using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
 
+using static App.Tests.AppScene;
+
 namespace App.Tests {
     // Job 16, deep-sky objects. Nothing in the first commit makes their game objects or lists them for
     // tap, caption or search; a link or push by type and id reaches them through the sky model.
     public class DeepSkyJobsTests {
-        // The start's own scene (an earlier test's scene removed first) with its own saved state, the
-        // tutorial already seen, after the opening flight.
-        static void StartApp() {
-            AppScene.NewScene();
-            StartScene.Build();
-            Run("frames 300");
-        }
-
-        static string[] Run(string commands) {
-            StringWriter output = new StringWriter();
-            Program.Run(new StringReader(commands + "\nscreen\nquit\n"), output);
-            return output.ToString().Split('\n');
-        }
-
-        static string Text(string[] lines, string path) {
-            return lines.Where(l => l.StartsWith(path + "  ")).Select(l => l.Substring(l.IndexOf(']') + 1).Trim()).FirstOrDefault();
-        }
-
         // A link selects the Andromeda galaxy: with the unpaid store a deep-sky object is not a locked
         // kind, so it is selected (no store), named in the top bar, and its info view opens.
         [Fact]
