@@ -3,9 +3,11 @@ using Evrerel.Astronomy.Planets.Celestia;
 
 namespace Evrerel.Astronomy {
     /// <summary>
-    /// A body on a Kepler orbit (elements in km, degrees and days) given in orbitFrame, with an
-    /// optional rotation model. The last argument is the body frame (Celestia's pairing of orbit
-    /// frame and body frame); positions use the orbit frame only.
+    /// A body on a Kepler orbit (elements in km, degrees and days) with an optional rotation model.
+    /// The third argument is the body frame; the last is the orbit frame (OrbitBuilder.CreateOrbiting
+    /// passes its orbitFrame there), or the parent body, whose orbit is then given on the ecliptic
+    /// (as the database's asteroid elements and the hard-coded ecliptic orbits beside them are).
+    /// Positions use the orbit frame only.
     /// </summary>
     public class BodyMath : BaseBodyMath {
         public static readonly ReferenceFrame EclipticFrame = new ReferenceFrame(QuaternionD.identity);
@@ -18,11 +20,11 @@ namespace Evrerel.Astronomy {
         protected ReferenceFrame orbitFrame;
         public RotationModel RotationModel;
 
-        public BodyMath(CelestiaOrbit orbit, RotationModel rotationModel, ReferenceFrame orbitFrame, IBodyMath parent)
-            : this(orbit, rotationModel, orbitFrame) {
+        public BodyMath(CelestiaOrbit orbit, RotationModel rotationModel, ReferenceFrame bodyFrame, IBodyMath parent)
+            : this(orbit, rotationModel, EclipticFrame) {
         }
 
-        public BodyMath(CelestiaOrbit orbit, RotationModel rotationModel, ReferenceFrame orbitFrame, ReferenceFrame bodyFrame)
+        public BodyMath(CelestiaOrbit orbit, RotationModel rotationModel, ReferenceFrame bodyFrame, ReferenceFrame orbitFrame)
             : this(orbit, rotationModel, orbitFrame) {
         }
 
