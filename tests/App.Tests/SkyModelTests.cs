@@ -81,6 +81,17 @@ namespace App.Tests {
             Assert.Equal("Charon", f.Objects.SolarObjectByTag("Charon").name);
         }
 
+        // The database gives asteroid elements on the ecliptic: Itokawa (i = 1.6 degrees) never
+        // leaves that band of ecliptic latitude.
+        [Fact]
+        public void AsteroidStaysWithinItsInclinationOfTheEcliptic() {
+            SolarObject itokawa = f.Objects.solarObjects.First(o => o.name == "Itokawa");
+            for (double jd = f.JD; jd < f.JD + 560; jd += 40) {
+                Vector3D p = itokawa.baseObject.GetHeliocentricEclipticPosition(jd);
+                Assert.InRange(Math.Asin(Math.Abs(p.y) / p.magnitude) * 180 / Math.PI, 0, 1.7);
+            }
+        }
+
         [Fact]
         public void SmallBodiesOfEachKind() {
             Assert.Equal(SkyObjectType.Dwarf, f.Objects.SolarObjectByTag("Ceres").type);
