@@ -18,6 +18,11 @@ namespace App.Tests {
                 PlayerPrefs.SetInt("ShouldShowTutorial", 0);
         }
 
+        // A fixed time (2026-12-14 04:00 UTC) for the tests whose result depends on where the bodies
+        // and craft are: at that time Venus and its craft, and some of the catalogue's satellites, are
+        // in the views those tests look at.
+        public const double FixedJD = 2461388.6667;
+
         // The start's own scene, after the opening flight.
         public static void StartApp() {
             NewScene();

@@ -14,10 +14,12 @@ namespace App.Tests {
         const string TopBar = "Interface/TopBar(Clone)/";
         const string ZoomOut = "wheel 512 384 -5\nframes 100\nwheel 512 384 -5\nframes 100\nwheel 512 384 -5\nframes 100\n";
 
-        // A fresh scene with its own saved state (the tutorial already seen), after the opening flight.
+        // A fresh scene with its own saved state (the tutorial already seen), after the opening flight,
+        // at a fixed time: which bodies and craft are in view depends on the day and the hour.
         static void StartApp(string folder = null) {
             AppScene.NewScene(true, folder ?? NewFolder());
             StartScene.Build();
+            TimeManager.Instance.JD = AppScene.FixedJD;
             Run("frames 300\n");
         }
 
@@ -70,7 +72,7 @@ namespace App.Tests {
             screen = Run("tap 200 200\nframes 30\nscreen\n");
             Assert.Equal("Venus", Title(screen));
 
-            // Which of Venus's craft show a caption depends on the hour; any of them is locked.
+            // Any of Venus's craft in view is locked.
             SkyObject mission = Objects.Instance.missionObjects.First(m => screen.Any(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"" + m.Title + "\"")));
             Assert.True(mission.IsLocked());
             screen = Run(TapCaption(screen, mission.Title) + "frames 60\nscreen\n");

@@ -97,10 +97,12 @@ namespace App.Tests {
         }
 
         // Job 14: the bundled catalogue makes the satellites Earth's craft: listed under Earth,
-        // captioned (masked while unpaid) and, paid, selected from the list.
+        // captioned (masked while unpaid) and, paid, selected from the list. Which satellites stand in
+        // front of the Earth depends on the hour, so the app's time is set first.
         [Fact]
         public void SatellitesFromCatalogueAreEarthCraft() {
             Start(false);
+            TimeManager.Instance.JD = AppScene.FixedJD;
             string[] tab = Run(OpenSearch + CraftTab);
             Assert.Contains(Objects.Instance.satellitesObj, s => s.id == 25544);
             Assert.Contains(tab, l => l.EndsWith("\"ISS (ZARYA)\""));

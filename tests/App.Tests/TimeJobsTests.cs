@@ -48,21 +48,27 @@ namespace App.Tests {
             return t.GetYearString() + "." + t.GetMonthString() + "." + t.GetDayString();
         }
 
-        // Job 1: zoomed out from the Earth, the Moon gets its caption.
+        // Job 1: zoomed out from the Earth, the Moon gets its caption (at a fixed time: where the
+        // Moon stands depends on the day).
         [Fact]
         public void CaptionsShowTheBodiesInView() {
-            StartApp();
+            AppScene.NewScene();
+            StartScene.Build();
+            TimeManager.Instance.JD = AppScene.FixedJD;
+            Run("frames 300\n");
             string[] screen = Run("wheel 512 384 -5\nframes 200\nscreen\n");
             Assert.Contains(screen, l => l.StartsWith("Captions/CaptionText(Clone)  ") && l.EndsWith("\"Moon\""));
         }
 
-        // Job 2: up speeds time on with the frames, pause holds it and hides the knob, pause again
+        // Job 2: up speeds time on with the frames (hours on, whatever the hour), pause holds it and hides the knob, pause again
         // goes to the optimal speed.
         [Fact]
         public void SpeedButtonsMoveTheClock() {
             StartApp();
+            string[] now = Run("screen\n");
+            string before = Date(now) + " " + Text(now, "Interface/TextClock(Clone)/Hour");
             string[] faster = Run("tap 994 292\nframes 50\nscreen\n");
-            Assert.NotEqual(Today(), Date(faster));
+            Assert.NotEqual(before, Date(faster) + " " + Text(faster, "Interface/TextClock(Clone)/Hour"));
             string[] paused = Run("tap 994 160\nframes 5\nscreen\n");
             string[] still = Run("frames 50\nscreen\n");
             Assert.Equal(Text(paused, "Interface/TextClock(Clone)/Minute"), Text(still, "Interface/TextClock(Clone)/Minute"));
