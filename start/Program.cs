@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Evrerel.Interface;
 using Evrerel.SolarWalk;
@@ -10,17 +11,29 @@ using Evrerel.SolarWalk;
 // from the file named as its argument or from standard input, feeding the engine's input and frames:
 //   frames N | tap X Y | tap PATH | drag X1 Y1 X2 Y2 | pinch X Y FACTOR | wheel X Y DELTA
 //   key NAME (escape is the back key) | type TEXT (into the edit field on screen) | screen | quit
+//   url LINK | notification JSON (opened by the user) | shortcut TYPE: delivered as the platform would
 // Screen points are pixels from the lower-left corner, as the engine's. With --tv first, it builds
 // the TV dock scene instead (StartScene.BuildTv); the arrow keys are the remote's D-pad.
+// With --url LINK or --shortcut TYPE first, the app is launched by that link or shortcut.
 public static class Program {
     public static int Main(string[] args) {
         bool tv = args.Length > 0 && args[0] == "--tv";
+        bool launch = args.Length > 1 && (args[0] == "--url" || args[0] == "--shortcut");
         if (tv) {
             StartScene.BuildTv();
         } else {
             StartScene.Build();
         }
-        int file = tv ? 1 : 0;
+        // Handed over as the platform does at launch, before the first frame: the link to the URL
+        // manager, which keeps it for the app; the shortcut as a message to the interface object
+        // (InterfaceScript keeps it and acts on it at its start).
+        if (launch && args[0] == "--url") {
+            OpenURLManager.Instance.Launch(args[1]);
+        } else if (launch) {
+            typeof(InterfaceScript).GetMethod("OnShortcutBroadcastCall", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(GameObject.Find("Interface").GetComponent<InterfaceScript>(), new object[] { args[1] });
+        }
+        int file = tv ? 1 : launch ? 2 : 0;
         using (TextReader input = args.Length > file ? File.OpenText(args[file]) : Console.In) {
             Run(input, Console.Out);
         }
@@ -72,8 +85,22 @@ public static class Program {
                 Frames(1);
                 break;
             case "type":
-                UnityEngine.Object.FindObjectOfType<EditText>().SetText(line.Trim().Substring(4).Trim());
+                EditText edit = UnityEngine.Object.FindObjectOfType<EditText>();
+                if (edit == null) {
+                    Debug.LogError("type: no edit field on screen");
+                } else {
+                    edit.SetText(line.Trim().Substring(4).Trim());
+                }
                 Frames(1);
+                break;
+            case "url":
+                OpenURLManager.Instance.Open(w[1]);
+                break;
+            case "notification":
+                Singleton<NotificationScript>.Instance.OnNotificationReceived(line.Trim().Substring(12).Trim());
+                break;
+            case "shortcut":
+                Singleton<NotificationScript>.Instance.OnShortcut(w[1]);
                 break;
             case "screen":
                 PrintScreen(output);
