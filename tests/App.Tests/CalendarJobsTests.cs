@@ -111,40 +111,35 @@ namespace App.Tests {
             }
         }
 
-        // Job 24: launches from outside, through the platform's entry points. A link selects an object at a
+        // Job 24: launches from outside, through the start's commands. A link selects an object at a
         // date; a link or a local notification for a calendar event opens it (unpaid: greyed, so the store);
-        // a remote push selects by type and id; shortcuts select the Sun or open the search.
+        // a remote push selects by type and id; shortcuts select the Earth or open the search.
         [Fact]
         public void LaunchFromLinkNotificationAndShortcut() {
             StartApp();
             SkyObject mars = Objects.Instance.map[SkyObjectType.Planet].First(o => o.ShortTitle == "Mars");
-            OpenURLManager.Instance.Open("solarwalk2://select/typeID=2&objectID=" + mars.id + "&jd=2451545.0");
-            string[] lines = Run("frames 300");
+            string[] lines = Run("url solarwalk2://select/typeID=2&objectID=" + mars.id + "&jd=2451545.0\nframes 300");
             Assert.Same(mars, SkyCore.selection.SelectedObject);
             Assert.Equal("\"Mars\"", Text(lines, "Interface/TopBar(Clone)/Title"));
             Assert.Equal("\"2000\"", Text(lines, "Interface/TextClock(Clone)/Year"));
 
-            OpenURLManager.Instance.Open("solarwalk2://openCalendar/" + CalendarProvider.Instance.GetEvents()[0].EventID);
-            lines = Run("frames 60");
+            lines = Run("url solarwalk2://openCalendar/" + CalendarProvider.Instance.GetEvents()[0].EventID + "\nframes 60");
             Assert.Equal("\"Premium Access\"", Text(lines, "PanelManager/PremiumView/NavigationBar/Title"));
             lines = Run("key escape\nframes 60");
             Assert.DoesNotContain(lines, l => l.StartsWith("PanelManager/PremiumView  "));
 
-            Singleton<NotificationScript>.Instance.OnNotificationReceived("{\"" + CalendarProvider.CalendarEventIDKey + "\": \"" + CalendarProvider.Instance.GetEvents()[1].EventID + "\"}");
-            lines = Run("frames 60");
+            lines = Run("notification {\"" + CalendarProvider.CalendarEventIDKey + "\": \"" + CalendarProvider.Instance.GetEvents()[1].EventID + "\"}\nframes 60");
             Assert.Equal("\"Premium Access\"", Text(lines, "PanelManager/PremiumView/NavigationBar/Title"));
             Run("key escape\nframes 60");
 
             SkyObject jupiter = Objects.Instance.map[SkyObjectType.Planet].First(o => o.ShortTitle == "Jupiter");
-            Singleton<NotificationScript>.Instance.OnNotificationReceived("{\"typeID\": 2, \"objectID\": " + jupiter.id + "}");
-            lines = Run("frames 300");
+            lines = Run("notification {\"typeID\": 2, \"objectID\": " + jupiter.id + "}\nframes 300");
             Assert.Equal("\"Jupiter\"", Text(lines, "Interface/TopBar(Clone)/Title"));
 
-            Singleton<NotificationScript>.Instance.OnShortcut(Application.bundleIdentifier + ".Sun");
-            lines = Run("frames 300");
-            Assert.Same(Objects.sun, SkyCore.selection.SelectedObject);
-            Singleton<NotificationScript>.Instance.OnShortcut(Application.bundleIdentifier + ".Search");
-            lines = Run("frames 60");
+            lines = Run("shortcut " + Application.bundleIdentifier + ".Earth\nframes 300");
+            Assert.Same(Objects.earth, SkyCore.selection.SelectedObject);
+            Assert.Equal("\"Earth\"", Text(lines, "Interface/TopBar(Clone)/Title"));
+            lines = Run("shortcut " + Application.bundleIdentifier + ".Search\nframes 60");
             Assert.Contains(lines, l => l.StartsWith("PanelManager/SearchView  "));
         }
     }

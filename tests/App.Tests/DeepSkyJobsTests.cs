@@ -20,8 +20,7 @@ namespace App.Tests {
         public void LinkSelectsAGalaxyWithTheUnpaidStore() {
             StartApp();
             Assert.False(Unlocker.PremiumAccessEnabled());
-            OpenURLManager.Instance.Open("solarwalk2://select/typeID=5&objectID=31");
-            string[] lines = Run("frames 300");
+            string[] lines = Run("url solarwalk2://select/typeID=5&objectID=31\nframes 300");
             DeepSpaceObject m31 = Assert.IsType<DeepSpaceObject>(SkyCore.selection.SelectedObject);
             Assert.Equal(31, m31.id);
             Assert.Equal("\"M31\"", Text(lines, "Interface/TopBar(Clone)/Title"));
