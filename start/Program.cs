@@ -11,7 +11,8 @@ using Evrerel.SolarWalk;
 //   frames N | tap X Y | tap PATH | drag X1 Y1 X2 Y2 | pinch X Y FACTOR | wheel X Y DELTA
 //   key NAME (escape is the back key) | type TEXT (into the edit field on screen) | screen | quit
 // Screen points are pixels from the lower-left corner, as the engine's. With --tv first, it builds
-// the TV dock scene instead (StartScene.BuildTv); the arrow keys are the remote's D-pad.
+// the app's TV variant (StartScene.BuildTv); the arrow keys are the remote's D-pad, and return,
+// space, menu and escape its Click, Play, Menu and Back buttons.
 public static class Program {
     public static int Main(string[] args) {
         bool tv = args.Length > 0 && args[0] == "--tv";

@@ -6,7 +6,8 @@ namespace Evrerel.Interface
 	/// <summary>
 	/// Keys and remote buttons. The back key (Escape) goes to the last BackPressed subscriber only,
 	/// that is the screen opened last; the remote's D-pad (the arrow keys) and D-pad presses made
-	/// by other controls (ExternalDPadPress) raise DPadPressed.
+	/// by other controls (ExternalDPadPress) raise DPadPressed; the remote's other buttons (Return is
+	/// Click, Space is Play, Menu is Menu) raise ButtonPressed.
 	/// </summary>
 	public static class HardwareInputManager
 	{
@@ -18,6 +19,8 @@ namespace Evrerel.Interface
 
 		public delegate void DPadHandler(DPad direction);
 
+		public delegate void ButtonHandler(HardwareButton button);
+
 		static readonly List<EventHardwareInputManagerHandler> backHandlers = new List<EventHardwareInputManagerHandler>();
 
 		public static event EventHardwareInputManagerHandler BackPressed {
@@ -26,6 +29,8 @@ namespace Evrerel.Interface
 		}
 
 		public static event DPadHandler DPadPressed;
+
+		public static event ButtonHandler ButtonPressed;
 
 		// Set by MouseToDPadControl while a drag is under way.
 		public static bool BlockDPadBorderPress;
@@ -42,6 +47,12 @@ namespace Evrerel.Interface
 				ExternalDPadPress(DPad.Left);
 			if (Input.GetKeyUp(KeyCode.RightArrow))
 				ExternalDPadPress(DPad.Right);
+			if (Input.GetKeyUp(KeyCode.Return))
+				ExternalClick(HardwareButton.Click);
+			if (Input.GetKeyUp(KeyCode.Space))
+				ExternalClick(HardwareButton.Play);
+			if (Input.GetKeyUp(KeyCode.Menu))
+				ExternalClick(HardwareButton.Menu);
 		}
 
 		static void RaiseBack()
@@ -56,11 +67,13 @@ namespace Evrerel.Interface
 				DPadPressed(direction);
 		}
 
-		/// <summary>Only Back has a meaning here; the other remote buttons have no listener.</summary>
+		/// <summary>Back goes the way of the back key; the other buttons raise ButtonPressed.</summary>
 		public static void ExternalClick(HardwareButton button)
 		{
 			if (button == HardwareButton.Back)
 				RaiseBack();
+			else if (ButtonPressed != null)
+				ButtonPressed(button);
 		}
 	}
 }

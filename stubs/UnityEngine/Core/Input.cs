@@ -11,13 +11,16 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
     public enum KeyCode {
+        Return = 13,
         Escape = 27,
+        Space = 32,
         C = 99,
         O = 111,
         UpArrow = 273,
         DownArrow = 274,
         RightArrow = 275,
-        LeftArrow = 276
+        LeftArrow = 276,
+        Menu = 319
     }
 
     public enum TouchPhase {

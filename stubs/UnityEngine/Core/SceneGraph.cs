@@ -224,7 +224,8 @@ namespace UnityEngine {
         static Dictionary<Type, List<FieldInfo>> copyFields = new Dictionary<Type, List<FieldInfo>>();
 
         // All instance fields from the component's class down to (and without) Component; of Behaviour only
-        // "enabled". Delegates are left out (they would call into the original).
+        // "enabled". Delegates are left out (they would call into the original), and so are dictionaries,
+        // which the engine does not serialize: the copy keeps the one its constructor made.
         static List<FieldInfo> FieldsToCopy(Type type) {
             List<FieldInfo> list;
             if (copyFields.TryGetValue(type, out list)) {
@@ -233,7 +234,7 @@ namespace UnityEngine {
             list = new List<FieldInfo>();
             for (Type t = type; t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType) {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                    if (!typeof(Delegate).IsAssignableFrom(f.FieldType)) {
+                    if (!typeof(Delegate).IsAssignableFrom(f.FieldType) && !typeof(System.Collections.IDictionary).IsAssignableFrom(f.FieldType)) {
                         list.Add(f);
                     }
                 }
