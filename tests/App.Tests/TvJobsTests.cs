@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -5,47 +6,52 @@ using Xunit;
 
 namespace App.Tests {
     public class TvJobsTests {
-        // The TV dock scene (the start's --tv), in place of an earlier test's scene.
-        static void StartTv() {
+        // Runs the commands; returns the screens they asked for and, in log, what the app logged.
+        static string[][] Run(string commands, out string log) {
+            StringWriter output = new StringWriter(), logged = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(logged);
+            try {
+                Program.Run(new StringReader(commands + "quit\n"), output);
+            } finally {
+                Console.SetOut(console);
+            }
+            log = logged.ToString();
+            return output.ToString().Split("> screen").Select(s => s.Split('\n')).ToArray();
+        }
+
+        // The rectangle of the first line that matches.
+        static string Rect(string[] screen, Func<string, bool> match) {
+            string line = screen.First(match);
+            return line.Substring(line.IndexOf('['), line.IndexOf(']') - line.IndexOf('[') + 1);
+        }
+
+        const string Dock = "PanelManager/SelectionPanel/Selection/";
+
+        // Job 26 from a first start of the start's --tv scene: the TV tutorial, left by its play
+        // entry (Click) into the sky; Click opens the dock, the arrow keys move it to Mars (its moons
+        // up the side), Click selects Mars; Play opens its TV info, the D-pad pages the infographics,
+        // and Back returns to the sky.
+        [Fact]
+        public void RemoteLeadsFromTutorialToMarsInfoAndBack() {
             AppScene.NewScene(false);
             StartScene.BuildTv();
-        }
+            string log;
+            string[][] screens = Run("frames 300\nscreen\nkey return\nframes 30\nkey return\nframes 30\n" +
+                "key rightarrow\nframes 20\nkey rightarrow\nframes 20\nkey rightarrow\nframes 20\nkey rightarrow\nframes 60\nscreen\n" +
+                "key return\nframes 200\nscreen\nkey space\nframes 30\nscreen\nkey downarrow\nframes 30\nscreen\n" +
+                "key escape\nframes 30\nscreen\n", out log);
 
-        static string[] Run(string commands) {
-            StringWriter output = new StringWriter();
-            Program.Run(new StringReader(commands), output);
-            return output.ToString().Split('\n');
-        }
-
-        // The rectangle `screen` shows for that path.
-        static string Rect(string[] screen, string path) {
-            string line = screen.Last(l => l.StartsWith(path + "  "));
-            return line.Substring(line.IndexOf('[')).Trim();
-        }
-
-        const string Dock = "TestInterface/Selection/";
-
-        // Job 26: the remote's right key moves the dock to the next section (enlarged, its column of
-        // items shown beside it), a drag up on the D-pad emulation picks the column's first item,
-        // and key C closes the column.
-        [Fact]
-        public void DPadMovesTheDock() {
-            StartTv();
-            string[] first = Run("frames 5\nscreen\n");
-            Assert.Equal("[50 0 50 50]", Rect(first, Dock + "Horizontal/0"));
-            Assert.Contains(first, l => l.StartsWith(Dock + "Vertical/0/0  "));
-
-            string[] next = Run("key rightarrow\nframes 60\nscreen\n");
-            Assert.Equal("[100 0 100 100]", Rect(next, Dock + "Horizontal/1"));
-            Assert.DoesNotContain(next, l => l.StartsWith(Dock + "Vertical/0/"));
-            Assert.Equal("[125 100 50 50]", Rect(next, Dock + "Vertical/1/0"));
-
-            string[] picked = Run("drag 500 300 500 600\nframes 60\nscreen\n");
-            Assert.Equal("[100 0 50 50]", Rect(picked, Dock + "Horizontal/1"));
-            Assert.Equal("[75 50 100 100]", Rect(picked, Dock + "Vertical/1/0"));
-
-            string[] closed = Run("key c\nframes 30\nscreen\n");
-            Assert.DoesNotContain(closed, l => l.StartsWith(Dock + "Vertical/1/"));
+            Assert.Equal("\"Play\"", AppScene.Text(screens[1], "PanelManager/TutorialViewTV/Tabs/Play/Title"));
+            Assert.Equal("[250 -0 100 100]", Rect(screens[2], l => l.StartsWith(Dock + "Horizontal/Mars  ")));
+            Assert.Contains(screens[2], l => l.StartsWith(Dock + "Vertical/Phobos  "));
+            Assert.DoesNotContain(screens[3], l => l.StartsWith("PanelManager/SelectionPanel"));
+            Assert.Equal("\"Mars\"", AppScene.Text(screens[3], "Interface/TopBar(Clone)/Title"));
+            Func<string, bool> radius = l => l.Contains("/Key  [") && l.EndsWith("\"Radius\"");
+            Assert.NotEqual(Rect(screens[4], radius), Rect(screens[5], radius));
+            Assert.DoesNotContain(screens[6], l => l.StartsWith("PanelManager/InfoViewTV"));
+            Assert.Equal("\"Mars\"", AppScene.Text(screens[6], "Interface/TopBar(Clone)/Title"));
+            Assert.DoesNotContain("Exception", log);
         }
     }
 }
