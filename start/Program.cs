@@ -13,7 +13,8 @@ using Evrerel.SolarWalk;
 //   key NAME (escape is the back key) | type TEXT (into the edit field on screen) | screen | quit
 //   url LINK | notification JSON (opened by the user) | shortcut TYPE: delivered as the platform would
 // Screen points are pixels from the lower-left corner, as the engine's. With --tv first, it builds
-// the TV dock scene instead (StartScene.BuildTv); the arrow keys are the remote's D-pad.
+// the app's TV variant (StartScene.BuildTv); the arrow keys are the remote's D-pad, and return,
+// space, menu and escape its Click, Play, Menu and Back buttons.
 // With --url LINK or --shortcut TYPE first, the app is launched by that link or shortcut.
 public static class Program {
     public static int Main(string[] args) {
