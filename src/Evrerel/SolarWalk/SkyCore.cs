@@ -80,6 +80,16 @@ namespace Evrerel.SolarWalk
 
             skyViewer.Init();
             solar.Init();
+            // The deep sky: a game object for each object of the database under the Gala layer, of
+            // the kind its data names (a galaxy, a globular cluster, else a nebula with its tomography).
+            foreach (SkyObject obj in objects.map[SkyObjectType.DSO])
+            {
+                string kind = ObjectsDB.GetDSOGalaxyInfo(obj.id) != null ? "Galaxy" : ObjectsDB.GetDSOGlobularInfo(obj.id) != null ? "Globular" : "Nebula";
+                GameObject dso = (GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/DSO/" + kind));
+                dso.name = obj.name;
+                dso.transform.parent = GameObject.Find("Sky/Gala").transform;
+                dso.GetComponent<DeepSpaceGameObject>().dso = (DeepSpaceObject)obj;
+            }
             // Earth's craft: the satellite catalogue, the bundled copy first, then the download.
             // Their trajectories are drawn from their orbits like every other body's: the
             // trajectory line and the camera ask for the orbit at a date, which only that kind gives.
