@@ -83,6 +83,8 @@ namespace Evrerel.SolarWalk {
 
         private void OpenItem(string itemName) {
             InfoMode = itemName;
+            // The sky is in info mode while the panel shows an item of the object.
+            InfoState.isInfoMode = itemName != null;
             if (OnInfoModeChanged != null)
                 OnInfoModeChanged(itemName != null && itemName.StartsWith("Menu") ? itemName.Substring(4) : itemName, Shown as IInfoObject);
         }
