@@ -85,6 +85,7 @@ namespace Evrerel.SolarWalk
 
             float f = (float)(0.5 + 0.5 * mag);
             SetStarParameters(f, 0);
+            UpdateGraphs((float)mag);
             BaseUpdate();
         }
 

@@ -31,6 +31,8 @@ namespace Evrerel.Sky {
         public int[] bufferMap;
 
         private List<Star>[] buffers;
+        // The constellations' figures, by constellation.
+        private Dictionary<Constellation, StarGraph> graphs = new Dictionary<Constellation, StarGraph>();
 
         protected virtual void Start() {
             List<Star> all = new List<Star>();
@@ -70,6 +72,15 @@ namespace Evrerel.Sky {
                 starMesh.meshRenderer.sharedMaterial = material;
                 stars[b] = starMesh;
                 starCounts[b] = buffers[b].Count;
+            }
+
+            // A figure for each constellation of the database, set from its stars.
+            foreach (SkyObject obj in Objects.Instance.map[SkyObjectType.Constellation]) {
+                GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/StarGraph"));
+                go.name = obj.name;
+                go.transform.SetParent(transform, false);
+                graphs[(Constellation)obj] = go.GetComponent<StarGraph>();
+                graphs[(Constellation)obj].Set((Constellation)obj);
             }
         }
 
@@ -130,6 +141,15 @@ namespace Evrerel.Sky {
         }
 
         protected virtual void SetAdditionalParams(StarMesh who) {
+        }
+
+        // The figure of the constellation selected or shown in info is shown (its image too in info
+        // mode) and the others fade out; its stars grow with the stars' magnitude factor.
+        protected void UpdateGraphs(float magnitude) {
+            foreach (KeyValuePair<Constellation, StarGraph> pair in graphs) {
+                bool shown = pair.Key == InfoState.skyObject;
+                pair.Value.UpdateParameters(shown || pair.Key == SkyCoreBase.SelectedObject, shown && InfoState.isInfoMode, magnitude);
+            }
         }
     }
 
