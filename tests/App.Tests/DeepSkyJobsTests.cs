@@ -11,8 +11,8 @@ using Xunit;
 using static App.Tests.AppScene;
 
 namespace App.Tests {
-    // Job 16, deep-sky objects. Nothing in the first commit makes their game objects or lists them for
-    // tap, caption or search; a link or push by type and id reaches them through the sky model.
+    // Job 16, deep-sky objects, and the constellation figures of job 15. Nothing lists them for tap,
+    // caption or search; a link or push by type and id reaches them through the sky model.
     public class DeepSkyJobsTests {
         // A link selects the Andromeda galaxy: with the unpaid store a deep-sky object is not a locked
         // kind, so it is selected (no store), named in the top bar, and its info view opens.
@@ -31,59 +31,61 @@ namespace App.Tests {
             Assert.Contains(lines, l => l.StartsWith("PanelManager/InfoView/PanelMenu/MenuScrollView/MenuObject  "));
         }
 
-        // The Orion nebula's game object, made as a scene object with blank art under the sky's Gala
-        // layer: in info mode it loads its tomography model, renders it and shows it over the flat
-        // image; out of info mode it fades the tomography out and tears it down.
+        // The program makes a game object for each deep-sky object of the database under the sky's
+        // Gala layer, of the kind its data names, at its place on the sky. With the Orion nebula selected
+        // by a link and its info open, the nebula renders its tomography and shows it over the flat
+        // image; closing the info fades the tomography out and tears it down.
         [Fact]
-        public void NebulaShowsItsTomographyInInfoMode() {
+        public void DeepSkyObjectsAreMadeAndTheNebulaShowsItsTomographyInInfo() {
             StartApp();
-            DeepSpaceObject m42 = (DeepSpaceObject)Objects.Instance.map[SkyObjectType.DSO].First(o => o.id == 42);
-            GameObject go = new GameObject("M42");
-            go.SetActive(false);
-            go.transform.parent = GameObject.Find("Sky/Gala").transform;
-            TomographyGameObject nebula = go.AddComponent<TomographyGameObject>();
-            nebula.dso = m42;
-            Body(go);
-            nebula.point = Body(Child(go, "Point"));
-            GameObject camera = Child(go, "TomographyCamera");
-            camera.SetActive(false);
-            camera.AddComponent<Camera>();
-            nebula.tomographyCamera = camera.AddComponent<TomographyCamera>();
-            nebula.infoBody = Body(Child(go, "InfoBody"));
-            nebula.infoBody.SetActive(false);
-            nebula.infoBodyRenderer = nebula.infoBody.GetComponent<Renderer>();
-            go.SetActive(true);
-            Run("frames 30");
-            Assert.Equal(((Vector3)m42.position).normalized, go.transform.localPosition);
-            Assert.False(camera.activeSelf);
-
-            InfoState.isInfoMode = true;
-            try {
-                Run("frames 200");
-                Assert.True(nebula.tomographyCamera.isReady);
-                Assert.True(nebula.infoBody.activeSelf);
-                Assert.Equal(1f, nebula.fade);
-                Assert.Same(nebula.renderTexture, nebula.infoBodyRenderer.material.mainTexture);
-            } finally {
-                InfoState.isInfoMode = false;
+            OpenURLManager.Instance.Open("solarwalk2://select/typeID=5&objectID=42");
+            Run("frames 300");
+            Transform gala = GameObject.Find("Sky/Gala").transform;
+            Assert.Equal(Objects.Instance.map[SkyObjectType.DSO].Count, gala.childCount);
+            foreach (SkyObject dso in Objects.Instance.map[SkyObjectType.DSO]) {
+                DeepSpaceGameObject go = gala.Find(dso.name).GetComponent<DeepSpaceGameObject>();
+                Assert.Same(dso, go.dso);
+                Assert.True((go.transform.position - ((Vector3)dso.position).normalized).magnitude < 1e-5f);
             }
-            Run("frames 200");
+            Assert.IsType<GalaxyGameObject>(gala.Find("M31").GetComponent<DeepSpaceGameObject>());
+            Assert.IsType<GlobularGameObject>(gala.Find("M13").GetComponent<DeepSpaceGameObject>());
+            TomographyGameObject nebula = Assert.IsType<TomographyGameObject>(gala.Find("M42").GetComponent<DeepSpaceGameObject>());
+            Assert.False(nebula.infoBody.activeSelf);
+
+            Run("tap Interface/TopBar(Clone)/InfoButton\nframes 200");
+            Assert.True(nebula.tomographyCamera.isReady);
+            Assert.True(nebula.infoBody.activeSelf);
+            Assert.Equal(1f, nebula.fade);
+            Assert.Same(nebula.renderTexture, nebula.infoBodyRenderer.material.mainTexture);
+
+            Run("key escape\nframes 200");
             Assert.Equal(0f, nebula.fade);
             Assert.False(nebula.infoBody.activeSelf);
-            Assert.False(camera.activeSelf);
+            Assert.False(nebula.tomographyCamera.gameObject.activeSelf);
         }
 
-        static GameObject Child(GameObject parent, string name) {
-            GameObject go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go;
-        }
-
-        // A mesh with a blank material, as a 3D-art prefab holds it.
-        static GameObject Body(GameObject go) {
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("DSO"));
-            return go;
+        // A link selects Cassiopeia: the program made a figure (StarGraph) for each constellation of
+        // the database at start; Cassiopeia's is set from its stars and fully shown, the others are
+        // faded out, and drawing them throws nothing.
+        [Fact]
+        public void LinkedConstellationShowsItsFigureAndFadesTheOthers() {
+            StartApp();
+            OpenURLManager.Instance.Open("solarwalk2://select/typeID=1&objectID=3");
+            StringWriter log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try {
+                Run("frames 300");
+            } finally {
+                Console.SetOut(console);
+            }
+            Assert.Equal("Cassiopeia", SkyCore.selection.SelectedObject.name);
+            foreach (SkyObject constellation in Objects.Instance.map[SkyObjectType.Constellation]) {
+                StarGraph graph = GameObject.Find("Sky/Stars/" + constellation.name).GetComponent<StarGraph>();
+                Assert.Equal(constellation.name == "Cassiopeia" ? 1f : 0f, graph.alpha);
+            }
+            Assert.Equal(5, GameObject.Find("Sky/Stars/Cassiopeia").GetComponent<StarGraph>().GetStars().Count);
+            Assert.DoesNotContain("Exception", log.ToString());
         }
     }
 }
