@@ -37,8 +37,7 @@ namespace App.Tests {
         [Fact]
         public void DeepSkyObjectsAreMadeAndTheNebulaShowsItsTomographyInInfo() {
             StartApp();
-            OpenURLManager.Instance.Open("solarwalk2://select/typeID=5&objectID=42");
-            Run("frames 300");
+            Run("url solarwalk2://select/typeID=5&objectID=42\nframes 300");
             Transform gala = GameObject.Find("Sky/Gala").transform;
             Assert.Equal(Objects.Instance.map[SkyObjectType.DSO].Count, gala.childCount);
             foreach (SkyObject dso in Objects.Instance.map[SkyObjectType.DSO]) {
@@ -69,12 +68,11 @@ namespace App.Tests {
         [Fact]
         public void LinkedConstellationShowsItsFigureAndFadesTheOthers() {
             StartApp();
-            OpenURLManager.Instance.Open("solarwalk2://select/typeID=1&objectID=3");
             StringWriter log = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(log);
             try {
-                Run("frames 300");
+                Run("url solarwalk2://select/typeID=1&objectID=3\nframes 300");
             } finally {
                 Console.SetOut(console);
             }
