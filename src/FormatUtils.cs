@@ -96,8 +96,7 @@ public class FormatUtils
         // otherwise minutes. For example, 0.5 gives 12 hours.
         if (v > 365)
         {
-            // The value is printed in days even though the unit is Julian years.
-            return string.Format("{0:0.##} {1}", v, Localization.Localize("julianyears"));
+            return string.Format("{0:0.##} {1}", v / 365.25, Localization.Localize("julianyears"));
         }
 
         if (v * 24 > 1)

@@ -209,7 +209,9 @@ namespace Evrerel.Sky {
                 case "DISTANCE_FROM_SUN":
                     return FormatUtils.FormatDistanceAU(Vector3D.Distance(position, Objects.sun.baseObject.GetHeliocentricEclipticPosition(JD)) / AstroConstants.AU);
                 case "DISTANCE_FROM_EARTH":
-                    return FormatUtils.FormatDistanceAU(Vector3D.Distance(position, observer) / AstroConstants.AU);
+                    // Below a hundredth of an AU (the Moon) the two decimals of AU say nothing: km.
+                    double distance = Vector3D.Distance(position, observer);
+                    return distance < AstroConstants.AU / 100 ? FormatUtils.FormatKM(distance * AstroConstants.EarthRadiusKM) : FormatUtils.FormatDistanceAU(distance / AstroConstants.AU);
                 case "SATELLITES":
                     int count = Objects.Instance.solarObjects.FindAll(x => x.IsMoon && x.baseObject.Parent(JD) == baseObject).Count;
                     return count > 0 ? count.ToString() : null;
