@@ -435,13 +435,13 @@ namespace Evrerel.SolarWalk
 
 		#region Texts
 
-		public static ICollection<InfographicsItemInfo> GetInfographicsItems(Evrerel.Sky.IInfoObject iObject)
+		public static ICollection<InfographicsItemInfo> GetInfographicsItems(Evrerel.Sky.IInfoObject iObject, bool figures = false)
 		{
 			if (iObject == null)
 			{
 				return null;
 			}
-			var kind = iObject.GetInfographicsKind();
+			var kind = figures ? iObject.GetFiguresKind() : iObject.GetInfographicsKind();
 			if (kind == null)
 			{
 				return null;

@@ -59,6 +59,7 @@ namespace Evrerel.Sky {
         bool Allowed3D { get; }
         bool AtlasAvailability { get; }
         string[] GetFactsIdentifiers();
+        string GetFiguresKind();
         string GetInfographicsKind();
         string GetValueForKey(string key, double JD, SkyObject sun, INavigator navigator);
     }

@@ -136,7 +136,8 @@ namespace Evrerel.SolarWalk {
             HasImagesInInfographics = infographicsItemsInfo.Any(x => x.Type == InfographicsItemType.Image);
             figuresKeys = new List<string>();
             figuresValues = new List<string>();
-            foreach (InfographicsItemInfo item in infographicsItemsInfo) {
+            // The figures are the values of the object's own figures kind (Info/Infographics/<kind>.json).
+            foreach (InfographicsItemInfo item in InfographicsProvider.GetInfographicsItems(info, true) ?? new InfographicsItemInfo[0]) {
                 if (!string.IsNullOrEmpty(item.LocalizedValue)) {
                     figuresKeys.Add(item.LocalizedName);
                     figuresValues.Add(item.LocalizedValue);
