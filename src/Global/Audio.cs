@@ -9,8 +9,18 @@ using UnityEngine;
 public static class Audio
 {
 	public static Func<bool> IsSoundsOn;
-	public static Func<bool> IsMusicOn;
 	public static int CategorySize = 3;
+
+	/// <summary>Set by the interface; from then on the music ("Sounds/Music", looped) plays while it says so.</summary>
+	public static Func<bool> IsMusicOn {
+		set {
+			isMusicOn = value;
+			if (Source.GetComponent<Music>() == null)
+				Source.gameObject.AddComponent<Music>();
+		}
+	}
+
+	static Func<bool> isMusicOn;
 
 	static float volume = 1;
 	static AudioSource source;
@@ -58,5 +68,28 @@ public static class Audio
 	public static void PlayOneOfCategory(string category)
 	{
 		Play(Resources.Load<AudioClip>("Sounds/" + category + "/" + UnityEngine.Random.Range(1, CategorySize + 1)));
+	}
+
+	/// <summary>Starts and stops the looped music as IsMusicOn says, every frame.</summary>
+	class Music : MonoBehaviour
+	{
+		AudioSource music;
+
+		void Awake()
+		{
+			music = gameObject.AddComponent<AudioSource>();
+			music.clip = Resources.Load<AudioClip>("Sounds/Music");
+			music.loop = true;
+			music.volume = volume;
+		}
+
+		void Update()
+		{
+			bool on = isMusicOn();
+			if (on && !music.isPlaying)
+				music.Play();
+			else if (!on && music.isPlaying)
+				music.Stop();
+		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AudioSource and AudioClip (headless): no sound; the source keeps its clip, volume, range and playing state.
+// Stand-in for UnityEngine.AudioSource and AudioClip (headless): no sound; the source keeps its clip, volume, range, loop and playing state.
 namespace UnityEngine {
     public class AudioClip : Object {
     }
@@ -12,6 +12,7 @@ namespace UnityEngine {
         public AudioClip clip { get; set; }
         public float volume { get; set; }
         public float maxDistance { get; set; }
+        public bool loop { get; set; }
         public bool isPlaying { get; private set; }
 
         public void Play() {
