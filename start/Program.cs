@@ -79,6 +79,7 @@ public static class Program {
                 PrintScreen(output);
                 break;
             case "quit":
+                EngineLoop.Quit();
                 return;
             default:
                 output.WriteLine("unknown command: " + w[0]);

@@ -32,5 +32,32 @@ namespace App.Tests {
             Assert.Contains("\"Right ascension\"", sirius);
             Assert.Contains("\"A1V\"", sirius);
         }
+
+        // Jobs 22 and 23: the music plays, looped, from the start; the menu's Music switch stops it
+        // and starts it again.
+        [Fact]
+        public void MusicSwitchStopsAndStartsTheMusic() {
+            StartApp();
+            AudioSource music = GameObject.Find("Audio").GetComponentsInChildren<AudioSource>(true).Single(s => s.clip != null && s.clip.name == "Music");
+            Assert.True(music.isPlaying && music.loop);
+            string settings = "tap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap PanelManager/NewMenuView/MenuList/Settings\nframes 30\n";
+            Run(settings + "tap PanelManager/NewMenuView/MenuList/Music\nframes 5");
+            Assert.False(music.isPlaying);
+            Run("tap PanelManager/NewMenuView/MenuList/Music\nframes 5");
+            Assert.True(music.isPlaying);
+        }
+
+        // Job 19: the session length is saved when the engine reports a pause, and when the start quits.
+        [Fact]
+        public void SessionLengthIsSavedOnPauseAndQuit() {
+            StartApp();
+            PlayerPrefs.SetFloat("MediumSession", 0);
+            EngineLoop.Pause(true);
+            Assert.True(PlayerPrefs.GetFloat("MediumSession", 0) > 0);
+            EngineLoop.Pause(false);
+            PlayerPrefs.SetFloat("MediumSession", 0);
+            Run("frames 1");
+            Assert.True(PlayerPrefs.GetFloat("MediumSession", 0) > 0);
+        }
     }
 }

@@ -634,6 +634,15 @@ namespace Evrerel.SolarWalk
 			{
 				SetFullscreen();
 			}
+			else
+			{
+				SaveSessionLength();
+			}
+		}
+
+		void OnApplicationQuit()
+		{
+			SaveSessionLength();
 		}
 		
 		int screenWidth;

@@ -2,6 +2,7 @@
 //   EngineLoop.FrameStep = 1f / 30f;   fixed game-time step of one frame (settable)
 //   EngineLoop.Frame();                one frame (order below)
 //   EngineLoop.Pause(true/false);      sends OnApplicationPause(bool)
+//   EngineLoop.Quit();                 sends OnApplicationQuit
 //   EngineLoop.GetRootGameObjects();   scene roots in creation order (for printing the screen)
 using System;
 using System.Collections;
@@ -58,6 +59,10 @@ namespace UnityEngine {
                     SceneGraph.Send(c, "OnApplicationPause", paused);
                 }
             }
+        }
+
+        public static void Quit() {
+            SendToLive(SceneGraph.components.ToArray(), "OnApplicationQuit");
         }
 
         public static GameObject[] GetRootGameObjects() {
