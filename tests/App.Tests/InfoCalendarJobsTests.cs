@@ -1,4 +1,5 @@
 using System.Linq;
+using Evrerel.Interface;
 using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
@@ -58,6 +59,30 @@ namespace App.Tests {
             PlayerPrefs.SetFloat("MediumSession", 0);
             Run("frames 1");
             Assert.True(PlayerPrefs.GetFloat("MediumSession", 0) > 0);
+        }
+
+        // Job 12 with the base unlock (recorded by this test only): after an event's View, the
+        // calendar reopens on that event's page, and the back key goes back to the list.
+        [Fact]
+        public void BackKeyLeavesAnEventPageShownOnReopening() {
+            StartApp();
+            Billing.Instance.RecordPurchase(StoreManager.UnlockBaseID);
+            try {
+                Run("tap Interface/NowButton\nframes 60");
+                CalendarProvider provider = CalendarProvider.Instance;
+                CalendarEvent ev = provider.GetEvents().First(e => !provider.Formatter.IsGrayedOut(e) && e.SelectedObject != null);
+                CalendarView calendar = GameObject.Find("PanelManager").GetComponent<PanelManager>().GetPanel<CalendarView>(false);
+                CalendarEventView.PresentEventViewAnimated(calendar, ev);
+                string view = "PanelManager/CalendarView/ListClippingPanel/";
+                Run("frames 60\ntap " + view + "EventView/InfoList/ViewButtonItem/ViewButton\nframes 300");
+                string[] lines = Run("tap Interface/NowButton\nframes 60");
+                Assert.Contains(lines, l => l.StartsWith(view + "EventView  "));
+                lines = Run("key escape\nframes 60");
+                Assert.DoesNotContain(lines, l => l.StartsWith(view + "EventView  "));
+                Assert.Contains(lines, l => l.StartsWith(view + "EventsCategoriesView/EventList  "));
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
         }
     }
 }

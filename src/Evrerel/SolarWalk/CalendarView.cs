@@ -113,6 +113,9 @@ namespace Evrerel.SolarWalk
 		public override void WillOpen ()
 		{
 			base.WillOpen ();
+			// The back handler is attached before the topmost page attaches its own, so the back key
+			// reaches a page shown again on reopening; it is removed in DidClose.
+			HardwareInputManager.BackPressed += BackHandler;
 			// notify topmost control that it will be presented
 			if( _navigationStack.Count > 0 )
 				_navigationStack[_navigationStack.Count-1].WillBePresented(null);
@@ -124,9 +127,6 @@ namespace Evrerel.SolarWalk
 			// notify topmost control that it was presented
 			if( _navigationStack.Count > 0 )
 				_navigationStack[_navigationStack.Count - 1].DidPresented( null );
-		
-			// The back handler is attached only while the panel is open and removed in DidClose.
-			HardwareInputManager.BackPressed += BackHandler;
 		}
 		
 		public override void WillClose ()
