@@ -47,7 +47,13 @@ namespace Evrerel.Interface
 
 	public class SearchSection
 	{
+		public string Name;
 		public readonly List<SearchItem> Items = new List<SearchItem>();
+
+		public SearchSection(string name)
+		{
+			Name = name;
+		}
 
 		public void AddItem(SearchItem i)
 		{
@@ -89,7 +95,7 @@ namespace Evrerel.Interface
 
 		public SearchSection AddSection(string name = null)
 		{
-			SearchSection s = new SearchSection();
+			SearchSection s = new SearchSection(name);
 			Sections.Add(s);
 			return s;
 		}
@@ -396,7 +402,10 @@ namespace Evrerel.Interface
 		}
 	}
 
-	/// <summary>The list of a SearchView: one section per search section, a row per item.</summary>
+	/// <summary>
+	/// The list of a SearchView: one section per search section, its name (when it has one) as a
+	/// header above a row per item.
+	/// </summary>
 	public class SearchList : ListControl
 	{
 		public float rowHeight = 56;
@@ -413,7 +422,8 @@ namespace Evrerel.Interface
 
 		public override int ItemCount(int section)
 		{
-			return Tab.Sections[section].Items.Count;
+			SearchSection s = Tab.Sections[section];
+			return s.Items.Count + (string.IsNullOrEmpty(s.Name) ? 0 : 1);
 		}
 
 		public override float GetItemSpace(int section, int index)
@@ -424,7 +434,21 @@ namespace Evrerel.Interface
 		public override Control CreateItem(int section, int index)
 		{
 			SearchTab tab = Tab;
-			SearchItem item = tab.Sections[section].Items[index];
+			SearchSection s = tab.Sections[section];
+			if (!string.IsNullOrEmpty(s.Name)) {
+				if (index == 0) {
+					GameObject header = new GameObject("Section " + section);
+					header.transform.parent = transform;
+					Control control = header.AddComponent<Control>();
+					SpriteText name = NewText(header.transform, "Text", s.Name, "cellBottomTextColor");
+					name.Anchor = new anchor[] { anchor.MIN_SIDE, anchor.CENTER };
+					name.BorderMin.x = 16;
+					UIUtils.ChangeStyleRecursively(header.transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
+					return control;
+				}
+				index--;
+			}
+			SearchItem item = s.Items[index];
 			SearchProvider provider = view.SearchProvider;
 			SearchColorTags tags = provider.GetColorTags(item, tab);
 			Button row = NewRow(transform, "Row " + section + " " + index, item.displayName, tags.TitleColorTag);
