@@ -1,5 +1,8 @@
 // Stand-in web server for the app's placeholder hosts (*.example): it listens on 127.0.0.1 only and
-// answers GET/HEAD from files under www/<host>/<path> (the query is ignored). Requests come either
+// answers GET/HEAD from files under www/<host>/<path> (the query is ignored, but for a search: below).
+// A file named `search` under a `-` folder holds the rows of a CouchDB-style search (`-/search`): the
+// answer is the rows whose key lies in the query's start_key..end_key (both ends included), from skip
+// on, at most limit of them. Requests come either
 // proxy-style (GET http://host.example/path, with HTTP_PROXY=http://127.0.0.1:PORT) or plain (Host header).
 // If-Modified-Since is honoured (304). Port: first argument, else SERVER_PORT, else 8765.
 // Usage: dotnet run --project stubs/Server [PORT] [WWW_FOLDER]
@@ -7,9 +10,11 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
 static class Program {
@@ -95,12 +100,37 @@ static class Program {
                     Answer(stream, 304, "Not Modified", null, null, true);
                     return;
                 }
+                byte[] body = File.ReadAllBytes(file);
+                if (uri.AbsolutePath.EndsWith("/-/search"))
+                    body = Search(body, uri.Query);
                 Log(parts[0], uri, 200);
-                Answer(stream, 200, "OK", File.ReadAllBytes(file), modified.ToString("R"), parts[0] == "HEAD", ContentType(file));
+                Answer(stream, 200, "OK", body, modified.ToString("R"), parts[0] == "HEAD", ContentType(file));
             } catch (Exception e) {
                 Console.Error.WriteLine("error: " + e.Message);
             }
         }
+    }
+
+    static byte[] Search(byte[] file, string query) {
+        var args = new Dictionary<string, string>();
+        foreach (string pair in query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries)) {
+            int eq = pair.IndexOf('=');
+            if (eq > 0)
+                args[Uri.UnescapeDataString(pair.Substring(0, eq))] = Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
+        }
+        string value;
+        // The keys are JSON strings ("ISS").
+        string start = args.TryGetValue("start_key", out value) ? JsonNode.Parse(value).GetValue<string>() : null;
+        string end = args.TryGetValue("end_key", out value) ? JsonNode.Parse(value).GetValue<string>() : null;
+        int skip = args.TryGetValue("skip", out value) ? int.Parse(value, CultureInfo.InvariantCulture) : 0;
+        int limit = args.TryGetValue("limit", out value) ? int.Parse(value, CultureInfo.InvariantCulture) : int.MaxValue;
+        JsonArray all = JsonNode.Parse(file)["rows"].AsArray();
+        JsonNode[] rows = all.Where(row => {
+            string key = (string)row["key"];
+            return (start == null || string.CompareOrdinal(key, start) >= 0) && (end == null || string.CompareOrdinal(key, end) <= 0);
+        }).Skip(skip).Take(limit).Select(row => row.DeepClone()).ToArray();
+        var answer = new JsonObject { ["total_rows"] = all.Count, ["offset"] = skip, ["rows"] = new JsonArray(rows) };
+        return Encoding.UTF8.GetBytes(answer.ToJsonString());
     }
 
     // www/<host>/<path>, refusing anything that leaves the folder.

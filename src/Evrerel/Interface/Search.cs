@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Evrerel.Sky;
 
 namespace Evrerel.Interface
 {
@@ -183,6 +184,9 @@ namespace Evrerel.Interface
 		public readonly List<SearchTab> Tabs = new List<SearchTab>();
 		public readonly SearchTab SearchResults;
 
+		/// <summary>The source the view also asks with each query, or null.</summary>
+		public IExternalSearchSource ExternalSearchSource { get; protected set; }
+
 		public SearchProvider()
 		{
 			SearchResults = new SearchTab("Search", false);
@@ -360,14 +364,26 @@ namespace Evrerel.Interface
 
 		public void Search(string query)
 		{
+			IExternalSearchSource source = provider.ExternalSearchSource;
+			if (source != null)
+				source.StopSearching();
 			if (string.IsNullOrEmpty(query)) {
 				tab = provider.Tabs.Count > 0 ? provider.Tabs[tabIndex] : provider.SearchResults;
 			} else {
 				provider.Search(query);
 				tab = provider.SearchResults;
+				// What the source finds, the provider adds after the filter's own rows.
+				if (source != null)
+					source.StartSearching(query);
 			}
 			list.ResetContent();
 			list.ScrollToPos(0, false);
+		}
+
+		/// <summary>Makes the current tab's rows again where the list stands, after rows changed.</summary>
+		public void UpdateContent()
+		{
+			list.ResetContent();
 		}
 
 		void Back()

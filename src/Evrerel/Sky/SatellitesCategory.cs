@@ -5,10 +5,12 @@ namespace Evrerel.Sky {
     // filled when the category file is loaded.
     public class SatellitesCategory {
         public string name;
+        public string localizedName;
         public List<SatelliteSolarObject> satellites = new List<SatelliteSolarObject>();
 
         public SatellitesCategory(string name, string localizedName) {
             this.name = name;
+            this.localizedName = localizedName;
         }
     }
 }

@@ -25,6 +25,11 @@ namespace Evrerel.SolarWalk
 
         public SearchView       SearchView    { get; set; }
 
+        // The rows that end what the satellites search found: one asks for the next page, the
+        // other tells there is none.
+        private SearchItem LoadMoreItem { get; set; }
+        private SearchItem NoMoreItem   { get; set; }
+
         public SolarScript        SolarScript    { get; private set; }
         public PanelManager       PanelManager   { get; private set; }
 
@@ -42,6 +47,14 @@ namespace Evrerel.SolarWalk
             Tabs.Add(new SolarSystemSearchTab(this));
             Tabs.Add(new StarsSearchTab(this));
             Tabs.Add(new MissionsSearchTab(this));
+            // A tab for each satellite category of the catalogue, filled once its category loads.
+            foreach (SatellitesSection section in SatellitesCollection.sections)
+            {
+                foreach (SatellitesCategory category in section.categories)
+                {
+                    Tabs.Add(new SatellitesCategorySearchTab(this, category.localizedName, category.name));
+                }
+            }
 
             // Tabs load immediately, which fills the caches and the search index before the first
             // query.
@@ -52,6 +65,43 @@ namespace Evrerel.SolarWalk
 
             // Shown when a query matches nothing; it cannot be selected.
             SearchResults.NothingFoundItem = CreateFakeSearchItem(NOTHING_FOUND, isSelectable: false);
+
+            // The search view also asks the online satellites search; picking "load more" keeps
+            // the view open.
+            LoadMoreItem = CreateFakeSearchItem(LOAD_MORE_SATELLITES);
+            LoadMoreItem.isSelectable = false;
+            NoMoreItem = CreateFakeSearchItem(NO_MORE_SATELLITES, isSelectable: false);
+            ExternalSearchSource = new SatellitesSearchSource(this);
+            ExternalSearchSource.Found += HandleSatellitesFound;
+        }
+
+        /// <summary>
+        /// Found satellites follow the text filter's own rows (once, and in place of "nothing
+        /// found"), then the row that loads more or the one that tells there are no more. A failed
+        /// search adds nothing.
+        /// </summary>
+        private void HandleSatellitesFound(IEnumerable<SearchItem> items)
+        {
+            List<SearchItem> rows = SearchResults[0].Items;
+            rows.Remove(LoadMoreItem);
+            if (items != null)
+            {
+                if (items.Any())
+                {
+                    rows.Remove(SearchResults.NothingFoundItem);
+                }
+                foreach (SearchItem item in items.Concat(new[] { SatellitesCollection.IsSearchEnded() ? NoMoreItem : LoadMoreItem }))
+                {
+                    if (!rows.Contains(item))
+                    {
+                        rows.Add(item);
+                    }
+                }
+            }
+            if (SearchView != null)
+            {
+                SearchView.UpdateContent();
+            }
         }
 
         public void UpdateStoreItems()
@@ -257,6 +307,13 @@ namespace Evrerel.SolarWalk
 
             if (searchItem.name == NO_MORE_SATELLITES || searchItem.name == NOTHING_FOUND)
             {
+                return true;
+            }
+
+            if (searchItem.name == LOAD_MORE_SATELLITES)
+            {
+                ExternalSearchSource.StartSearching(SearchResults.query);
+
                 return true;
             }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Evrerel.MathLib;
 
 namespace Evrerel.Sky {
@@ -63,7 +65,11 @@ namespace Evrerel.Sky {
         string GetValueForKey(string key, double JD, SkyObject sun, INavigator navigator);
     }
 
-    // An extra, asynchronous source of search results.
+    // An extra, asynchronous source of search results: the search view starts and stops it with
+    // the query, and it reports what it found through Found.
     public interface IExternalSearchSource {
+        event Action<IEnumerable<Evrerel.Interface.SearchItem>> Found;
+        void StartSearching(string searchText);
+        void StopSearching();
     }
 }
