@@ -39,7 +39,7 @@ CREATE TABLE InteriorObject (name TEXT, parentID INTEGER, layer INTEGER, radius 
 CREATE TABLE SatelliteObject (id INTEGER PRIMARY KEY, modelTag TEXT, icon TEXT, magnitude REAL,
     rotX REAL, rotY REAL, rotZ REAL, rotW REAL);
 
--- The Sun, planets and moons, parents first. 9 is the barycentre of the Pluto system (Ninth), around which Pluto (91) and Charon (92) move.
+-- The Sun, planets and moons, parents first. 9 is the barycentre of the Pluto system, around which Pluto (91) and Charon (92) move; 10 is the hypothesised ninth planet (Ninth): radius 3.7 Earth radii for its 10 Earth masses (Linder and Mordasini 2016), its orbit in PrimaryPlanets.
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (0, 0, 'Sun', 696340.0, 1, 1, 3, 5.0, 1.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (1, 0, 'Mercury', 2439.7, 1, 1, 3, 100.0, 1.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (2, 0, 'Venus', 6051.8, 1, 1, 3, 100.0, 1.0, 1.0);
@@ -73,7 +73,8 @@ INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, h
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (82, 8, 'Larissa', 97.0, 1, 0, 2, 300.0, 25.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (83, 8, 'Proteus', 210.0, 1, 0, 2, 300.0, 25.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (84, 8, 'Nereid', 170.0, 1, 0, 2, 300.0, 25.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (9, 0, 'Ninth', 0.0, 0, 0, 0, 1.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (9, 0, 'PlutoBarycenter', 0.0, 0, 0, 0, 1.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (10, 0, 'Ninth', 23600.0, 1, 0, 3, 50.0, 1.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (91, 9, 'Pluto', 1188.3, 1, 0, 3, 300.0, 40.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (92, 9, 'Charon', 606.0, 1, 0, 3, 300.0, 40.0, 1.0);
 

@@ -51,6 +51,7 @@ namespace Evrerel.Sky {
                 { 83, NeptuneMoons.proteus},
                 { 84, NeptuneMoons.nereid},
                 { 9 , PrimaryPlanets.pluto},
+                { 10, PrimaryPlanets.ninth},
                 { 91, PlutoSystem.pluto},
                 { 92, PlutoSystem.charon}
             };

@@ -62,6 +62,16 @@ namespace Evrerel.Astronomy.Planets.Celestia {
             new[] { -0.00031596, 0.00005170, 0.00004818, 145.20780515, -0.04062942, -0.01183482 },
             null);
 
+        /// <summary>
+        /// The hypothesised ninth planet, on the orbit its proposers published (Batygin and Brown
+        /// 2016): a = 700 AU, e = 0.6, i = 30°, node 113°, perihelion argument 150°; placed at
+        /// aphelion at J2000, where they expect it to be.
+        /// </summary>
+        public static IBodyMath ninth = MeanElementsBodyMath.Planet(
+            new[] { 700.0, 0.6, 30.0, 83.0, 263.0, 113.0 },
+            new[] { 0.0, 0.0, 0.0, 36000.0 / Math.Pow(700.0, 1.5), 0.0, 0.0 },
+            null);
+
         static IBodyMath EarthBodyMath() {
             MeanElementsBodyMath emb = MeanElementsBodyMath.Planet(
                 new[] { 1.00000261, 0.01671123, -0.00001531, 100.46457166, 102.93768193, 0.0 },
