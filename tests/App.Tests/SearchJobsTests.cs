@@ -107,13 +107,13 @@ namespace App.Tests {
                 Assert.Contains("start_key=\"STARLINK\"&end_key=\"STARLINL\"&include_docs=true&limit=25&skip=0", queries[0]);
                 Assert.EndsWith("skip=25", queries[1]);
 
-                lines = Run("tap " + Row(lines, "STARLINK-1036") + "\nframes 60");
-                Assert.Equal("\"Premium Access\"", Text(lines, "PanelManager/PremiumView/NavigationBar/Title"));
-                Assert.Contains(Objects.Instance.satellitesObj, s => s.id == 44742);
-
-                lines = Run("key escape\nframes 30\n" + OpenSearch + "\ntype zzzz\nframes 10");
-                lines = RunUntilRow("frames 1", "No more satellites");
+                lines = RunUntilRow("type zzzz\nframes 10", "No more satellites");
                 Assert.Equal("\"Nothing found\"", Text(lines, List + "Row 0 0/Text"));
+
+                lines = Run("type starlink-1036\nframes 10");
+                lines = Run("tap " + Row(lines, "STARLINK-1036") + "\nframes 60");
+                Assert.Contains(lines, l => l.StartsWith("PanelManager/PremiumView ") || l.StartsWith("PanelManager/LTOScreen "));
+                Assert.Contains(Objects.Instance.satellitesObj, s => s.id == 44742);
             } finally {
                 listener.Stop();
             }

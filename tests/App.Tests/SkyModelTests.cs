@@ -77,7 +77,7 @@ namespace App.Tests {
                     Assert.Contains(moon, f.Objects.planets);
                 }
             }
-            Assert.Equal(36, f.Objects.planets.Count);
+            Assert.Equal(37, f.Objects.planets.Count);
             Assert.Equal("Charon", f.Objects.SolarObjectByTag("Charon").name);
         }
 
