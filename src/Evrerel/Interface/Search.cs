@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Evrerel.Sky;
 
 namespace Evrerel.Interface
 {
@@ -47,7 +48,13 @@ namespace Evrerel.Interface
 
 	public class SearchSection
 	{
+		public string Name;
 		public readonly List<SearchItem> Items = new List<SearchItem>();
+
+		public SearchSection(string name)
+		{
+			Name = name;
+		}
 
 		public void AddItem(SearchItem i)
 		{
@@ -89,7 +96,7 @@ namespace Evrerel.Interface
 
 		public SearchSection AddSection(string name = null)
 		{
-			SearchSection s = new SearchSection();
+			SearchSection s = new SearchSection(name);
 			Sections.Add(s);
 			return s;
 		}
@@ -176,6 +183,9 @@ namespace Evrerel.Interface
 	{
 		public readonly List<SearchTab> Tabs = new List<SearchTab>();
 		public readonly SearchTab SearchResults;
+
+		/// <summary>The source the view also asks with each query, or null.</summary>
+		public IExternalSearchSource ExternalSearchSource { get; protected set; }
 
 		public SearchProvider()
 		{
@@ -354,14 +364,26 @@ namespace Evrerel.Interface
 
 		public void Search(string query)
 		{
+			IExternalSearchSource source = provider.ExternalSearchSource;
+			if (source != null)
+				source.StopSearching();
 			if (string.IsNullOrEmpty(query)) {
 				tab = provider.Tabs.Count > 0 ? provider.Tabs[tabIndex] : provider.SearchResults;
 			} else {
 				provider.Search(query);
 				tab = provider.SearchResults;
+				// What the source finds, the provider adds after the filter's own rows.
+				if (source != null)
+					source.StartSearching(query);
 			}
 			list.ResetContent();
 			list.ScrollToPos(0, false);
+		}
+
+		/// <summary>Makes the current tab's rows again where the list stands, after rows changed.</summary>
+		public void UpdateContent()
+		{
+			list.ResetContent();
 		}
 
 		void Back()
@@ -396,7 +418,10 @@ namespace Evrerel.Interface
 		}
 	}
 
-	/// <summary>The list of a SearchView: one section per search section, a row per item.</summary>
+	/// <summary>
+	/// The list of a SearchView: one section per search section, its name (when it has one) as a
+	/// header above a row per item.
+	/// </summary>
 	public class SearchList : ListControl
 	{
 		public float rowHeight = 56;
@@ -413,7 +438,8 @@ namespace Evrerel.Interface
 
 		public override int ItemCount(int section)
 		{
-			return Tab.Sections[section].Items.Count;
+			SearchSection s = Tab.Sections[section];
+			return s.Items.Count + (string.IsNullOrEmpty(s.Name) ? 0 : 1);
 		}
 
 		public override float GetItemSpace(int section, int index)
@@ -424,7 +450,21 @@ namespace Evrerel.Interface
 		public override Control CreateItem(int section, int index)
 		{
 			SearchTab tab = Tab;
-			SearchItem item = tab.Sections[section].Items[index];
+			SearchSection s = tab.Sections[section];
+			if (!string.IsNullOrEmpty(s.Name)) {
+				if (index == 0) {
+					GameObject header = new GameObject("Section " + section);
+					header.transform.parent = transform;
+					Control control = header.AddComponent<Control>();
+					SpriteText name = NewText(header.transform, "Text", s.Name, "cellBottomTextColor");
+					name.Anchor = new anchor[] { anchor.MIN_SIDE, anchor.CENTER };
+					name.BorderMin.x = 16;
+					UIUtils.ChangeStyleRecursively(header.transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
+					return control;
+				}
+				index--;
+			}
+			SearchItem item = s.Items[index];
 			SearchProvider provider = view.SearchProvider;
 			SearchColorTags tags = provider.GetColorTags(item, tab);
 			Button row = NewRow(transform, "Row " + section + " " + index, item.displayName, tags.TitleColorTag);
