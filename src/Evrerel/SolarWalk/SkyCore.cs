@@ -194,6 +194,10 @@ namespace Evrerel.SolarWalk
             Star star = selection.SelectedObject as Star;
             if (star != null)
                 starsScript.UpdateSelectedStar(star);
+            // The selected object's time limits: a mission's flight, else those SelectTime.Select
+            // gives every other object.
+            MissionSolarObject mission = selection.SelectedObject as MissionSolarObject;
+            SolarWalkTimeManager.Instance.SetJDLimits(mission != null ? mission.LaunchJD : 1356538.5, mission != null ? mission.StopJD : 3912514.5);
         }
     }
 }

@@ -1,0 +1,76 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Evrerel;
+using Evrerel.Interface;
+using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+namespace App.Tests {
+    // Spacecraft and satellites (jobs 13 and 14), tried through the start's scene and commands.
+    public class CraftJobsTests : IDisposable {
+        const string OpenSearch = "frames 300\ntap Interface/SearchButton\nframes 60\n";
+        const string CraftTab = "tap PanelManager/SearchView/Tabs/Tab2\nframes 30\n";
+
+        static void Start(bool paid) {
+            AppScene.NewScene();
+            Billing.Instance.ClearPurchases();
+            if (paid)
+                Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            StartScene.Build();
+        }
+
+        public void Dispose() {
+            Billing.Instance.ClearPurchases();
+            TimeManager.Instance.NowMode = true;
+            Run("frames 1\n");
+        }
+
+        static string[] Run(string commands) {
+            StringWriter output = new StringWriter();
+            Program.Run(new StringReader(commands + "screen\n"), output);
+            string text = output.ToString();
+            return text.Substring(text.LastIndexOf("> screen")).Split('\n');
+        }
+
+        static string TapRow(string[] screen, string name) {
+            string line = screen.First(l => l.Contains("/SearchList/") && l.EndsWith("\"" + name + "\""));
+            string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');
+            float x = float.Parse(r[0], CultureInfo.InvariantCulture) + float.Parse(r[2], CultureInfo.InvariantCulture) / 2;
+            float y = float.Parse(r[1], CultureInfo.InvariantCulture) + float.Parse(r[3], CultureInfo.InvariantCulture) / 2;
+            return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}\n", x, y);
+        }
+
+        static string Title(string[] screen) {
+            string line = screen.First(l => l.StartsWith("Interface/TopBar(Clone)/Title "));
+            return line.Substring(line.IndexOf('"')).Trim('"');
+        }
+
+        // Issue 14.1: the craft the database builds are found by search and named in their
+        // bodies' Missions lists.
+        [Fact]
+        public void DatabaseCraftAreSearchedAndListed() {
+            Start(false);
+            string[] found = Run(OpenSearch + "type Odyssey\nframes 30\n");
+            Assert.Contains(found, l => l.Contains("/SearchList/") && l.EndsWith("\"Mars Odyssey\""));
+            string[] mars = SkyCore.solar.GetMissions(Objects.Instance.FindSolarObjectById(4)).Select(m => m.Mission.name).ToArray();
+            Assert.Contains("Opportunity", mars);
+            Assert.Contains("Mariner 4", mars);
+        }
+
+        // Issue 14.3: leaving a mission for a body gives back the body's time limits.
+        [Fact]
+        public void LeavingAMissionRestoresTheTimeLimits() {
+            Start(true);
+            string[] tab = Run(OpenSearch + "type Vostok\nframes 30\n");
+            Run(TapRow(tab, "Vostok 1") + "frames 300\n");
+            Assert.True(SolarWalkTimeManager.Instance.MaxJD < 2437402);
+            string[] back = Run("tap Interface/TopBar(Clone)/BackButton\nframes 300\n");
+            Assert.Equal("Earth", Title(back));
+            Assert.True(SolarWalkTimeManager.Instance.MaxJD > 2460000);
+        }
+    }
+}
