@@ -72,5 +72,23 @@ namespace App.Tests {
             Assert.Equal("Earth", Title(back));
             Assert.True(SolarWalkTimeManager.Instance.MaxJD > 2460000);
         }
+
+        // Issue 14.4: a lander followed from search loads its model and throws nothing.
+        [Fact]
+        public void FollowedLanderLoadsItsModel() {
+            Start(true);
+            string[] tab = Run(OpenSearch + "type Perseverance\nframes 30\n");
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try {
+                Program.Run(new StringReader(TapRow(tab, "Perseverance") + "frames 400\n"), output);
+            } finally {
+                Console.SetOut(console);
+            }
+            Assert.Equal("Perseverance", SkyCore.selection.SelectedObject.name);
+            Assert.DoesNotContain("Exception", output.ToString());
+            Assert.NotNull(EngineLoop.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<MissionSurface>(false)).First(s => s.solarObject.name == "Perseverance").prefabLoader.lodGameObject);
+        }
     }
 }
