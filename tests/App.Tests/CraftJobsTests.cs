@@ -90,5 +90,19 @@ namespace App.Tests {
             Assert.DoesNotContain("Exception", output.ToString());
             Assert.NotNull(EngineLoop.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<MissionSurface>(false)).First(s => s.solarObject.name == "Perseverance").prefabLoader.lodGameObject);
         }
+
+        // Issue 14.5: a followed satellite is drawn at its altitude above the Earth.
+        [Fact]
+        public void FollowedSatelliteStaysAtItsAltitude() {
+            Start(true);
+            TimeManager.Instance.JD = 2460800.5;
+            string[] tab = Run(OpenSearch + "type ISS\nframes 30\n");
+            Run(TapRow(tab, "ISS (ZARYA)") + "frames 300\n");
+            SatelliteSolarObject iss = (SatelliteSolarObject)SkyCore.selection.SelectedObject;
+            Assert.Same(iss, SkyCore.skyViewer.FollowObject);
+            // From the Earth's centre: its radius and some 420 km, in units of 0.0001569612305760477 a km.
+            double km = (iss.position - Objects.earth.position).magnitude / 0.0001569612305760477;
+            Assert.InRange(km, 6600, 7000);
+        }
     }
 }

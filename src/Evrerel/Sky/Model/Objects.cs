@@ -123,8 +123,11 @@ namespace Evrerel.Sky {
                 UpdatePosition(obj, JD, zeroPoint);
             foreach (MissionSolarObject obj in missionObjects)
                 UpdatePosition(obj, JD, zeroPoint);
-            foreach (SatelliteSolarObject obj in satellitesObj)
-                UpdatePosition(obj, JD, zeroPoint);
+            // A satellite's GetPosition is geocentric: it is placed from the Earth's position.
+            foreach (SatelliteSolarObject obj in satellitesObj) {
+                obj.position = earth.position + obj.GetPosition(JD, zeroPoint);
+                obj.realPosition = obj.position + zeroPoint;
+            }
         }
 
         private static void UpdatePosition(SolarObject obj, double JD, Vector3D zeroPoint) {
