@@ -100,7 +100,6 @@ INSERT INTO EllipticalObject (id, type, name, radius, hasModel, hasTexture, albe
 INSERT INTO EllipticalObject (id, type, name, radius, hasModel, hasTexture, albedo, fakeRadiusScale, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly, meanMotion, pericenterDistance, timeOfPericenter) VALUES (1000109, 11, 'Swift-Tuttle', 13.0, 1, 0, 0.04, 0.0, 2448968.7917, 133.1361, 26.0734, 0.9632, 113.45, 139.38, 152.98, 0.0, 0.007403, 0.9595, 2448968.7917);
 
 -- Orbiters by parent body. Ids follow the COSPAR designation (year, launch, piece).
-INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (200101401, 4, 'Mars Odyssey', 'MarsOdyssey', 2, 2452007.1264, 2452325.5, 0.0822, 2.53346e-05, 0.0115, 93.1, 0.0, 0.0, 0.0);
 INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (200302201, 4, 'Mars Express', 'MarsExpress', 1, 2452793.2396, 2453032.5, 0.2917, 5.7434e-05, 0.571, 86.9, 0.0, 0.0, 0.0);
 INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (200403001, 1, 'MESSENGER', 'Messenger', 2, 2453220.7604, 2455638.5, 0.5, 6.71133e-05, 0.74, 82.5, 0.0, 0.0, 0.0);
 INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (201104001, 5, 'Juno', 'Juno', 2, 2455779.184, 2457574.5, 53.5, 0.0273399613, 0.9812, 90.0, 0.0, 0.0, 0.0);
@@ -108,11 +107,7 @@ INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launch
 INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (201904201, 31, 'Chandrayaan-2', 'Chandrayaan2', 8, 2458686.884, 2458728.5, 0.0826, 1.22796e-05, 0.001, 90.0, 0.0, 0.0, 0.0);
 
 -- Landers: latitude and longitude on the parent body.
-INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (196905903, 31, 'Apollo 11', 'Apollo', 3, 2440419.0639, 0.67408, 23.47297);
 INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (201810301, 31, 'Chang''e 4', 'Change4', 10, 2458460.266, -45.4446, 177.5991);
-INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (200303201, 4, 'Opportunity', 'MER', 2, 2452828.6375, -1.9462, -5.5266);
-INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (197507503, 4, 'Viking 1', 'Viking', 2, 2442645.3903, 22.27, -47.95);
-INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (197006001, 2, 'Venera 7', 'Venera7', 1, 2440815.7347, -5.0, 351.0);
 INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (197808601, 2, 'Venera 12', 'Venera', 1, 2443765.6007, -7.0, 294.0);
 INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (198201001, 2, 'Venera 13', 'Venera', 1, 2444907.7528, -7.5, 303.0);
 INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (198202201, 2, 'Venera 14', 'Venera', 1, 2444912.7299, -13.25, 310.0);
@@ -122,7 +117,6 @@ INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, laun
 INSERT INTO PassingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude, orbit) VALUES (196407701, 4, 'Mariner 4', 'Mariner4', 2, 2438728.0986, -50.0, 175.0, 3.9);
 INSERT INTO PassingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude, orbit) VALUES (197310801, 1, 'Mariner 10', 'Mariner10', 2, 2441989.7396, 0.0, 0.0, 1.29);
 INSERT INTO PassingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude, orbit) VALUES (197201201, 5, 'Pioneer 10', 'Pioneer', 2, 2441379.5757, -26.0, 0.0, 2.86);
-INSERT INTO PassingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude, orbit) VALUES (197708401, 6, 'Voyager 1', 'Voyager', 2, 2443392.0389, -5.0, 0.0, 2.13);
 INSERT INTO PassingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude, orbit) VALUES (197707601, 8, 'Voyager 2', 'Voyager', 2, 2443376.1035, 78.0, 0.0, 1.2);
 
 -- The model shown on a particular arc of a mission (by orbit name); otherwise the mission row's modelTag.

@@ -104,5 +104,39 @@ namespace App.Tests {
             double km = (iss.position - Objects.earth.position).magnitude / 0.0001569612305760477;
             Assert.InRange(km, 6600, 7000);
         }
+
+        // Issue 14.2: a craft of each orbit kind the data newly uses is built by its kind's builder
+        // and flies, followed at its launch and mid-flight, without an exception.
+        [Fact]
+        public void CraftOfEachNewKindFlies() {
+            OrbitKind[] kinds = { OrbitKind.Sputnik, OrbitKind.LRO, OrbitKind.Apollo, OrbitKind.VenusExpress, OrbitKind.VenusPassing,
+                OrbitKind.VenusOrbiter, OrbitKind.Vega, OrbitKind.VenusProbe, OrbitKind.VenusLander, OrbitKind.Viking, OrbitKind.MarsOrbiter,
+                OrbitKind.MarsLander, OrbitKind.Mangalyaan, OrbitKind.Pathfinder, OrbitKind.Far, OrbitKind.Ulysses, OrbitKind.Cassini,
+                OrbitKind.Galileo, OrbitKind.Lagrange, OrbitKind.ICE, OrbitKind.Osiris };
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try {
+                Start(true);
+                Run("frames 300\n");
+                foreach (OrbitKind kind in kinds) {
+                    MissionData data = MissionDataProvider.Instance.AllMissions.First(m => m.OrbitData != null && m.OrbitData.Kind == kind);
+                    MissionSolarObject craft = Objects.Instance.FindMissionById(data.id);
+                    Assert.True(craft != null, kind + " has no craft");
+                    double end = Math.Min(craft.StopJD, TimeManager.Instance.NowJD);
+                    foreach (double jd in new[] { craft.LaunchJD + 0.003, (craft.LaunchJD + end) / 2 }) {
+                        SkyCore.selection.SelectObjectFromSearch(craft, SelectTime.Exact(jd));
+                        Run("frames 30\n");
+                        Assert.Same(craft, SkyCore.selection.SelectedObject);
+                        Assert.False(double.IsNaN(craft.position.magnitude), kind + " at " + jd);
+                    }
+                }
+            } finally {
+                Console.SetOut(console);
+            }
+            Assert.DoesNotContain("Exception", output.ToString());
+            Assert.DoesNotContain("Error: Objects: mission", output.ToString());
+            Assert.DoesNotContain("No orbit builder", output.ToString());
+        }
     }
 }

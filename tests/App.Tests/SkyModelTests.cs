@@ -118,8 +118,8 @@ namespace App.Tests {
             Assert.Equal("Juno", juno.name);
             Assert.Equal(SolarOrbit.OrbitType.Orbiting, juno.baseObject.orbits.Last().orbitType);
             MissionSolarObject apollo = f.Objects.MissionByName("Apollo 11");
-            Assert.Equal(SolarOrbit.OrbitType.Stationary, apollo.baseObject.orbits.Last().orbitType);
-            Assert.Same(Objects.moon.baseObject, apollo.baseObject.orbits.Last().parent);
+            Assert.Equal(SolarOrbit.OrbitType.Stationary, apollo.StationaryOrbit.orbitType);
+            Assert.Same(Objects.moon.baseObject, apollo.StationaryOrbit.parent);
             MissionSolarObject voyager = f.Objects.MissionByName("Voyager 2");
             Assert.Equal(SolarOrbit.OrbitType.Passing, voyager.baseObject.orbits.Last().orbitType);
             Assert.Contains(voyager, f.Objects.map[SkyObjectType.Mission]);

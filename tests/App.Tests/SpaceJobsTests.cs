@@ -16,6 +16,7 @@ namespace App.Tests {
         const string OpenSearch = "frames 300\ntap Interface/SearchButton\nframes 60\n";
         const string StarsTab = "tap PanelManager/SearchView/Tabs/Tab1\nframes 30\n";
         const string CraftTab = "tap PanelManager/SearchView/Tabs/Tab2\nframes 30\n";
+        const string Explorer = "type Explorer\nframes 30\n";
 
         // A scene of its own (the previous one taken down): own saved state, the tutorial
         // already seen; paid only through the test's own purchase.
@@ -65,13 +66,13 @@ namespace App.Tests {
         [Fact]
         public void MissionFromSearchOpensStoreOrFliesInItsTime() {
             Start(false);
-            string[] tab = Run(OpenSearch + CraftTab);
+            string[] tab = Run(OpenSearch + CraftTab + Explorer);
             Assert.Contains(tab, l => l.EndsWith("\"Earth satellite\""));
             string[] locked = Run(TapRow(tab, "Explorer 1") + "frames 30\n");
             Assert.Contains(locked, l => l.StartsWith("PanelManager/PremiumView ") || l.StartsWith("PanelManager/LTOScreen "));
 
             Start(true);
-            tab = Run(OpenSearch + CraftTab);
+            tab = Run(OpenSearch + CraftTab + Explorer);
             string[] flown = Run(TapRow(tab, "Explorer 1") + "frames 300\n");
             Assert.Equal("Explorer 1", Title(flown));
             // Explorer 1 flew from February 1958 to March 1970.
