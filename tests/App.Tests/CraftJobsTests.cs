@@ -134,9 +134,10 @@ namespace App.Tests {
             } finally {
                 Console.SetOut(console);
             }
-            Assert.DoesNotContain("Exception", output.ToString());
-            Assert.DoesNotContain("Error: Objects: mission", output.ToString());
-            Assert.DoesNotContain("No orbit builder", output.ToString());
+            string text = output.ToString();
+            Assert.True(!text.Contains("Exception"), text.Substring(Math.Max(0, text.IndexOf("Exception")), Math.Min(1500, text.Length - Math.Max(0, text.IndexOf("Exception")))));
+            Assert.DoesNotContain("Error: Objects: mission", text);
+            Assert.DoesNotContain("No orbit builder", text);
         }
     }
 }
