@@ -1,0 +1,143 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Evrerel;
+using Evrerel.Interface;
+using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+namespace App.Tests {
+    // Spacecraft and satellites (jobs 13 and 14), tried through the start's scene and commands.
+    public class CraftJobsTests : IDisposable {
+        const string OpenSearch = "frames 300\ntap Interface/SearchButton\nframes 60\n";
+        const string CraftTab = "tap PanelManager/SearchView/Tabs/Tab2\nframes 30\n";
+
+        static void Start(bool paid) {
+            AppScene.NewScene();
+            Billing.Instance.ClearPurchases();
+            if (paid)
+                Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            StartScene.Build();
+        }
+
+        public void Dispose() {
+            Billing.Instance.ClearPurchases();
+            TimeManager.Instance.NowMode = true;
+            Run("frames 1\n");
+        }
+
+        static string[] Run(string commands) {
+            StringWriter output = new StringWriter();
+            Program.Run(new StringReader(commands + "screen\n"), output);
+            string text = output.ToString();
+            return text.Substring(text.LastIndexOf("> screen")).Split('\n');
+        }
+
+        static string TapRow(string[] screen, string name) {
+            string line = screen.First(l => l.Contains("/SearchList/") && l.EndsWith("\"" + name + "\""));
+            string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');
+            float x = float.Parse(r[0], CultureInfo.InvariantCulture) + float.Parse(r[2], CultureInfo.InvariantCulture) / 2;
+            float y = float.Parse(r[1], CultureInfo.InvariantCulture) + float.Parse(r[3], CultureInfo.InvariantCulture) / 2;
+            return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}\n", x, y);
+        }
+
+        static string Title(string[] screen) {
+            string line = screen.First(l => l.StartsWith("Interface/TopBar(Clone)/Title "));
+            return line.Substring(line.IndexOf('"')).Trim('"');
+        }
+
+        // Issue 14.1: the craft the database builds are found by search and named in their
+        // bodies' Missions lists.
+        [Fact]
+        public void DatabaseCraftAreSearchedAndListed() {
+            Start(false);
+            string[] found = Run(OpenSearch + "type Odyssey\nframes 30\n");
+            Assert.Contains(found, l => l.Contains("/SearchList/") && l.EndsWith("\"Mars Odyssey\""));
+            string[] mars = SkyCore.solar.GetMissions(Objects.Instance.FindSolarObjectById(4)).Select(m => m.Mission.name).ToArray();
+            Assert.Contains("Opportunity", mars);
+            Assert.Contains("Mariner 4", mars);
+        }
+
+        // Issue 14.3: leaving a mission for a body gives back the body's time limits.
+        [Fact]
+        public void LeavingAMissionRestoresTheTimeLimits() {
+            Start(true);
+            string[] tab = Run(OpenSearch + "type Vostok\nframes 30\n");
+            Run(TapRow(tab, "Vostok 1") + "frames 300\n");
+            Assert.True(SolarWalkTimeManager.Instance.MaxJD < 2437402);
+            string[] back = Run("tap Interface/TopBar(Clone)/BackButton\nframes 300\n");
+            Assert.Equal("Earth", Title(back));
+            Assert.True(SolarWalkTimeManager.Instance.MaxJD > 2460000);
+        }
+
+        // Issue 14.4: a lander followed from search loads its model and throws nothing.
+        [Fact]
+        public void FollowedLanderLoadsItsModel() {
+            Start(true);
+            string[] tab = Run(OpenSearch + "type Perseverance\nframes 30\n");
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try {
+                Program.Run(new StringReader(TapRow(tab, "Perseverance") + "frames 400\n"), output);
+            } finally {
+                Console.SetOut(console);
+            }
+            Assert.Equal("Perseverance", SkyCore.selection.SelectedObject.name);
+            Assert.DoesNotContain("Exception", output.ToString());
+            Assert.NotNull(EngineLoop.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<MissionSurface>(false)).First(s => s.solarObject.name == "Perseverance").prefabLoader.lodGameObject);
+        }
+
+        // Issue 14.5: a followed satellite is drawn at its altitude above the Earth.
+        [Fact]
+        public void FollowedSatelliteStaysAtItsAltitude() {
+            Start(true);
+            TimeManager.Instance.JD = 2460800.5;
+            string[] tab = Run(OpenSearch + "type ISS\nframes 30\n");
+            Run(TapRow(tab, "ISS (ZARYA)") + "frames 300\n");
+            SatelliteSolarObject iss = (SatelliteSolarObject)SkyCore.selection.SelectedObject;
+            Assert.Same(iss, SkyCore.skyViewer.FollowObject);
+            // From the Earth's centre: its radius and some 420 km, in units of 0.0001569612305760477 a km.
+            double km = (iss.position - Objects.earth.position).magnitude / 0.0001569612305760477;
+            Assert.InRange(km, 6600, 7000);
+        }
+
+        // Issue 14.2: a craft of each orbit kind the data newly uses is built by its kind's builder
+        // and flies, followed at its launch and mid-flight, without an exception.
+        [Fact]
+        public void CraftOfEachNewKindFlies() {
+            OrbitKind[] kinds = { OrbitKind.Sputnik, OrbitKind.LRO, OrbitKind.Apollo, OrbitKind.VenusExpress, OrbitKind.VenusPassing,
+                OrbitKind.VenusOrbiter, OrbitKind.Vega, OrbitKind.VenusProbe, OrbitKind.VenusLander, OrbitKind.Viking, OrbitKind.MarsOrbiter,
+                OrbitKind.MarsLander, OrbitKind.Mangalyaan, OrbitKind.Pathfinder, OrbitKind.Far, OrbitKind.Ulysses, OrbitKind.Cassini,
+                OrbitKind.Galileo, OrbitKind.Lagrange, OrbitKind.ICE, OrbitKind.Osiris };
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try {
+                Start(true);
+                Run("frames 300\n");
+                foreach (OrbitKind kind in kinds) {
+                    MissionData data = MissionDataProvider.Instance.AllMissions.First(m => m.OrbitData != null && m.OrbitData.Kind == kind);
+                    MissionSolarObject craft = Objects.Instance.FindMissionById(data.id);
+                    Assert.True(craft != null, kind + " has no craft");
+                    double end = Math.Min(craft.StopJD, TimeManager.Instance.NowJD);
+                    foreach (double jd in new[] { craft.LaunchJD + 0.003, (craft.LaunchJD + end) / 2 }) {
+                        SkyCore.selection.SelectObjectFromSearch(craft, SelectTime.Exact(jd));
+                        Run("frames 30\n");
+                        Assert.Same(craft, SkyCore.selection.SelectedObject);
+                        Assert.False(double.IsNaN(craft.position.magnitude), kind + " at " + jd);
+                    }
+                }
+            } finally {
+                Console.SetOut(console);
+            }
+            string text = output.ToString();
+            Assert.True(!text.Contains("Exception"), text.Substring(Math.Max(0, text.IndexOf("Exception")), Math.Min(1500, text.Length - Math.Max(0, text.IndexOf("Exception")))));
+            Assert.DoesNotContain("Error: Objects: mission", text);
+            Assert.DoesNotContain("No orbit builder", text);
+        }
+    }
+}
