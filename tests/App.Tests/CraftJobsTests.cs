@@ -16,10 +16,12 @@ namespace App.Tests {
         const string CraftTab = "tap PanelManager/SearchView/Tabs/Tab2\nframes 30\n";
 
         static void Start(bool paid) {
-            AppScene.NewScene();
+            // The purchase is recorded while the previous scene stands: the store's listeners of
+            // taken-down scenes would otherwise build panels outside any scene.
             Billing.Instance.ClearPurchases();
             if (paid)
                 Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            AppScene.NewScene();
             StartScene.Build();
         }
 

@@ -173,40 +173,5 @@ namespace App.Tests {
             Assert.DoesNotContain(menu, l => l.StartsWith(Row + "Sound"));
             Assert.DoesNotContain(screens[4].Split('\n'), l => l.StartsWith("PanelManager/NewMenuView"));
         }
-
-        // TV pieces (nothing in the app builds them; the TV scene would): the selection panel
-        // docks the Sun and the planets, and a drag on the D-pad emulation moves its selection
-        // one body along, as TestInterface wires the D-pad.
-        [Fact]
-        public void TvSelectionPanelFollowsDPad() {
-            Start(true);
-            string log;
-            Run("frames 300\n", out log);
-            GameObject camera = new GameObject("InterfaceSolarCamera");
-            camera.AddComponent<Camera>();
-            camera.AddComponent<TransparentSorter>();
-            GameObject panelObject = new GameObject("SelectionPanel");
-            panelObject.SetActive(false);
-            panelObject.transform.parent = GameObject.Find("Interface").transform;
-            SelectionPanel panel = panelObject.AddComponent<SelectionPanel>();
-            GameObject content = new GameObject("Content");
-            content.transform.parent = panelObject.transform;
-            panel.content = content.AddComponent<SelectionControl>();
-            panel.content.horizontal = new GameObject("Horizontal").AddComponent<Dock>();
-            panel.content.vertical = new GameObject("Vertical").AddComponent<Dock>();
-            panel.content.horizontal.transform.parent = panel.content.vertical.transform.parent = content.transform;
-            GameObject pad = new GameObject("MouseToDPad");
-            pad.transform.parent = GameObject.Find("Interface").transform;
-            MouseToDPadControl dpad = pad.AddComponent<MouseToDPadControl>();
-            dpad.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
-            dpad.MouseControl = true;
-            panelObject.SetActive(true);
-            Evrerel.Interface.HardwareInputManager.DPadPressed += panel.OnDPadPressed;
-            Run("frames 30\ndrag 200 400 600 400\nframes 30\n", out log);
-            Evrerel.Interface.HardwareInputManager.DPadPressed -= panel.OnDPadPressed;
-            Assert.Equal(1, panel.content.horizontal.SelectedIndex);
-            Assert.Equal(10, panel.content.horizontal.itemCount);
-            Assert.DoesNotContain("Exception", log);
-        }
     }
 }

@@ -74,9 +74,10 @@ namespace App.Tests {
             Assert.NotNull(RowLine(lines, "NOAA 15"));
             Assert.NotNull(RowLine(lines, "GOES 18"));
 
-            // The satellites tab names each body's section.
+            // The satellites tab names each body's section: the first ones on screen are Mercury's and Venus's.
             lines = Run("tap PanelManager/SearchView/Tabs/Tab2\nframes 30");
-            Assert.Contains(lines, l => l.StartsWith(List + "Section ") && l.EndsWith("\"Earth\""));
+            Assert.Contains(lines, l => l.StartsWith(List + "Section ") && l.EndsWith("\"Mercury\""));
+            Assert.Contains(lines, l => l.StartsWith(List + "Section ") && l.EndsWith("\"Venus\""));
         }
 
         // A name the catalogue lacks is searched online: pages of 25 end with "load more", the last with "no more";

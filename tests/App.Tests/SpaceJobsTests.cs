@@ -21,10 +21,12 @@ namespace App.Tests {
         // A scene of its own (the previous one taken down): own saved state, the tutorial
         // already seen; paid only through the test's own purchase.
         static void Start(bool paid) {
-            AppScene.NewScene();
+            // The purchase is recorded while the previous scene stands: the store's listeners of
+            // taken-down scenes would otherwise build panels outside any scene.
             Billing.Instance.ClearPurchases();
             if (paid)
                 Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            AppScene.NewScene();
             StartScene.Build();
         }
 
@@ -104,13 +106,13 @@ namespace App.Tests {
         public void SatellitesFromCatalogueAreEarthCraft() {
             Start(false);
             TimeManager.Instance.JD = AppScene.FixedJD;
-            string[] tab = Run(OpenSearch + CraftTab);
+            string[] tab = Run(OpenSearch + CraftTab + "type ISS\nframes 30\n");
             Assert.Contains(Objects.Instance.satellitesObj, s => s.id == 25544);
             Assert.Contains(tab, l => l.EndsWith("\"ISS (ZARYA)\""));
             Assert.Contains(tab, l => l.StartsWith("Captions/") && l.EndsWith("\"Satellite\""));
 
             Start(true);
-            tab = Run(OpenSearch + CraftTab);
+            tab = Run(OpenSearch + CraftTab + "type HST\nframes 30\n");
             string[] flown = Run(TapRow(tab, "HST") + "frames 300\n");
             Assert.Equal("HST", Title(flown));
             Assert.IsType<SatelliteSolarObject>(SkyCore.selection.SelectedObject);

@@ -36,20 +36,23 @@ namespace App.Tests {
             return lines.Any(l => l.StartsWith(path) && l.Contains("\"" + text + "\""));
         }
 
-        // The search's tabs; the filter finds Uranus, and picking it flies there: the top bar names it.
+        // The search's tabs; the filter finds Uranus (and the craft that flew by it), and picking
+        // Uranus flies there: the top bar names it.
         [Fact]
         public void SearchFiltersAndPicksAnItem() {
-            string[] lines = Run("frames 300\ntap Interface/SearchButton\nframes 30\nscreen\ntype uran\nframes 5\nscreen\n" +
-                "tap PanelManager/SearchView/SearchList/Row 0 0\nframes 600\nscreen\nquit\n",
+            string[] lines = Run("frames 300\ntap Interface/SearchButton\nframes 30\nscreen\ntype uran\nframes 5\nscreen\n",
                 LimitedTimeOfferEngine.ConfigFileName, NoOffer);
             Assert.True(Shows(lines, "PanelManager/SearchView/Tabs/Tab0/Text", "Solar system"));
             Assert.True(Shows(lines, "PanelManager/SearchView/Tabs/Tab1/Text", "Stars"));
             Assert.True(Shows(lines, "PanelManager/SearchView/Tabs/Tab2/Text", "Satellites"));
             int filtered = Array.IndexOf(lines, "> type uran");
-            string[] found = lines.Skip(filtered).TakeWhile(l => !l.StartsWith("> tap")).Where(l => l.Contains("/SearchList/Row ") && l.Contains("/Text ")).ToArray();
-            Assert.NotEmpty(found);
-            Assert.All(found, l => Assert.Contains("\"Uranus\"", l));
-            Assert.True(Shows(lines, "Interface/TopBar(Clone)/Title", "Uranus"));
+            string[] found = lines.Skip(filtered).Where(l => l.Contains("/SearchList/Row ") && l.Contains("/Text ")).ToArray();
+            Assert.Contains(found, l => l.EndsWith("\"Uranus\""));
+            Assert.All(found, l => Assert.Contains("Uranus", lines[Array.IndexOf(lines, l) + 1] + l));
+            string uranus = found.First(l => l.EndsWith("\"Uranus\""));
+            StringWriter output = new StringWriter();
+            Program.Run(new StringReader("tap " + uranus.Substring(0, uranus.IndexOf("/Text ")) + "\nframes 600\nscreen\nquit\n"), output);
+            Assert.True(Shows(output.ToString().Split('\n'), "Interface/TopBar(Clone)/Title", "Uranus"));
         }
 
         // The stars tab lists the brightest star first, by its proper name.

@@ -252,7 +252,7 @@ namespace UnityEngine {
             }
         }
 
-        // Shallow, except that references into the copied tree are remapped, and arrays, lists and dictionaries are new
+        // Shallow, except that references into the copied tree are remapped, and arrays and lists are new
         // containers (with their elements remapped) so copies do not share them.
         static object Remap(object value, Dictionary<Object, Object> map) {
             Object o = value as Object;
@@ -277,13 +277,6 @@ namespace UnityEngine {
                     l.Add(Remap(item, map));
                 }
                 return l;
-            }
-            if (value is System.Collections.IDictionary) {
-                System.Collections.IDictionary d = (System.Collections.IDictionary)Activator.CreateInstance(value.GetType());
-                foreach (System.Collections.DictionaryEntry e in (System.Collections.IDictionary)value) {
-                    d.Add(Remap(e.Key, map), Remap(e.Value, map));
-                }
-                return d;
             }
             return value;
         }
