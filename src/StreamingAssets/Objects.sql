@@ -101,8 +101,6 @@ INSERT INTO EllipticalObject (id, type, name, radius, hasModel, hasTexture, albe
 INSERT INTO EllipticalObject (id, type, name, radius, hasModel, hasTexture, albedo, fakeRadiusScale, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly, meanMotion, pericenterDistance, timeOfPericenter) VALUES (1000109, 11, 'Swift-Tuttle', 13.0, 1, 0, 0.04, 0.0, 2448968.7917, 133.1361, 26.0734, 0.9632, 113.45, 139.38, 152.98, 0.0, 0.007403, 0.9595, 2448968.7917);
 
 -- Orbiters by parent body. Ids follow the COSPAR designation (year, launch, piece).
-INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (200302201, 4, 'Mars Express', 'MarsExpress', 1, 2452793.2396, 2453032.5, 0.2917, 5.7434e-05, 0.571, 86.9, 0.0, 0.0, 0.0);
-INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (200403001, 1, 'MESSENGER', 'Messenger', 2, 2453220.7604, 2455638.5, 0.5, 6.71133e-05, 0.74, 82.5, 0.0, 0.0, 0.0);
 INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (201104001, 5, 'Juno', 'Juno', 2, 2455779.184, 2457574.5, 53.5, 0.0273399613, 0.9812, 90.0, 0.0, 0.0, 0.0);
 INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (198903302, 2, 'Magellan', 'Magellan', 3, 2447651.2819, 2448113.5, 0.1355, 6.99876e-05, 0.39, 85.5, 0.0, 0.0, 0.0);
 INSERT INTO OrbitMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, epoch, period, semiMajorAxis, eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly) VALUES (201904201, 31, 'Chandrayaan-2', 'Chandrayaan2', 8, 2458686.884, 2458728.5, 0.0826, 1.22796e-05, 0.001, 90.0, 0.0, 0.0, 0.0);
@@ -112,7 +110,6 @@ INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, laun
 INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (197808601, 2, 'Venera 12', 'Venera', 1, 2443765.6007, -7.0, 294.0);
 INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (198201001, 2, 'Venera 13', 'Venera', 1, 2444907.7528, -7.5, 303.0);
 INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (198202201, 2, 'Venera 14', 'Venera', 1, 2444912.7299, -13.25, 310.0);
-INSERT INTO LandingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude) VALUES (199706102, 63, 'Huygens', 'Huygens', 2, 2450736.8632, -10.25, 192.33);
 
 -- Fly-bys: the point of closest approach above the parent (latitude, longitude) at orbit parent radii from its centre.
 INSERT INTO PassingMissionObject (id, parent, name, modelTag, launchSiteID, launchTime, latitude, longitude, orbit) VALUES (196407701, 4, 'Mariner 4', 'Mariner4', 2, 2438728.0986, -50.0, 175.0, 3.9);

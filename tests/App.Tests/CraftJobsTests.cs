@@ -112,7 +112,9 @@ namespace App.Tests {
             OrbitKind[] kinds = { OrbitKind.Sputnik, OrbitKind.LRO, OrbitKind.Apollo, OrbitKind.VenusExpress, OrbitKind.VenusPassing,
                 OrbitKind.VenusOrbiter, OrbitKind.Vega, OrbitKind.VenusProbe, OrbitKind.VenusLander, OrbitKind.Viking, OrbitKind.MarsOrbiter,
                 OrbitKind.MarsLander, OrbitKind.Mangalyaan, OrbitKind.Pathfinder, OrbitKind.Far, OrbitKind.Ulysses, OrbitKind.Cassini,
-                OrbitKind.Galileo, OrbitKind.Lagrange, OrbitKind.ICE, OrbitKind.Osiris };
+                OrbitKind.Galileo, OrbitKind.Lagrange, OrbitKind.ICE, OrbitKind.Osiris, OrbitKind.Artemis, OrbitKind.Akatsuki,
+                OrbitKind.PlanetExpress, OrbitKind.PlanetOrbiter, OrbitKind.SplineLander, OrbitKind.Heliocentric, OrbitKind.Genesis,
+                OrbitKind.Dawn, OrbitKind.Rosetta, OrbitKind.Philae, OrbitKind.Hayabusa, OrbitKind.Shoemaker };
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);
