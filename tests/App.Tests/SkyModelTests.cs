@@ -109,8 +109,8 @@ namespace App.Tests {
 
         [Fact]
         public void MissionsOfEachKind() {
-            SolarObject mars = Body(4);
-            Assert.NotEmpty(ObjectsDB.OrbitMissionObjectsByPlanet(mars));
+            SolarObject jupiter = Body(5);
+            Assert.NotEmpty(ObjectsDB.OrbitMissionObjectsByPlanet(jupiter));
             Assert.NotEmpty(ObjectsDB.LandingMissionObjectsByPlanet(Objects.moon));
             Assert.NotEmpty(ObjectsDB.PassingMissionObjectsByPlanet(Body(8)));
 
