@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Evrerel.Sky;
 using UnityEngine;
 
@@ -14,6 +15,9 @@ namespace App.Tests {
                 UnityEngine.Object.DestroyImmediate(root);
             TimeManager.Instance = null;
             InfoState.isInfoMode = false;
+            // The search index is the process's: a new one for the new scene's search, as a new
+            // process would have (the old one names objects of catalogues that tests dropped).
+            typeof(Evrerel.Interface.SearchIndex).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Application.persistentDataPath = folder ?? Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
             if (tutorialSeen)
                 PlayerPrefs.SetInt("ShouldShowTutorial", 0);
