@@ -8,8 +8,9 @@ namespace Evrerel.Interface
 	/// control under the pointer: the topmost visible control with MouseControl set. A tap ends in
 	/// OnClick; a move beyond the control's MoveSensitivity (pixels) is a drag, which goes to the
 	/// nearest scrollable control at or above it (MouseManager.ScrolledControl), with OnMove every
-	/// frame, OnSlide at release and then OnEnd. Two fingers give OnMove2, the right mouse button
-	/// OnMoveRight, the wheel OnWheel. Positions are screen pixels from the lower-left corner.
+	/// frame, OnSlide at release if it is a fling, and then OnEnd. Two fingers give OnMove2, the
+	/// right mouse button OnMoveRight, the wheel OnWheel. Positions are screen pixels from the
+	/// lower-left corner.
 	/// </summary>
 	public static class MouseManager
 	{
@@ -96,11 +97,10 @@ namespace Evrerel.Interface
 				if (target.IsScrollable())
 					ScrolledControl = target;
 			}
-			if (moved && delta != Vector2.zero) {
+			if (moved && delta != Vector2.zero)
 				target.OnMove(p, delta);
-				lastDelta = delta;
-				lastDeltaTime = Time.deltaTime;
-			}
+			lastDelta = delta;
+			lastDeltaTime = Time.deltaTime;
 			lastPos = p;
 		}
 
@@ -113,7 +113,9 @@ namespace Evrerel.Interface
 			if (c == null)
 				return;
 			if (moved) {
-				c.OnSlide(p, lastDelta, lastDeltaTime);
+				// A fling: in the last frame the pointer still moved more than MoveSensitivity.
+				if (lastDelta.magnitude > c.MoveSensitivity)
+					c.OnSlide(p, lastDelta, lastDeltaTime);
 				c.OnEnd();
 			} else {
 				if (c.HitTest(p))
