@@ -137,6 +137,12 @@ namespace Evrerel.Interface
 			ScrollToPos((animating ? targetPosition : scrollPosition) + space, animated);
 		}
 
+		/// <summary>Whether c is one of the rows in view.</summary>
+		public bool IsRow(Control c)
+		{
+			return items.ContainsValue(c);
+		}
+
 		public Control GetItem(int section, int index)
 		{
 			Control c;

@@ -153,8 +153,8 @@ namespace Evrerel.Interface
 		}
 
 		/// <summary>
-		/// The topmost (last laid out) visible control under the point that takes the mouse; controls
-		/// inside a list or clipping panel count only inside it.
+		/// The topmost (last laid out, a list's rows beneath its other children) visible control under
+		/// the point that takes the mouse; controls inside a list or clipping panel count only inside it.
 		/// </summary>
 		public static Control ControlAt(Vector2 p)
 		{
@@ -168,13 +168,27 @@ namespace Evrerel.Interface
 				}
 				if (!c.MouseControl || !c.isActiveAndEnabled || c.finalAlpha <= 0 || !c.HitTest(p))
 					continue;
-				if (best != null && c.layoutOrder < best.layoutOrder)
+				if (best != null && (c.layoutOrder < best.layoutOrder ? !Beneath(best, c) : Beneath(c, best)))
 					continue;
 				if (Clipped(c, p))
 					continue;
 				best = c;
 			}
 			return best;
+		}
+
+		/// <summary>
+		/// Whether a lies in a row of a list that holds b outside its rows: a list's rows scroll
+		/// beneath its other children, such as a row pinned over them.
+		/// </summary>
+		static bool Beneath(Control a, Control b)
+		{
+			for (Control row = a, list = a.get_parent(); list != null; row = list, list = list.get_parent())
+				if (list is ListControl && ((ListControl)list).IsRow(row))
+					for (Control p = b; p != null; p = p.get_parent())
+						if (p.get_parent() == list)
+							return !((ListControl)list).IsRow(p);
+			return false;
 		}
 
 		static bool Clipped(Control c, Vector2 p)
