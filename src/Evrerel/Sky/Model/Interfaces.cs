@@ -46,7 +46,7 @@ namespace Evrerel.Sky {
         Vector3D TrajectoryPosition(double JD, bool scaled);
         Vector3D TrajectoryFocus(double JD, IViewer viewer, bool scaled = false);
         double TrajectoryPeriod(double JD);
-        double TrajectorySize(double JD, bool scaled = false);
+        double TrajectorySize(double JD, bool scaled = true);
         double TrajectoryObjectSize(bool scaled);
         double TrajectoryTimeShift { get; }
         BaseSolarObject TrajectoryParent { get; set; }
