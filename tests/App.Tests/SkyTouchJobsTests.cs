@@ -1,0 +1,78 @@
+using System.Linq;
+using Evrerel;
+using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+using static App.Tests.AppScene;
+
+namespace App.Tests {
+    // Jobs 1, 4, 8, 12 and 21 through the start's scene: the asteroid belt, a short drag on a
+    // tutorial slide, the calendar's pinned today row and the orrery's stages.
+    public class SkyTouchJobsTests {
+        const string TopBar = "Interface/TopBar(Clone)/";
+        const string Today = "PanelManager/CalendarView/ListClippingPanel/EventsCategoriesView/EventList/TodayRow(Clone)/";
+
+        static bool Caption(string[] lines, string name) {
+            return lines.Any(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"" + name + "\""));
+        }
+
+        // Job 1: the belt builds its own mesh, a quad of four vertices for each asteroid.
+        [Fact]
+        public void AsteroidBeltHasItsMesh() {
+            StartApp();
+            Belt belt = GameObject.Find("Sky/Belts/MainBelt").GetComponent<Belt>();
+            Assert.Equal(belt.N * 4, belt.GetComponent<MeshFilter>().mesh.vertices.Length);
+        }
+
+        // Job 21: a short, slow drag on the first slide is no fling: the slide springs back.
+        [Fact]
+        public void ShortDragOnATutorialSlideSpringsBack() {
+            NewScene(false);
+            StartScene.Build();
+            string[] lines = Run("frames 300\ndrag 600 400 560 400\nframes 60");
+            Assert.Equal("\"Welcome\"", Text(lines, "PanelManager/TutorialView/SlideView/TutorialSlide(Clone)/Header/Title"));
+        }
+
+        // Jobs 4 and 12: with the sky time far from the events, the today row is pinned over the
+        // event rows; its "Pick a date" opens the time picker and its "Now" returns to now.
+        [Fact]
+        public void PinnedTodayRowTakesTheTap() {
+            StartApp();
+            TimeManager.Instance.JD = 2415020.5;
+            Run("tap Interface/NowButton\nframes 60");
+            string[] lines = Run("tap " + Today + "TimePickerButton\nframes 60");
+            Assert.Contains(lines, l => l.StartsWith("PanelManager/CalendarView/ListClippingPanel/TimePickView  "));
+            Assert.DoesNotContain(lines, l => l.StartsWith("PanelManager/PremiumView  "));
+
+            Run("tap PanelManager/CalendarView/ListClippingPanel/TimePickView/TitleBar/BackButton\nframes 60\ntap " + Today + "CurrentTimeButton\nframes 60");
+            Assert.True(TimeManager.Instance.NowMode);
+        }
+
+        // Job 8: in orrery mode Mars's stage reaches out to both its moons.
+        [Fact]
+        public void OrreryFramesMarsWithItsMoons() {
+            StartApp();
+            OpenURLManager.Instance.Open("solarwalk2://select/typeID=2&objectID=4&jd=2460676.5");
+            Run("frames 300\ntap " + TopBar + "OrreryButton\nframes 200");
+            string[] lines = Run(string.Concat(Enumerable.Repeat("wheel 512 384 -0.5\nframes 100\n", 5)));
+            Assert.Equal("Mars", SkyCore.skyViewer.FollowObject.Title);
+            Assert.True(Caption(lines, "Phobos") && Caption(lines, "Deimos"));
+        }
+
+        // Job 8: zoomed out from Earth in orrery mode, the solar-system stage shows the planets
+        // around the Sun.
+        [Fact]
+        public void OrrerySolarStageShowsThePlanets() {
+            StartApp();
+            TimeManager.Instance.JD = 2460676.5;
+            Run("tap " + TopBar + "OrreryButton\nframes 200");
+            for (int i = 0; i < 4 && SkyCore.skyViewer.FollowTaggedObject.GetTag() != "solar"; i++)
+                Run("wheel 512 384 -5\nframes 100");
+            string[] lines = Run("wheel 512 384 -0.5\nframes 100");
+            Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
+            Assert.True(Caption(lines, "Sun") && Caption(lines, "Earth") && Caption(lines, "Mars"));
+        }
+    }
+}
