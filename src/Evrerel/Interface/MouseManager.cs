@@ -8,8 +8,9 @@ namespace Evrerel.Interface
 	/// control under the pointer: the topmost visible control with MouseControl set. A tap ends in
 	/// OnClick; a move beyond the control's MoveSensitivity (pixels) is a drag, which goes to the
 	/// nearest scrollable control at or above it (MouseManager.ScrolledControl), with OnMove every
-	/// frame, OnSlide at release and then OnEnd. Two fingers give OnMove2, the right mouse button
-	/// OnMoveRight, the wheel OnWheel. Positions are screen pixels from the lower-left corner.
+	/// frame, OnSlide at release if it is a fling, and then OnEnd. Two fingers give OnMove2, the
+	/// right mouse button OnMoveRight, the wheel OnWheel. Positions are screen pixels from the
+	/// lower-left corner.
 	/// </summary>
 	public static class MouseManager
 	{
@@ -96,11 +97,10 @@ namespace Evrerel.Interface
 				if (target.IsScrollable())
 					ScrolledControl = target;
 			}
-			if (moved && delta != Vector2.zero) {
+			if (moved && delta != Vector2.zero)
 				target.OnMove(p, delta);
-				lastDelta = delta;
-				lastDeltaTime = Time.deltaTime;
-			}
+			lastDelta = delta;
+			lastDeltaTime = Time.deltaTime;
 			lastPos = p;
 		}
 
@@ -113,7 +113,9 @@ namespace Evrerel.Interface
 			if (c == null)
 				return;
 			if (moved) {
-				c.OnSlide(p, lastDelta, lastDeltaTime);
+				// A fling: in the last frame the pointer still moved more than MoveSensitivity.
+				if (lastDelta.magnitude > c.MoveSensitivity)
+					c.OnSlide(p, lastDelta, lastDeltaTime);
 				c.OnEnd();
 			} else {
 				if (c.HitTest(p))
@@ -151,8 +153,8 @@ namespace Evrerel.Interface
 		}
 
 		/// <summary>
-		/// The topmost (last laid out) visible control under the point that takes the mouse; controls
-		/// inside a list or clipping panel count only inside it.
+		/// The topmost (last laid out, a list's rows beneath its other children) visible control under
+		/// the point that takes the mouse; controls inside a list or clipping panel count only inside it.
 		/// </summary>
 		public static Control ControlAt(Vector2 p)
 		{
@@ -166,13 +168,27 @@ namespace Evrerel.Interface
 				}
 				if (!c.MouseControl || !c.isActiveAndEnabled || c.finalAlpha <= 0 || !c.HitTest(p))
 					continue;
-				if (best != null && c.layoutOrder < best.layoutOrder)
+				if (best != null && (c.layoutOrder < best.layoutOrder ? !Beneath(best, c) : Beneath(c, best)))
 					continue;
 				if (Clipped(c, p))
 					continue;
 				best = c;
 			}
 			return best;
+		}
+
+		/// <summary>
+		/// Whether a lies in a row of a list that holds b outside its rows: a list's rows scroll
+		/// beneath its other children, such as a row pinned over them.
+		/// </summary>
+		static bool Beneath(Control a, Control b)
+		{
+			for (Control row = a, list = a.get_parent(); list != null; row = list, list = list.get_parent())
+				if (list is ListControl && ((ListControl)list).IsRow(row))
+					for (Control p = b; p != null; p = p.get_parent())
+						if (p.get_parent() == list)
+							return !((ListControl)list).IsRow(p);
+			return false;
 		}
 
 		static bool Clipped(Control c, Vector2 p)
