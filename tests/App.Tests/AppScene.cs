@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Evrerel.Sky;
+using Evrerel.SolarWalk;
 using UnityEngine;
 
 namespace App.Tests {
@@ -15,9 +16,12 @@ namespace App.Tests {
                 UnityEngine.Object.DestroyImmediate(root);
             TimeManager.Instance = null;
             InfoState.isInfoMode = false;
-            // The search index is the process's: a new one for the new scene's search, as a new
-            // process would have (the old one names objects of catalogues that tests dropped).
+            // What the process keeps beyond the scene starts anew, as in a new process: the search
+            // index (it names objects of catalogues that tests dropped), the info item last shown
+            // (info would open on it) and the back key's listeners (panels of the scenes taken down).
             typeof(Evrerel.Interface.SearchIndex).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            InfoProvider.Instance.InfoMode = null;
+            ((System.Collections.IList)typeof(Evrerel.Interface.HardwareInputManager).GetField("backHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             Application.persistentDataPath = folder ?? Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
             if (tutorialSeen)
                 PlayerPrefs.SetInt("ShouldShowTutorial", 0);
