@@ -326,8 +326,9 @@ public class CameraFlight
             _flightAnimation.Update(Time.deltaTime);
             foreach (var so in Objects.Instance.solarObjects)
             {
-                // Each body's global multiplier follows the same 1→0 animation value.
-                so.UpdateGlobalMultiplier(_flightAnimation.Current);
+                // In orrery mode each body's global multiplier follows the flight's 0→1 value to
+                // its orrery scale; real mode keeps the real one, as Start set it.
+                so.UpdateGlobalMultiplier(States.isOrreryMode ? _flightAnimation.Current : 0);
             }
         }
         else if (flights.Count > 0)
