@@ -40,20 +40,21 @@ CREATE TABLE SatelliteObject (id INTEGER PRIMARY KEY, modelTag TEXT, icon TEXT, 
     rotX REAL, rotY REAL, rotZ REAL, rotW REAL);
 
 -- The Sun, planets and moons, parents first. 9 is the barycentre of the Pluto system, around which Pluto (91) and Charon (92) move; 10 is the hypothesised ninth planet (Ninth): radius 3.7 Earth radii for its 10 Earth masses (Linder and Mordasini 2016), its orbit in PrimaryPlanets.
+-- fakeGlobalScale shrinks a body's orbit around the Sun in the orrery: 1200 Earth radii x sqrt(a/AU) from the Sun (a: the mean semi-major axis), outside the orrery Sun (5 x 696340 km, 546 Earth radii) and within the orrery's solar stage (5000-20000).
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (0, 0, 'Sun', 696340.0, 1, 1, 3, 5.0, 1.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (1, 0, 'Mercury', 2439.7, 1, 1, 3, 100.0, 1.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (2, 0, 'Venus', 6051.8, 1, 1, 3, 100.0, 1.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (3, 0, 'Earth', 6371.0, 1, 1, 3, 100.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (1, 0, 'Mercury', 2439.7, 1, 1, 3, 100.0, 1.0, 0.0821);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (2, 0, 'Venus', 6051.8, 1, 1, 3, 100.0, 1.0, 0.0601);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (3, 0, 'Earth', 6371.0, 1, 1, 3, 100.0, 1.0, 0.0511);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (31, 3, 'Moon', 1737.4, 1, 1, 3, 100.0, 3.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (4, 0, 'Mars', 3389.5, 1, 1, 3, 100.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (4, 0, 'Mars', 3389.5, 1, 1, 3, 100.0, 1.0, 0.0414);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (41, 4, 'Phobos', 11.27, 1, 0, 2, 300.0, 60.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (42, 4, 'Deimos', 6.2, 1, 0, 2, 300.0, 60.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (5, 0, 'Jupiter', 69911.0, 1, 1, 3, 30.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (5, 0, 'Jupiter', 69911.0, 1, 1, 3, 30.0, 1.0, 0.0224);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (51, 5, 'Callisto', 2410.3, 1, 0, 3, 60.0, 8.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (52, 5, 'Ganymede', 2634.1, 1, 0, 3, 60.0, 8.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (53, 5, 'Europa', 1560.8, 1, 0, 3, 60.0, 8.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (54, 5, 'Io', 1821.6, 1, 0, 3, 60.0, 8.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (6, 0, 'Saturn', 58232.0, 1, 1, 3, 30.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (6, 0, 'Saturn', 58232.0, 1, 1, 3, 30.0, 1.0, 0.0165);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (61, 6, 'Hyperion', 135.0, 1, 0, 2, 120.0, 12.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (62, 6, 'Iapetus', 734.5, 1, 0, 3, 120.0, 12.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (63, 6, 'Titan', 2574.7, 1, 1, 3, 60.0, 12.0, 1.0);
@@ -62,19 +63,19 @@ INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, h
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (66, 6, 'Tethys', 531.1, 1, 0, 3, 120.0, 12.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (67, 6, 'Enceladus', 252.1, 1, 0, 3, 120.0, 12.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (68, 6, 'Mimas', 198.2, 1, 0, 3, 120.0, 12.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (7, 0, 'Uranus', 25362.0, 1, 0, 3, 50.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (7, 0, 'Uranus', 25362.0, 1, 0, 3, 50.0, 1.0, 0.0117);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (71, 7, 'Oberon', 761.4, 1, 0, 3, 100.0, 15.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (72, 7, 'Titania', 788.4, 1, 0, 3, 100.0, 15.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (73, 7, 'Umbriel', 584.7, 1, 0, 3, 100.0, 15.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (74, 7, 'Ariel', 578.9, 1, 0, 3, 100.0, 15.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (75, 7, 'Miranda', 235.8, 1, 0, 3, 100.0, 15.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (8, 0, 'Neptune', 24622.0, 1, 1, 3, 50.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (8, 0, 'Neptune', 24622.0, 1, 1, 3, 50.0, 1.0, 0.00931);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (81, 8, 'Triton', 1353.4, 1, 0, 3, 100.0, 25.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (82, 8, 'Larissa', 97.0, 1, 0, 2, 300.0, 25.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (83, 8, 'Proteus', 210.0, 1, 0, 2, 300.0, 25.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (84, 8, 'Nereid', 170.0, 1, 0, 2, 300.0, 25.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (9, 0, 'PlutoBarycenter', 0.0, 0, 0, 0, 1.0, 1.0, 1.0);
-INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (10, 0, 'Ninth', 23600.0, 1, 0, 3, 50.0, 1.0, 1.0);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (9, 0, 'PlutoBarycenter', 0.0, 0, 0, 0, 1.0, 1.0, 0.00813);
+INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (10, 0, 'Ninth', 23600.0, 1, 0, 3, 50.0, 1.0, 0.00193);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (91, 9, 'Pluto', 1188.3, 1, 0, 3, 300.0, 40.0, 1.0);
 INSERT INTO PlanetObject (id, parentID, name, radius, selectable, hasMissions, hasModel, fakeRadiusScale, fakeOrbitScale, fakeGlobalScale) VALUES (92, 9, 'Charon', 606.0, 1, 0, 3, 300.0, 40.0, 1.0);
 
