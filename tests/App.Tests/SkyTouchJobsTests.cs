@@ -9,7 +9,8 @@ using static App.Tests.AppScene;
 
 namespace App.Tests {
     // Jobs 1, 4, 8, 12 and 21 through the start's scene: the asteroid belt, a short drag on a
-    // tutorial slide, the calendar's pinned today row and Mars's orrery stage.
+    // tutorial slide, the calendar's pinned today row, Mars's orrery stage and the orrery's
+    // solar-system stage.
     public class SkyTouchJobsTests {
         const string TopBar = "Interface/TopBar(Clone)/";
         const string Today = "PanelManager/CalendarView/ListClippingPanel/EventsCategoriesView/EventList/TodayRow(Clone)/";
@@ -59,6 +60,20 @@ namespace App.Tests {
             string[] lines = Run(string.Concat(Enumerable.Repeat("wheel 512 384 -0.5\nframes 100\n", 5)));
             Assert.Equal("Mars", SkyCore.skyViewer.FollowObject.Title);
             Assert.True(Caption(lines, "Phobos") && Caption(lines, "Deimos"));
+        }
+
+        // Job 8: zoomed out from the Earth in orrery mode, the solar-system stage shows the
+        // planets around the Sun.
+        [Fact]
+        public void OrrerySolarStageShowsThePlanets() {
+            StartApp();
+            TimeManager.Instance.JD = 2460676.5;
+            Run("tap " + TopBar + "OrreryButton\nframes 200");
+            for (int i = 0; i < 4 && SkyCore.skyViewer.FollowTaggedObject.GetTag() != "solar"; i++)
+                Run("wheel 512 384 -5\nframes 100");
+            string[] lines = Run("wheel 512 384 -0.5\nframes 100");
+            Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
+            Assert.True(Caption(lines, "Sun") && Caption(lines, "Venus") && Caption(lines, "Earth") && Caption(lines, "Mars"));
         }
     }
 }
