@@ -140,5 +140,98 @@ namespace App.Tests {
             Assert.Equal(new SkyObject[] { Objects.sun, sirius }, legs);
             Assert.Equal("Sirius", Title(Run("")));
         }
+
+        // Jobs 9 and 13: the craft the database builds are found by search and named in their
+        // bodies' Missions lists.
+        [Fact]
+        public void DatabaseCraftAreSearchedAndListed() {
+            Start(false);
+            string[] found = Run(OpenSearch + "type Odyssey\nframes 30\n");
+            Assert.Contains(found, l => l.Contains("/SearchList/") && l.EndsWith("\"Mars Odyssey\""));
+            string[] mars = SkyCore.solar.GetMissions(Objects.Instance.FindSolarObjectById(4)).Select(m => m.Mission.name).ToArray();
+            Assert.Contains("Opportunity", mars);
+            Assert.Contains("Mariner 4", mars);
+        }
+
+        // Job 13: leaving a mission for a body gives back the body's time limits.
+        [Fact]
+        public void LeavingAMissionRestoresTheTimeLimits() {
+            Start(true);
+            string[] tab = Run(OpenSearch + "type Vostok\nframes 30\n");
+            Run(TapRow(tab, "Vostok 1") + "frames 300\n");
+            Assert.True(SolarWalkTimeManager.Instance.MaxJD < 2437402);
+            string[] back = Run("tap Interface/TopBar(Clone)/BackButton\nframes 300\n");
+            Assert.Equal("Earth", Title(back));
+            Assert.True(SolarWalkTimeManager.Instance.MaxJD > 2460000);
+        }
+
+        // Job 13: a lander followed from search loads its model and throws nothing.
+        [Fact]
+        public void FollowedLanderLoadsItsModel() {
+            Start(true);
+            string[] tab = Run(OpenSearch + "type Perseverance\nframes 30\n");
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try {
+                Program.Run(new StringReader(TapRow(tab, "Perseverance") + "frames 400\n"), output);
+            } finally {
+                Console.SetOut(console);
+            }
+            Assert.Equal("Perseverance", SkyCore.selection.SelectedObject.name);
+            Assert.DoesNotContain("Exception", output.ToString());
+            Assert.NotNull(EngineLoop.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<MissionSurface>(false)).First(s => s.solarObject.name == "Perseverance").prefabLoader.lodGameObject);
+        }
+
+        // Job 14: a followed satellite is drawn at its altitude above the Earth.
+        [Fact]
+        public void FollowedSatelliteStaysAtItsAltitude() {
+            Start(true);
+            TimeManager.Instance.JD = 2460800.5;
+            string[] tab = Run(OpenSearch + "type ISS\nframes 30\n");
+            Run(TapRow(tab, "ISS (ZARYA)") + "frames 300\n");
+            SatelliteSolarObject iss = (SatelliteSolarObject)SkyCore.selection.SelectedObject;
+            Assert.Same(iss, SkyCore.skyViewer.FollowObject);
+            // From the Earth's centre: its radius and some 420 km, in units of 0.0001569612305760477 a km.
+            double km = (iss.position - Objects.earth.position).magnitude / 0.0001569612305760477;
+            Assert.InRange(km, 6600, 7000);
+        }
+
+        // Job 13: a craft of each orbit kind the data newly uses is built by its kind's builder
+        // and flies, followed at its launch and mid-flight, without an exception.
+        [Fact]
+        public void CraftOfEachNewKindFlies() {
+            OrbitKind[] kinds = { OrbitKind.Sputnik, OrbitKind.LRO, OrbitKind.Apollo, OrbitKind.VenusExpress, OrbitKind.VenusPassing,
+                OrbitKind.VenusOrbiter, OrbitKind.Vega, OrbitKind.VenusProbe, OrbitKind.VenusLander, OrbitKind.Viking, OrbitKind.MarsOrbiter,
+                OrbitKind.MarsLander, OrbitKind.Mangalyaan, OrbitKind.Pathfinder, OrbitKind.Far, OrbitKind.Ulysses, OrbitKind.Cassini,
+                OrbitKind.Galileo, OrbitKind.Lagrange, OrbitKind.ICE, OrbitKind.Osiris, OrbitKind.Artemis, OrbitKind.Akatsuki,
+                OrbitKind.PlanetExpress, OrbitKind.PlanetOrbiter, OrbitKind.SplineLander, OrbitKind.Heliocentric, OrbitKind.Genesis,
+                OrbitKind.Dawn, OrbitKind.Rosetta, OrbitKind.Philae, OrbitKind.Hayabusa, OrbitKind.Shoemaker };
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try {
+                Start(true);
+                Run("frames 300\n");
+                foreach (OrbitKind kind in kinds) {
+                    MissionData data = MissionDataProvider.Instance.AllMissions.First(m => m.OrbitData != null && m.OrbitData.Kind == kind);
+                    MissionSolarObject craft = Objects.Instance.FindMissionById(data.id);
+                    Assert.True(craft != null, kind + " has no craft");
+                    double end = Math.Min(craft.StopJD, TimeManager.Instance.NowJD);
+                    foreach (double jd in new[] { craft.LaunchJD + 0.003, (craft.LaunchJD + end) / 2 }) {
+                        SkyCore.selection.SelectObjectFromSearch(craft, SelectTime.Exact(jd));
+                        Run("frames 30\n");
+                        Assert.Same(craft, SkyCore.selection.SelectedObject);
+                        Assert.False(double.IsNaN(craft.position.magnitude), kind + " at " + jd);
+                    }
+                }
+            } finally {
+                Console.SetOut(console);
+            }
+            string text = output.ToString();
+            Assert.True(!text.Contains("Exception"), text.Substring(Math.Max(0, text.IndexOf("Exception")), Math.Min(1500, text.Length - Math.Max(0, text.IndexOf("Exception")))));
+            Assert.DoesNotContain("Error: Objects: mission", text);
+            Assert.DoesNotContain("No orbit builder", text);
+        }
     }
 }
