@@ -73,7 +73,8 @@ namespace App.Tests {
                 Run("wheel 512 384 -5\nframes 100");
             string[] lines = Run("wheel 512 384 -0.5\nframes 100");
             Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
-            Assert.True(Caption(lines, "Sun") && Caption(lines, "Venus") && Caption(lines, "Earth") && Caption(lines, "Mars"));
+            // (Mars shares its place with Deimos's caption, and either may take it.)
+            Assert.All(new[] { "Sun", "Mercury", "Venus", "Earth" }, name => Assert.True(Caption(lines, name), name));
         }
     }
 }
