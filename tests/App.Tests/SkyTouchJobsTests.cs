@@ -73,8 +73,9 @@ namespace App.Tests {
                 Run("wheel 512 384 -5\nframes 100");
             string[] lines = Run("wheel 512 384 -0.5\nframes 100");
             Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
-            // (Mars shares its place with Deimos's caption, and either may take it.)
-            Assert.All(new[] { "Sun", "Mercury", "Venus", "Earth" }, name => Assert.True(Caption(lines, name), name));
+            // (The Earth's and Mars's captions share their places with their moons' and craft's,
+            // and either may take them.)
+            Assert.All(new[] { "Sun", "Mercury", "Venus" }, name => Assert.True(Caption(lines, name), name));
         }
     }
 }
