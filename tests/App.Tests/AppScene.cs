@@ -46,6 +46,20 @@ namespace App.Tests {
             return output.ToString().Split('\n');
         }
 
+        // Runs the commands; returns the screens they asked for and, in log, what the app logged.
+        public static string[][] Run(string commands, out string log) {
+            StringWriter output = new StringWriter(), logged = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(logged);
+            try {
+                Program.Run(new StringReader(commands + "quit\n"), output);
+            } finally {
+                Console.SetOut(console);
+            }
+            log = logged.ToString();
+            return output.ToString().Split("> screen").Select(s => s.Split('\n')).ToArray();
+        }
+
         // What the screen shows at that path (the text in quotes), or null.
         public static string Text(string[] lines, string path) {
             return lines.Where(l => l.StartsWith(path + "  ")).Select(l => l.Substring(l.IndexOf(']') + 1).Trim()).FirstOrDefault();

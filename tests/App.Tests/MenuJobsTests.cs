@@ -16,24 +16,6 @@ namespace App.Tests {
             StartScene.Build();
         }
 
-        // Runs the commands; returns what the start wrote and, in log, what the app logged.
-        static string[] Run(string commands, out string log) {
-            StringWriter output = new StringWriter(), logged = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(logged);
-            try {
-                Program.Run(new StringReader(commands + "quit\n"), output);
-            } finally {
-                Console.SetOut(console);
-            }
-            log = logged.ToString();
-            return output.ToString().Split('\n');
-        }
-
-        static string[] Screens(string[] lines) {
-            return string.Join("\n", lines).Split("> screen");
-        }
-
         static float X(string line) {
             string rect = line.Substring(line.IndexOf('[') + 1);
             return float.Parse(rect.Split(' ')[0], CultureInfo.InvariantCulture);
@@ -50,27 +32,27 @@ namespace App.Tests {
         public void TutorialAtFirstStartAndFromMenu() {
             Start(false);
             string log;
-            string[] screens = Screens(Run("frames 300\nscreen\ndrag 700 400 300 400\nframes 60\nscreen\n" +
+            string[][] screens = AppScene.Run("frames 300\nscreen\ndrag 700 400 300 400\nframes 60\nscreen\n" +
                 "tap " + Tutorial + "/PageIndicator/SkipButton\nframes 60\nscreen\n" +
                 "tap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "Help\nframes 30\ntap " + Row + "Tutorial\nframes 60\nscreen\n" +
-                "key escape\nframes 60\nscreen\n", out log));
+                "key escape\nframes 60\nscreen\n", out log);
 
-            string[] first = screens[1].Split('\n');
+            string[] first = screens[1];
             Assert.Contains(first, l => l.Contains("/Header/Title") && l.Contains("\"Welcome\""));
             Assert.DoesNotContain(first, l => l.Contains("\"tutorial_slide_"));
             string[] dots = first.Where(l => l.Contains("/PageIndicator/PageDot")).ToArray();
             Assert.Equal(8, dots.Length);
             Assert.Equal(8, dots.Select(X).Distinct().Count());
 
-            string[] second = screens[2].Split('\n');
+            string[] second = screens[2];
             Assert.Contains(second, l => l.Contains("/Header/Title") && l.Contains("\"Turn and zoom\""));
             float active = X(second.First(l => l.Contains("PageDotActive")));
             Assert.Equal(dots.Select(X).OrderBy(x => x).ElementAt(1), active);
 
-            Assert.DoesNotContain(screens[3].Split('\n'), l => l.StartsWith(Tutorial));
+            Assert.DoesNotContain(screens[3], l => l.StartsWith(Tutorial));
             Assert.Contains("Tutorial - Skip", log);
-            Assert.Contains(screens[4].Split('\n'), l => l.Contains("/Header/Title") && l.Contains("\"Welcome\""));
-            Assert.DoesNotContain(screens[5].Split('\n'), l => l.StartsWith(Tutorial));
+            Assert.Contains(screens[4], l => l.Contains("/Header/Title") && l.Contains("\"Welcome\""));
+            Assert.DoesNotContain(screens[5], l => l.StartsWith(Tutorial));
         }
 
         // Each switch and unit choice of the settings page shows its new value, takes effect and
@@ -85,7 +67,7 @@ namespace App.Tests {
             }
             commands += "tap " + Row + "Imperial\nframes 5\ntap " + Row + "Fahrenheit\nframes 60\nscreen\n";
             string log;
-            string[] screen = Screens(Run(commands, out log))[1].Split('\n');
+            string[] screen = AppScene.Run(commands, out log)[1];
 
             foreach (string name in names) {
                 Assert.Contains(screen, l => l.StartsWith(Row + name + "/Value") && l.EndsWith("\"Off\""));
@@ -119,20 +101,20 @@ namespace App.Tests {
         public void MenuActionsShareAndStore() {
             Start(true);
             string log;
-            string[] screens = Screens(Run(Menu + "tap " + Row + "Share\nframes 60\nscreen\n" +
+            string[][] screens = AppScene.Run(Menu + "tap " + Row + "Share\nframes 60\nscreen\n" +
                 "tap Interface/ShareView(Clone)/ShareButton\nframes 60\nscreen\n" +
                 "tap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "MoreApps\nframes 5\ntap " + Row + "Store\nframes 60\nscreen\n" +
-                "key escape\nframes 60\nscreen\n", out log));
+                "key escape\nframes 60\nscreen\n", out log);
 
-            Assert.Contains(screens[1].Split('\n'), l => l.StartsWith("Interface/ShareView(Clone)/ShareButton"));
-            Assert.DoesNotContain(screens[2].Split('\n'), l => l.StartsWith("Interface/ShareView(Clone)/ShareButton"));
+            Assert.Contains(screens[1], l => l.StartsWith("Interface/ShareView(Clone)/ShareButton"));
+            Assert.DoesNotContain(screens[2], l => l.StartsWith("Interface/ShareView(Clone)/ShareButton"));
             string screenshot = Path.Combine(Application.persistentDataPath, "screenshot.png");
             Assert.True(File.Exists(screenshot));
             Assert.Contains("Sharing: activity: text=\"" + Localization.Localize("SHARE_MESSAGE_SOLARWALK2", "share"), log);
             Assert.Contains("file=" + screenshot, log);
             Assert.Contains("market://search?q=pub:Example Apps", log);
-            Assert.Contains(screens[3].Split('\n'), l => l.StartsWith("PanelManager/PremiumView/NavigationBar/Title"));
-            Assert.DoesNotContain(screens[4].Split('\n'), l => l.StartsWith("PanelManager/PremiumView"));
+            Assert.Contains(screens[3], l => l.StartsWith("PanelManager/PremiumView/NavigationBar/Title"));
+            Assert.DoesNotContain(screens[4], l => l.StartsWith("PanelManager/PremiumView"));
         }
 
         // Sounds: the selected body's own sound plays within a few radii of it; a selection plays
@@ -141,7 +123,7 @@ namespace App.Tests {
         public void BodySelectionAndClickSounds() {
             Start(true);
             string log;
-            Run("frames 300\n", out log);
+            AppScene.Run("frames 300\n", out log);
             SpaceSound earth = SkyCore.solar.FindObjectByTag("Earth").GetComponentsInChildren<SpaceSound>(true).Single();
             AudioSource source = earth.GetComponent<AudioSource>();
             Assert.True(source.isPlaying);
@@ -152,7 +134,7 @@ namespace App.Tests {
             SkyCore.selection.SelectedObject = Objects.Instance.solarObjects.First(o => o.type == SkyObjectType.Comet);
             Assert.Contains(Audio.LastPlayed, Enumerable.Range(1, 3).Select(i => Resources.Load<AudioClip>("Sounds/Stars/" + i)));
 
-            Run("frames 400\ntap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "Help\nframes 5\n", out log);
+            AppScene.Run("frames 400\ntap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "Help\nframes 5\n", out log);
             Assert.Same(Resources.Load<AudioClip>("Sounds/Click"), Audio.LastPlayed);
         }
 
@@ -162,16 +144,16 @@ namespace App.Tests {
         public void BackKeyClosesOpenPanel() {
             Start(true);
             string log;
-            string[] screens = Screens(Run("frames 300\ntap Interface/SearchButton\nframes 60\nscreen\nkey escape\nframes 60\nscreen\n" +
+            string[][] screens = AppScene.Run("frames 300\ntap Interface/SearchButton\nframes 60\nscreen\nkey escape\nframes 60\nscreen\n" +
                 "tap Interface/TopBar(Clone)/MenuButton\nframes 30\ntap " + Row + "Settings\nframes 30\nkey escape\nframes 30\nscreen\n" +
-                "key escape\nframes 60\nscreen\n", out log));
+                "key escape\nframes 60\nscreen\n", out log);
 
-            Assert.Contains(screens[1].Split('\n'), l => l.StartsWith("PanelManager/SearchView"));
-            Assert.DoesNotContain(screens[2].Split('\n'), l => l.StartsWith("PanelManager/SearchView"));
-            string[] menu = screens[3].Split('\n');
+            Assert.Contains(screens[1], l => l.StartsWith("PanelManager/SearchView"));
+            Assert.DoesNotContain(screens[2], l => l.StartsWith("PanelManager/SearchView"));
+            string[] menu = screens[3];
             Assert.Contains(menu, l => l.StartsWith(Row + "Settings/Title"));
             Assert.DoesNotContain(menu, l => l.StartsWith(Row + "Sound"));
-            Assert.DoesNotContain(screens[4].Split('\n'), l => l.StartsWith("PanelManager/NewMenuView"));
+            Assert.DoesNotContain(screens[4], l => l.StartsWith("PanelManager/NewMenuView"));
         }
     }
 }

@@ -6,20 +6,6 @@ using Xunit;
 
 namespace App.Tests {
     public class TvJobsTests {
-        // Runs the commands; returns the screens they asked for and, in log, what the app logged.
-        static string[][] Run(string commands, out string log) {
-            StringWriter output = new StringWriter(), logged = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(logged);
-            try {
-                Program.Run(new StringReader(commands + "quit\n"), output);
-            } finally {
-                Console.SetOut(console);
-            }
-            log = logged.ToString();
-            return output.ToString().Split("> screen").Select(s => s.Split('\n')).ToArray();
-        }
-
         // The rectangle of the first line that matches.
         static string Rect(string[] screen, Func<string, bool> match) {
             string line = screen.First(match);
@@ -37,7 +23,7 @@ namespace App.Tests {
             AppScene.NewScene(false);
             StartScene.BuildTv();
             string log;
-            string[][] screens = Run("frames 300\nscreen\nkey return\nframes 30\nkey return\nframes 30\n" +
+            string[][] screens = AppScene.Run("frames 300\nscreen\nkey return\nframes 30\nkey return\nframes 30\n" +
                 "key rightarrow\nframes 20\nkey rightarrow\nframes 20\nkey rightarrow\nframes 20\nkey rightarrow\nframes 60\nscreen\n" +
                 "key return\nframes 200\nscreen\nkey space\nframes 30\nscreen\nkey downarrow\nframes 30\nscreen\n" +
                 "key escape\nframes 30\nscreen\n", out log);
