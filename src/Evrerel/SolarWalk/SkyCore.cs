@@ -207,7 +207,7 @@ namespace Evrerel.SolarWalk
             // The selected object's time limits: a mission's flight, else those SelectTime.Select
             // gives every other object.
             MissionSolarObject mission = selection.SelectedObject as MissionSolarObject;
-            SolarWalkTimeManager.Instance.SetJDLimits(mission != null ? mission.LaunchJD : 1356538.5, mission != null ? mission.StopJD : 3912514.5);
+            SolarWalkTimeManager.Instance.SetJDLimits(mission != null ? mission.LaunchJD : TimeManager.FromJD, mission != null ? mission.StopJD : TimeManager.ToJD);
         }
     }
 }
