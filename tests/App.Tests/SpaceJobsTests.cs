@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -181,6 +182,26 @@ namespace App.Tests {
             Assert.Equal("Perseverance", SkyCore.selection.SelectedObject.name);
             Assert.DoesNotContain("Exception", output.ToString());
             Assert.NotNull(EngineLoop.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<MissionSurface>(false)).First(s => s.solarObject.name == "Perseverance").prefabLoader.lodGameObject);
+        }
+
+        // Job 13: in its season (device dates 16 to 26 December) the sleigh is in the sky: the app
+        // starts without an exception and a link finds the sleigh on 24 December (unpaid, the store
+        // opens). The device date is fixed by faketime, in a start of its own with its own saved state.
+        [Fact]
+        public void SleighStartsInItsSeason() {
+            ProcessStartInfo info = new ProcessStartInfo("faketime") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (string arg in new[] { "2026-12-24 12:00:00", "dotnet", typeof(Program).Assembly.Location })
+                info.ArgumentList.Add(arg);
+            info.Environment["TMPDIR"] = Directory.CreateTempSubdirectory().FullName;
+            info.Environment.Remove("HTTP_PROXY");
+            using Process start = Process.Start(info);
+            start.StandardInput.Write("frames 300\nkey escape\nframes 30\nscreen\nurl solarwalk2://select/typeID=8&objectID=0&jd=2461399.0\nframes 300\nquit\n");
+            start.StandardInput.Close();
+            string output = start.StandardOutput.ReadToEnd();
+            start.WaitForExit();
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains("TopBar(Clone)/Title", output);
+            Assert.Contains("ObjectName=Santa JD=2461399", output);
         }
 
         // Job 14: a followed satellite is drawn at its altitude above the Earth.
