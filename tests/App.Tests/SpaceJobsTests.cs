@@ -254,5 +254,27 @@ namespace App.Tests {
             Assert.DoesNotContain("Error: Objects: mission", text);
             Assert.DoesNotContain("No orbit builder", text);
         }
+
+        // Jobs 10 and 13: a body's missions list at a fixed date, opened from its info view.
+        static string[] Missions(int body) {
+            return Run("frames 300\nurl solarwalk2://select/typeID=2&objectID=" + body + "&jd=" + AppScene.FixedJD.ToString(CultureInfo.InvariantCulture)
+                + "\nframes 300\ntap Interface/TopBar(Clone)/InfoButton\nframes 120\ntap PanelManager/InfoView/PanelMenu/MenuScrollView/MenuMissions\nframes 100\n");
+        }
+
+        // Jobs 10 and 13: each row of a missions list reads a name and a kind, for the craft of
+        // the data and the database (Mars) and for the catalogue's satellites (Earth).
+        [Fact]
+        public void MissionsListRowsReadNames() {
+            Start(true);
+            foreach (int body in new[] { 4, 3 }) {
+                string[] screen = Missions(body);
+                MissionList list = EngineLoop.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<MissionList>(false)).Single();
+                List<ListItem> rows = Enumerable.Range(0, list.ItemCount(0)).Select(i => list.CreateItem(0, i).GetComponent<ListItem>()).ToList();
+                Assert.DoesNotContain(rows, r => r.Text.StartsWith("name_") || r.Comment.StartsWith("MISSION_TYPE_"));
+                if (body == 4)
+                    Assert.Contains(screen, l => l.Contains("CommonList/ListItem(Clone)/Text") && l.EndsWith("\"Mariner 4\""));
+                Run("key escape\nframes 60\n");
+            }
+        }
     }
 }
