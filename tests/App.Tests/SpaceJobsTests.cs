@@ -45,9 +45,9 @@ namespace App.Tests {
             return text.Substring(text.LastIndexOf("> screen")).Split('\n');
         }
 
-        // A tap on the middle of the row whose text is name, as `screen` showed it.
-        static string TapRow(string[] screen, string name) {
-            string line = screen.First(l => l.Contains("/SearchList/") && l.EndsWith("\"" + name + "\""));
+        // A tap on the middle of the row of list whose text is name, as `screen` showed it.
+        static string TapRow(string[] screen, string name, string list = "/SearchList/") {
+            string line = screen.First(l => l.Contains(list) && l.EndsWith("\"" + name + "\""));
             string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');
             float x = float.Parse(r[0], CultureInfo.InvariantCulture) + float.Parse(r[2], CultureInfo.InvariantCulture) / 2;
             float y = float.Parse(r[1], CultureInfo.InvariantCulture) + float.Parse(r[3], CultureInfo.InvariantCulture) / 2;
@@ -275,6 +275,18 @@ namespace App.Tests {
                     Assert.Contains(screen, l => l.Contains("CommonList/ListItem(Clone)/Text") && l.EndsWith("\"Mariner 4\""));
                 Run("key escape\nframes 60\n");
             }
+        }
+
+        // Job 13: a craft picked from a body's missions list moves the clock into its flight, as
+        // the search's list of the body's craft does: Mariner 4, picked from Mars' list at a date
+        // long after its data ends (1967-12-21), is shown at its Mars fly-by (1965-07-15).
+        [Fact]
+        public void MissionPickedFromInfoListFliesInItsTime() {
+            Start(true);
+            string[] list = Missions(4);
+            string[] flown = Run(TapRow(list, "Mariner 4", "/CommonList/") + "frames 300\n");
+            Assert.Equal("Mariner 4", Title(flown));
+            Assert.Equal(1965, Year(flown));
         }
     }
 }

@@ -263,11 +263,10 @@ namespace Evrerel.SolarWalk {
                     StoreSelected();
                 return;
             }
-            MissionSolarObject spacecraft = obj as MissionSolarObject;
-            double JD = TimeManager.Instance.JD;
-            if (spacecraft != null && (JD < spacecraft.LaunchJD || JD > spacecraft.StopJD))
-                TimeManager.Instance.JD = Math.Min(Math.Max(JD, spacecraft.LaunchJD), spacecraft.StopJD);
-            SkyCore.selection.SelectedObject = obj;
+            // The time the craft flies at this body, as the search's list of the body's craft has it
+            // (none found is the default, SelectTime.Nothing).
+            SelectTime time = SkyCore.solar.GetMissions((SolarObject)Shown).Where(x => x.Mission == obj).Select(x => x.SelectTime).FirstOrDefault();
+            SkyCore.selection.SelectObjectFromSearch(obj, time);
         }
     }
 }
