@@ -288,5 +288,18 @@ namespace App.Tests {
             Assert.Equal("Mariner 4", Title(flown));
             Assert.Equal(1965, Year(flown));
         }
+
+        // Job 13: Cassini's time ends with its plunge into Saturn on 2017-09-15: picked at a later
+        // date, it is shown at its end.
+        [Fact]
+        public void CassiniEndsOnItsLastDay() {
+            Start(true);
+            TimeManager.Instance.JD = AppScene.FixedJD;
+            string[] tab = Run(OpenSearch + "type Cassini\nframes 30\n");
+            string[] flown = Run(TapRow(tab, "Cassini") + "frames 300\n");
+            Assert.Equal("Cassini", Title(flown));
+            Assert.Equal(2017, Year(flown));
+            Assert.InRange(TimeManager.Instance.JD, 2458011.5, 2458011.94);
+        }
     }
 }
