@@ -39,5 +39,18 @@ namespace App.Tests {
             Assert.Equal("\"Mars\"", AppScene.Text(screens[6], "Interface/TopBar(Clone)/Title"));
             Assert.DoesNotContain("Exception", log);
         }
+
+        // The remote's swipes reach the D-pad emulation over the open dock: two drags of 500 px
+        // are four presses to the right, which move the dock's focus to Mars as four arrow keys do.
+        [Fact]
+        public void DragInTheDockMovesItsFocusAsTheDPad() {
+            AppScene.NewScene();
+            StartScene.BuildTv();
+            string[] lines = AppScene.Run("frames 300\nkey return\nframes 60\n" +
+                "drag 300 400 800 400\nframes 20\ndrag 300 400 800 400\nframes 60");
+
+            Assert.Equal("[250 -0 100 100]", Rect(lines, l => l.StartsWith(Dock + "Horizontal/Mars  ")));
+            Assert.Contains(lines, l => l.StartsWith(Dock + "Vertical/Phobos  "));
+        }
     }
 }
