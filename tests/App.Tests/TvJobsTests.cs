@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -51,6 +52,25 @@ namespace App.Tests {
 
             Assert.Equal("[250 -0 100 100]", Rect(lines, l => l.StartsWith(Dock + "Horizontal/Mars  ")));
             Assert.Contains(lines, l => l.StartsWith(Dock + "Vertical/Phobos  "));
+        }
+
+        // Play on a body with an interior (Mars) starts the loading of its infographics images once
+        // the interior is shown: the image rows leave their loading wheel (with no server here the
+        // download fails at once, and the rows show their error instead of the image).
+        [Fact]
+        public void TvInfoOfBodyWithInteriorLoadsItsImages() {
+            AppScene.NewScene();
+            StartScene.BuildTv();
+            string[] lines = AppScene.Run("frames 300\nkey return\nframes 30\n" +
+                "key rightarrow\nframes 20\nkey rightarrow\nframes 20\nkey rightarrow\nframes 20\nkey rightarrow\nframes 60\n" +
+                "key return\nframes 200\nkey space\nframes 30");
+            const string Row = "PanelManager/InfoViewTV/Content/InfographicsList/InfographicsSingleImageRow(Clone)/LeftContainer/";
+            for (int i = 0; i < 100 && lines.Any(l => l.StartsWith(Row + "Wheel  ")); i++) {
+                Thread.Sleep(20);
+                lines = AppScene.Run("frames 5");
+            }
+            Assert.DoesNotContain(lines, l => l.StartsWith(Row + "Wheel  "));
+            Assert.Equal(4, lines.Count(l => l.StartsWith(Row + "Error  ")));
         }
     }
 }
