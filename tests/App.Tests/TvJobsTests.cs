@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +39,38 @@ namespace App.Tests {
             Assert.DoesNotContain(screens[6], l => l.StartsWith("PanelManager/InfoViewTV"));
             Assert.Equal("\"Mars\"", AppScene.Text(screens[6], "Interface/TopBar(Clone)/Title"));
             Assert.DoesNotContain("Exception", log);
+        }
+
+        // The remote's swipes reach the D-pad emulation over the open dock: two drags of 500 px
+        // are four presses to the right, which move the dock's focus to Mars as four arrow keys do.
+        [Fact]
+        public void DragInTheDockMovesItsFocusAsTheDPad() {
+            AppScene.NewScene();
+            StartScene.BuildTv();
+            string[] lines = AppScene.Run("frames 300\nkey return\nframes 60\n" +
+                "drag 300 400 800 400\nframes 20\ndrag 300 400 800 400\nframes 60");
+
+            Assert.Equal("[250 -0 100 100]", Rect(lines, l => l.StartsWith(Dock + "Horizontal/Mars  ")));
+            Assert.Contains(lines, l => l.StartsWith(Dock + "Vertical/Phobos  "));
+        }
+
+        // Play on a body with an interior (Mars) starts the loading of its infographics images once
+        // the interior is shown: the image rows leave their loading wheel (with no server here the
+        // download fails at once, and the rows show their error instead of the image).
+        [Fact]
+        public void TvInfoOfBodyWithInteriorLoadsItsImages() {
+            AppScene.NewScene();
+            StartScene.BuildTv();
+            string[] lines = AppScene.Run("frames 300\nkey return\nframes 30\n" +
+                "key rightarrow\nframes 20\nkey rightarrow\nframes 20\nkey rightarrow\nframes 20\nkey rightarrow\nframes 60\n" +
+                "key return\nframes 200\nkey space\nframes 30");
+            const string Row = "PanelManager/InfoViewTV/Content/InfographicsList/InfographicsSingleImageRow(Clone)/LeftContainer/";
+            for (int i = 0; i < 100 && lines.Any(l => l.StartsWith(Row + "Wheel  ")); i++) {
+                Thread.Sleep(20);
+                lines = AppScene.Run("frames 5");
+            }
+            Assert.DoesNotContain(lines, l => l.StartsWith(Row + "Wheel  "));
+            Assert.Equal(4, lines.Count(l => l.StartsWith(Row + "Error  ")));
         }
     }
 }
