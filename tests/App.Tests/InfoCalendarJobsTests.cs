@@ -84,5 +84,29 @@ namespace App.Tests {
                 Billing.Instance.ClearPurchases();
             }
         }
+
+        // Job 10 with premium access (recorded by this test only): an event of the object's calendar
+        // (the Earth's, in its info view) opens on its title, date and View; its text scrolls up into view.
+        [Fact]
+        public void ObjectCalendarEventOpensWithTitleDateTextAndView() {
+            StartApp();
+            Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            try {
+                string[] lines = Run("tap Interface/TopBar(Clone)/InfoButton\nframes 120\ntap PanelManager/InfoView/PanelMenu/MenuScrollView/MenuCalendar\nframes 200");
+                string row = lines.First(l => l.Contains("/EventItem(Clone)/Text  [") && l.EndsWith("\"Total Solar Eclipse\""));
+                string[] r = row.Substring(row.IndexOf('[') + 1, row.IndexOf(']') - row.IndexOf('[') - 1).Split(' ');
+                lines = Run("tap " + (int.Parse(r[0]) + 5) + " " + (int.Parse(r[1]) + 5) + "\nframes 100");
+                CalendarProvider provider = CalendarProvider.Instance;
+                CalendarEvent ev = provider.GetEvents(Objects.earth).First(e => e.Name == "Total Solar Eclipse");
+                string list = "PanelManager/InfoView/PanelSlider/MainView/CalendarObjectView/EventView(Clone)/InfoList/";
+                Assert.Equal("\"Total Solar Eclipse\"", Text(lines, list + "ViewButtonItem/TextContainer/Title"));
+                Assert.Equal("\"" + provider.Formatter.FormatDate(ev) + "\"", Text(lines, list + "ViewButtonItem/TextContainer/Date"));
+                Assert.Equal("\"View\"", Text(lines, list + "ViewButtonItem/ViewButton/Title"));
+                lines = Run("drag 500 100 500 500\nframes 60");
+                Assert.Equal("\"" + ev.Description + "\"", Text(lines, list + "TextItem/Text"));
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
+        }
     }
 }
