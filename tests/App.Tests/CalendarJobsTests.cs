@@ -142,5 +142,34 @@ namespace App.Tests {
             lines = Run("shortcut " + Application.bundleIdentifier + ".Search\nframes 60");
             Assert.Contains(lines, l => l.StartsWith("PanelManager/SearchView  "));
         }
+
+        // Job 12: the calendar's pages show their pictures (here the gallery's placeholder, as the tests
+        // have no network; a category page shows it from its second picture on) over the picture's box:
+        // the category pages, and with the base unlock (recorded by this test only) an event's page.
+        [Fact]
+        public void CategoryAndEventPagesShowTheirPictures() {
+            Func<string[], string, string> rect = (lines, path) => lines.Where(l => l.StartsWith(path + "  ")).Select(l => l.Substring(l.IndexOf('['))).FirstOrDefault();
+            StartApp();
+            string[] screen = Run("tap Interface/NowButton\nframes 60\ntap " + Events + "Tabs/Categories\nframes 30");
+            foreach (string name in new[] { "Mars", "Jupiter" }) {
+                string item = screen.First(l => l.StartsWith(Events + "CategoryList/CategoryItem(Clone)/Text  ") && l.EndsWith("\"" + name + "\""));
+                screen = Run("tap " + Centre(item) + "\nframes 60\nscreen\nkey escape\nframes 60");
+            }
+            string[] category = screen.TakeWhile(l => l != "> key escape").ToArray();
+            string image = "PanelManager/CalendarView/ListClippingPanel/CategoryView/InfoList(Clone)/ImageItem/Image";
+            Assert.Equal(rect(category, image), rect(category, image + "/Picture"));
+            Assert.DoesNotContain(" 0]", rect(category, image));
+            Billing.Instance.RecordPurchase(StoreManager.UnlockBaseID);
+            try {
+                CalendarProvider provider = CalendarProvider.Instance;
+                CalendarEventView.PresentEventViewAnimated(Calendar(), provider.GetEvents().First(e => !provider.Formatter.IsGrayedOut(e) && !string.IsNullOrEmpty(e.MediaID)));
+                screen = Run("frames 60");
+                image = "PanelManager/CalendarView/ListClippingPanel/EventView/InfoList/ImageItem/Image";
+                Assert.Equal(rect(screen, image), rect(screen, image + "/Picture"));
+                Assert.DoesNotContain(" 0]", rect(screen, image));
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
+        }
     }
 }
