@@ -73,6 +73,8 @@ namespace App.Tests {
             string[] interior = Screen(lines, 0);
             string[] labels = interior.Where(l => l.Contains("InteriorView/InteriorText(Clone)  [")).ToArray();
             Assert.Equal(new[] { "\"Inner core\"", "\"Outer core\"", "\"Mantle\"", "\"Crust\"" }, labels.Select(l => l.Substring(l.IndexOf('"'))));
+            // Each label in its own place (InteriorView steps each one 20 units from the one before).
+            Assert.Equal(4, labels.Select(l => l.Substring(l.IndexOf('['), l.IndexOf(']') - l.IndexOf('['))).Distinct().Count());
             Assert.Equal(4, interior.Count(l => l.Contains("InteriorView/InteriorSprite(Clone)")));
 
             string[] missions = Screen(lines, 1);
