@@ -81,5 +81,14 @@ namespace App.Tests {
             Assert.Contains(missions, l => l.Contains("CommonList/ListItem(Clone)/Text") && l.EndsWith("\"Explorer 1\""));
             Assert.Contains(missions, l => l.Contains("CommonList/ListItem(Clone)/Comment") && l.EndsWith("\"Orbiter\""));
         }
+
+        // Job 11: the slider's tab, where it shows over the item's list, closes the slider and opens it again.
+        [Fact]
+        public void SliderTabClosesAndOpensTheSlider() {
+            const string tab = "tap PanelManager/InfoView/PanelSlider/SlideButtonView/SlideButton\nframes 100\nscreen\n";
+            string[] lines = RunInfo(Menu + "GenInfo\nframes 100\n" + tab + tab);
+            Assert.Contains(Screen(lines, 0), l => l.StartsWith("PanelManager/InfoView/PanelSlider  [982 0 964 724]"));
+            Assert.Contains(Screen(lines, 1), l => l.StartsWith("PanelManager/InfoView/PanelSlider  [60 0 964 724]"));
+        }
     }
 }
