@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Evrerel;
+using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
@@ -89,6 +91,36 @@ namespace App.Tests {
             string[] lines = RunInfo(Menu + "GenInfo\nframes 100\n" + tab + tab);
             Assert.Contains(Screen(lines, 0), l => l.StartsWith("PanelManager/InfoView/PanelSlider  [982 0 964 724]"));
             Assert.Contains(Screen(lines, 1), l => l.StartsWith("PanelManager/InfoView/PanelSlider  [60 0 964 724]"));
+        }
+
+        // Jobs 10 and 26: the infographics of the Sun, Jupiter, Neptune and the Moon show their images from
+        // the stand-in server's archives. Tests have no network: the app is given the infographics version,
+        // its download of the archive it asks for fails, and the test does the download's part (the
+        // server's file at that URL, unpacked where the app puts it); reopened, the infographics show it.
+        [Fact]
+        public void InfographicsShowTheImagesOfTheServersArchives() {
+            string cache = Application.temporaryCachePath;
+            Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "app-tests-" + System.Guid.NewGuid().ToString("N"));
+            try {
+                Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "Infographics"));
+                File.WriteAllText(Path.Combine(Application.temporaryCachePath, "Infographics", "version.txt"), "1");
+                string www = Path.Combine(Application.streamingAssetsPath, "..", "..", "stubs", "Server", "www");
+                const string open = "frames 300\ntap Interface/TopBar(Clone)/InfoButton\nframes 120\n" + Menu + "Infographics\nframes 100\n";
+                AppScene.StartApp();
+                foreach (string name in new[] { "Sun", "Jupiter", "Neptune", "Moon" }) {
+                    SkyCore.selection.SelectedObject = Objects.Instance.map[SkyObjectType.Planet].First(o => o.ShortTitle == name);
+                    string log;
+                    AppScene.Run(open + "key escape\nframes 60\n", out log);
+                    Match asked = Regex.Match(log, "loading error: http://(\\S+\\.zip) (\\S+)");
+                    Assert.True(asked.Success, name);
+                    Zip.ExtractFiles(Path.Combine(www, asked.Groups[1].Value), Path.GetDirectoryName(asked.Groups[2].Value));
+                    string[] screen = AppScene.Run(open + "screen\n", out log)[1];
+                    Assert.Contains(screen, l => l.Contains("InfographicsImageRow(Clone)/LeftContainer/Content/Image  ["));
+                    Assert.DoesNotContain(screen, l => l.Contains("InfographicsImageRow(Clone)/LeftContainer/Error  ["));
+                }
+            } finally {
+                Application.temporaryCachePath = cache;
+            }
         }
     }
 }
