@@ -120,6 +120,23 @@ namespace App.Tests {
             }
         }
 
+        // A satellite that the text filter lists is not listed again by the online search, which finds it too.
+        [Fact]
+        public void OnlineSearchListsEachSatelliteOnce() {
+            var listener = new TcpListener(IPAddress.Loopback, ProxyPort);
+            listener.Start();
+            Task serving = Task.Run(() => Serve(listener, (JsonArray)JsonNode.Parse(File.ReadAllText(ServerSearchFile()))["rows"], new List<string>()));
+            try {
+                StartApp();
+                string[] lines = RunUntilRow(OpenSearch + "\ntype noaa\nframes 10", "No more satellites");
+                Assert.All(new[] { "NOAA 15", "NOAA 18", "NOAA 19" }, name => Assert.Single(lines, l => l.StartsWith(List) && l.EndsWith("\"" + name + "\"")));
+                lines = RunUntilRow("type iss\nframes 10", "No more satellites");
+                Assert.Single(lines, l => l.StartsWith(List) && l.EndsWith("\"ISS (ZARYA)\""));
+            } finally {
+                listener.Stop();
+            }
+        }
+
         static string ServerSearchFile() {
             for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir)) {
                 string file = Path.Combine(dir, "stubs", "Server", "www", "satellites.couchdb.starchart.example", "-", "search");
@@ -129,7 +146,8 @@ namespace App.Tests {
             throw new FileNotFoundException("the stand-in server's satellite search file");
         }
 
-        // Answers each proxied search with the page its skip and limit ask for; other downloads find nothing.
+        // Answers each proxied search with the page of the rows whose names start with its start_key that its skip
+        // and limit ask for; other downloads find nothing.
         static void Serve(TcpListener listener, JsonArray rows, List<string> queries) {
             try {
                 while (true) {
@@ -143,7 +161,9 @@ namespace App.Tests {
                             lock (queries)
                                 queries.Add(url);
                             Func<string, int> arg = name => int.Parse(url.Split(name + "=")[1].Split('&')[0], CultureInfo.InvariantCulture);
-                            string matching = url.Contains("\"ZZZZ\"") ? "[]" : new JsonArray(rows.Skip(arg("skip")).Take(arg("limit")).Select(r => r.DeepClone()).ToArray()).ToJsonString();
+                            string startKey = url.Split("start_key=\"")[1].Split('"')[0];
+                            string matching = new JsonArray(rows.Where(r => ((string)r["key"]).StartsWith(startKey, StringComparison.Ordinal))
+                                .Skip(arg("skip")).Take(arg("limit")).Select(r => r.DeepClone()).ToArray()).ToJsonString();
                             body = Encoding.UTF8.GetBytes("{\"rows\": " + matching + "}");
                         }
                         byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + (body.Length > 0 ? "200 OK" : "404 Not Found") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");

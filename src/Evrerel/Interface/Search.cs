@@ -140,7 +140,8 @@ namespace Evrerel.Interface
 		}
 	}
 
-	/// <summary>Items found by a part of any of their search texts, ignoring case.</summary>
+	/// <summary>Items found by a part of any of their search texts, ignoring case; an object that
+	/// several items stand for (their optionalParam) is found once.</summary>
 	public class SearchIndex
 	{
 		static SearchIndex instance;
@@ -173,7 +174,7 @@ namespace Evrerel.Interface
 		public void FindExactSubsting(string s, ref List<SearchItem> result)
 		{
 			foreach (SearchItem item in items)
-				if (Matches(item, s) && !result.Contains(item))
+				if (Matches(item, s) && !result.Exists(r => (r.optionalParam ?? r) == (item.optionalParam ?? item)))
 					result.Add(item);
 		}
 	}

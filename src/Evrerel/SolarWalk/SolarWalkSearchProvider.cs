@@ -92,7 +92,7 @@ namespace Evrerel.SolarWalk
                 }
                 foreach (SearchItem item in items.Concat(new[] { SatellitesCollection.IsSearchEnded() ? NoMoreItem : LoadMoreItem }))
                 {
-                    if (!rows.Contains(item))
+                    if (!rows.OfType<SolarWalkSearchItem>().Any(row => row.SkyObject == ((SolarWalkSearchItem)item).SkyObject))
                     {
                         rows.Add(item);
                     }
