@@ -9,8 +9,8 @@ using static App.Tests.AppScene;
 
 namespace App.Tests {
     // Jobs 1, 4, 8, 12 and 21 through the start's scene: the asteroid belt, a short drag on a
-    // tutorial slide, the calendar's pinned today row, Mars's orrery stage and the orrery's
-    // solar-system stage.
+    // tutorial slide, the calendar's pinned today row, Mars's orrery stage, the orrery's zoom out
+    // from the planets and its solar-system stage.
     public class SkyTouchJobsTests {
         const string TopBar = "Interface/TopBar(Clone)/";
         const string Today = "PanelManager/CalendarView/ListClippingPanel/EventsCategoriesView/EventList/TodayRow(Clone)/";
@@ -62,6 +62,33 @@ namespace App.Tests {
             Assert.True(Caption(lines, "Phobos") && Caption(lines, "Deimos"));
         }
 
+        // Job 8: in orrery mode the zoom from Mars, Jupiter and Saturn goes outward at every stage: the
+        // planet's stage (its moons' orbits) ends short of the Sun, each stage starts further out than
+        // the last one ended, the camera stays outside the Sun, and the solar stage shows the planet.
+        [Fact]
+        public void OrreryZoomsOutwardFromThePlanets() {
+            foreach (int id in new[] { 4, 5, 6 }) {
+                StartApp();
+                Run("tap " + TopBar + "OrreryButton\nframes 200");
+                OpenURLManager.Instance.Open(System.FormattableString.Invariant($"solarwalk2://select/typeID=2&objectID={id}&jd={FixedJD}"));
+                Run("frames 300");
+                CameraManager camera = SkyCore.skyViewer.cameraManager;
+                SolarObject planet = (SolarObject)SkyCore.selection.SelectedObject, sun = Objects.sun;
+                double sunRadius = SkyCore.skyViewer.SurfaceRadius(sun);
+                Assert.True(camera.MaxDistance + sunRadius < (planet.position - sun.position).magnitude, planet.name);
+                double last = camera.CameraDistance;
+                string[] lines = null;
+                for (int i = 0; i < 20 && SkyCore.skyViewer.FollowTaggedObject.GetTag() != "solar"; i++) {
+                    lines = Run("wheel 512 384 " + (camera.CameraDistance > 0.99 * camera.MaxDistance ? "-5" : "-0.5") + "\nframes 100");
+                    Assert.True(camera.CameraDistance >= last, planet.name + ": " + last + ", then " + camera.CameraDistance);
+                    Assert.True((SkyCore.skyViewer.Position - sun.position).magnitude > sunRadius, planet.name + ": in the Sun");
+                    last = camera.CameraDistance;
+                }
+                Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
+                Assert.True(Caption(lines, planet.name), planet.name);
+            }
+        }
+
         // Job 8: zoomed out from the Earth in orrery mode, the solar-system stage shows the
         // planets around the Sun.
         [Fact]
@@ -73,8 +100,7 @@ namespace App.Tests {
                 Run("wheel 512 384 -5\nframes 100");
             string[] lines = Run("wheel 512 384 -0.5\nframes 100");
             Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
-            // (The Earth's and Mars's captions share their places with their moons' and craft's,
-            // and either may take them.)
+            // (Overlapping captions give way to one another, so not every planet's shows at once.)
             Assert.All(new[] { "Sun", "Mercury", "Venus" }, name => Assert.True(Caption(lines, name), name));
         }
     }
