@@ -122,5 +122,41 @@ namespace App.Tests {
                 Application.temporaryCachePath = cache;
             }
         }
+
+        // Job 10: the Sun, a gas giant, Pluto and a moon show all four images of their infographics
+        // (radius, mass, gravity, temperature) with values, and the moon again in imperial units and Fahrenheit;
+        // an image row without a value is dropped, which left the Radius image alone. Their archives are put
+        // where the app unpacks the server's.
+        [Fact]
+        public void InfographicsShowAllFourImagesWithValues() {
+            string cache = Application.temporaryCachePath;
+            Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "app-tests-" + System.Guid.NewGuid().ToString("N"));
+            try {
+                string dir = Path.Combine(Application.temporaryCachePath, "Infographics");
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "version.txt"), "1");
+                string www = Path.Combine(Application.streamingAssetsPath, "..", "..", "stubs", "Server", "www", "infographics-cdn.example", "Infographics", "1", "en");
+                const string open = "frames 300\ntap Interface/TopBar(Clone)/InfoButton\nframes 120\n" + Menu + "Infographics\nframes 100\nscreen\nkey escape\nframes 60\n";
+                const string row = "tap PanelManager/NewMenuView/MenuList/";
+                AppScene.StartApp();
+                string[] names = { "Sun", "Jupiter", "Pluto", "Titan", "Titan" };
+                for (int i = 0; i < names.Length; i++) {
+                    Zip.ExtractFiles(Path.Combine(www, names[i] + "@1.zip"), Path.Combine(dir, "1", "en", names[i] + "@1"));
+                    SkyCore.selection.SelectedObject = Objects.Instance.map[SkyObjectType.Planet].First(o => o.ShortTitle == names[i]);
+                    bool imperial = i == 4;
+                    string log;
+                    string[] screen = AppScene.Run(open + (i != 3 ? "" : "tap Interface/TopBar(Clone)/MenuButton\nframes 30\n" + row + "Settings\nframes 30\n" +
+                        row + "Imperial\nframes 5\n" + row + "Fahrenheit\nframes 5\nkey escape\nframes 30\nkey escape\nframes 30\n"), out log)[1];
+                    string[] values = screen.Where(l => l.Contains("InfographicsImageRow(Clone)/") && l.Contains("/Content/Value  [")).ToArray();
+                    Assert.Equal(4, screen.Count(l => l.Contains("InfographicsImageRow(Clone)/") && l.Contains("/Content/Image  [")));
+                    Assert.Equal(4, values.Count(l => l.EndsWith("\"")));
+                    Assert.Contains(values, l => l.EndsWith(imperial ? " lb\"" : " kg\""));
+                    Assert.Contains(values, l => l.EndsWith(imperial ? " °F\"" : " °C\""));
+                    Assert.DoesNotContain("Wrong item info type", log);
+                }
+            } finally {
+                Application.temporaryCachePath = cache;
+            }
+        }
     }
 }
