@@ -204,6 +204,24 @@ namespace App.Tests {
             Assert.Contains("ObjectName=Santa JD=2461399", output);
         }
 
+        // Job 13: the sleigh laps the Earth at its period, on its orbit outside the Earth, all
+        // through its flight, also from 11:30 UT on 24 December, when its orbit grows for a day. Its
+        // season is the device's date, which a test in this process can't set, so the sleigh of
+        // MissionData.json is built here as Objects builds it in its season.
+        [Fact]
+        public void SleighLapsTheEarthAtItsPeriod() {
+            Start(true);
+            Santa sleigh = new Santa(new MissionData { id = 0, name = "Santa", launchJD = 2461398.916667, stopJD = 2461400.0,
+                OrbitData = new OrbitData { Kind = OrbitKind.Santa, ParentID = 3, Period = 0.0625, Inclination = 66.56 } });
+            Func<double, Evrerel.MathLib.Vector3D> place = jd => sleigh.baseObject.GetHeliocentricEclipticPosition(jd) - Objects.earth.baseObject.GetHeliocentricEclipticPosition(jd);
+            for (double jd = 2461398.93; jd < 2461399.99; jd += 0.01) {
+                // 10 s of a lap of 89.5 to 90 minutes turn it 0.67 degrees; its orbit is 6,562 to
+                // 6,586 km from the Earth's centre (the Earth's radius 6,371 km).
+                Assert.InRange(Evrerel.MathLib.Vector3D.Angle(place(jd), place(jd + 10 / 86400.0)) * 180 / Math.PI, 0.6, 0.75);
+                Assert.InRange(place(jd).magnitude * 6371, 6500, 6650);
+            }
+        }
+
         // Job 14: a followed satellite is drawn at its altitude above the Earth.
         [Fact]
         public void FollowedSatelliteStaysAtItsAltitude() {

@@ -41,6 +41,7 @@ namespace Evrerel.Sky
 				var k = MathEx.clamp01(jd-startGeoJD);
 				return e*k;
 			};
+			dynMath.CalculateDynamicPeriods(startGeoJD, startGeoJD+1);
 			dynMath.MaxValidDate = t;
 
 			var target = new SolarOrbit( obj.name + " geo", earth, SolarOrbit.OrbitType.Orbiting, dynMath, OrbitBuilder.IsRegular(e) );
