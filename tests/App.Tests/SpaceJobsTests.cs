@@ -308,7 +308,7 @@ namespace App.Tests {
         }
 
         // Job 13: Cassini's time ends with its plunge into Saturn on 2017-09-15: picked at a later
-        // date, it is shown at its end.
+        // date, it is shown at its end, at Saturn (its last periapsis 62,500 km from the centre).
         [Fact]
         public void CassiniEndsOnItsLastDay() {
             Start(true);
@@ -318,6 +318,10 @@ namespace App.Tests {
             Assert.Equal("Cassini", Title(flown));
             Assert.Equal(2017, Year(flown));
             Assert.InRange(TimeManager.Instance.JD, 2458011.5, 2458011.94);
+            double jd = TimeManager.Instance.JD;
+            double km = (((MissionSolarObject)SkyCore.selection.SelectedObject).baseObject.GetHeliocentricEclipticPosition(jd)
+                - Objects.Instance.SolarObjectByTag("Saturn").baseObject.GetHeliocentricEclipticPosition(jd)).magnitude * 6371;
+            Assert.InRange(km, 0, 100000);
         }
     }
 }
