@@ -122,5 +122,31 @@ namespace App.Tests {
                 Application.temporaryCachePath = cache;
             }
         }
+
+        // Job 10: the figures of a craft (Voyager 1), a satellite (ISS) and a constellation (Cassiopeia)
+        // are the keys their classes compute, under their labels, each with its value (the figures
+        // leave out keys without one: a flying craft's latitude and longitude); craft and satellites
+        // need the premium access (recorded by this test only).
+        [Fact]
+        public void CraftSatelliteAndConstellationShowTheirFigures() {
+            string[] sky = { "Right ascension", "Declination", "Azimuth", "Altitude", "Magnitude" };
+            var figures = new[] {
+                ("typeID=8&objectID=197708401", new[] { "Elevation", "Orbital period" }),
+                ("typeID=7&objectID=25544", sky.Concat(new[] { "Latitude", "Longitude", "Elevation", "Orbital period", "NORAD ID", "Launch date" }).ToArray()),
+                ("typeID=1&objectID=3", new[] { "Latin name", "Main stars" }.Concat(sky).ToArray()),
+            };
+            AppScene.StartApp();
+            Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            try {
+                foreach (var (link, keys) in figures) {
+                    string[] lines = AppScene.Run("url solarwalk2://select/" + link + "&jd=" + AppScene.FixedJD.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\nframes 300\n"
+                        + "tap Interface/TopBar(Clone)/InfoButton\nframes 120\n" + Menu + "Figures\nframes 100");
+                    AppScene.Run("key escape\nframes 60");
+                    Assert.Equal(keys.Select(k => "\"" + k + "\""), lines.Where(l => l.Contains("TableList/Row ") && l.Contains("/Key  [")).Select(l => l.Substring(l.IndexOf('"'))));
+                }
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
+        }
     }
 }
