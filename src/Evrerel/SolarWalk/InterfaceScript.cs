@@ -576,8 +576,8 @@ namespace Evrerel.SolarWalk
 		public bool CloseAll()
 		{
 			// Returns true only when something other than the info panel was open and got closed;
-			// info alone is left as is.
-			bool isAnyOpenExceptOne = panelManager.IsAnyOpenExceptOne<InfoView>();
+			// info alone is left as is, and so is the TV info (its drags begin on the camera).
+			bool isAnyOpenExceptOne = panelManager.IsAnyOpenExceptOne<InfoView>() && !panelManager.IsOpen<InfoViewTV>();
 			if (isAnyOpenExceptOne)
 			{
 				panelManager.CloseAll ();
