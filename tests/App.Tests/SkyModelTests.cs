@@ -58,7 +58,8 @@ namespace App.Tests {
                 Assert.Same(Objects.sun.baseObject, planet.baseObject.Parent(f.JD));
                 Assert.Contains(planet, f.Objects.map[SkyObjectType.Planet]);
             }
-            Assert.Same(Objects.sun.baseObject, Body(9).baseObject.Parent(f.JD));
+            // The Pluto system's barycentre has no parent, so the zoom out from Pluto goes on to the solar stage.
+            Assert.Null(Body(9).baseObject.Parent(f.JD));
         }
 
         [Fact]

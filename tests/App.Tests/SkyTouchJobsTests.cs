@@ -8,9 +8,10 @@ using Xunit;
 using static App.Tests.AppScene;
 
 namespace App.Tests {
-    // Jobs 1, 4, 8, 12 and 21 through the start's scene: the asteroid belt, a short drag on a
+    // Jobs 1, 4, 6, 8, 12 and 21 through the start's scene: the asteroid belt, a short drag on a
     // tutorial slide, the calendar's pinned today row, Mars's orrery stage, the orrery's zoom out
-    // from the planets and its solar-system stage.
+    // from the planets, the zoom out from Pluto and Charon, and the orrery's
+    // solar-system stage.
     public class SkyTouchJobsTests {
         const string TopBar = "Interface/TopBar(Clone)/";
         const string Today = "PanelManager/CalendarView/ListClippingPanel/EventsCategoriesView/EventList/TodayRow(Clone)/";
@@ -86,6 +87,36 @@ namespace App.Tests {
                 }
                 Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
                 Assert.True(Caption(lines, planet.name), planet.name);
+            }
+        }
+
+        // Jobs 6 and 8: in real and orrery mode the zoom out from Pluto and from Charon (locked: premium
+        // recorded by this test only) goes outward at every stage and never into the Sun, from Pluto's
+        // stage straight to the solar stage.
+        [Fact]
+        public void ZoomsOutwardFromPlutoAndCharon() {
+            Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            try {
+                foreach (bool orrery in new[] { false, true })
+                    foreach (int id in new[] { 91, 92 }) {
+                        StartApp();
+                        if (orrery)
+                            Run("tap " + TopBar + "OrreryButton\nframes 200");
+                        OpenURLManager.Instance.Open(System.FormattableString.Invariant($"solarwalk2://select/typeID=2&objectID={id}&jd={FixedJD}"));
+                        Run("frames 300");
+                        CameraManager camera = SkyCore.skyViewer.cameraManager;
+                        string name = SkyCore.selection.SelectedObject.name + (orrery ? " (orrery)" : "");
+                        double sunRadius = SkyCore.skyViewer.SurfaceRadius(Objects.sun), last = camera.CameraDistance;
+                        for (int i = 0; i < 12 && SkyCore.skyViewer.FollowTaggedObject.GetTag() != "solar"; i++) {
+                            Run("wheel 512 384 " + (camera.CameraDistance > 0.99 * camera.MaxDistance ? "-5" : "-2") + "\nframes 100");
+                            Assert.True(camera.CameraDistance >= last, name + ": " + last + ", then " + camera.CameraDistance);
+                            Assert.True((SkyCore.skyViewer.Position - Objects.sun.position).magnitude > sunRadius, name + ": in the Sun");
+                            last = camera.CameraDistance;
+                        }
+                        Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
+                    }
+            } finally {
+                Billing.Instance.ClearPurchases();
             }
         }
 
