@@ -1,5 +1,6 @@
 using System.Linq;
 using Evrerel;
+using Evrerel.MathLib;
 using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
@@ -10,7 +11,7 @@ using static App.Tests.AppScene;
 namespace App.Tests {
     // Jobs 1, 4, 6, 8, 12 and 21 through the start's scene: the asteroid belt, a short drag on a
     // tutorial slide, the calendar's pinned today row, Mars's orrery stage, the orrery's zoom out
-    // from the planets, the zoom out from Pluto and Charon, and the orrery's
+    // from the planets and the Moon, the zoom out from Pluto and Charon, and the orrery's
     // solar-system stage.
     public class SkyTouchJobsTests {
         const string TopBar = "Interface/TopBar(Clone)/";
@@ -118,6 +119,25 @@ namespace App.Tests {
             } finally {
                 Billing.Instance.ClearPurchases();
             }
+        }
+
+        // Job 8: in orrery mode, with the camera turned to the Moon's far side at its stage's outer
+        // limit, a zoom out to the Earth's stage moves it away from the Earth.
+        [Fact]
+        public void OrreryZoomOutFromTheMoonsFarSideMovesAway() {
+            StartApp();
+            Run("tap " + TopBar + "OrreryButton\nframes 200");
+            OpenURLManager.Instance.Open(System.FormattableString.Invariant($"solarwalk2://select/typeID=2&objectID=31&jd={FixedJD}"));
+            Run("frames 300");
+            CameraManager camera = SkyCore.skyViewer.cameraManager;
+            SolarObject moon = (SolarObject)SkyCore.selection.SelectedObject, earth = Objects.earth;
+            for (int i = 0; i < 8 && camera.CameraDistance < 0.99 * camera.MaxDistance; i++)
+                Run("wheel 512 384 -2\nframes 100");
+            camera.FixCamera(camera.MaxDistance, QuaternionD.LookRotation(earth.position - moon.position, Vector3D.up));
+            double before = (SkyCore.skyViewer.Position - earth.position).magnitude;
+            Run("wheel 512 384 -5\nframes 100");
+            Assert.Equal("Earth", SkyCore.skyViewer.FollowObject.Title);
+            Assert.True((SkyCore.skyViewer.Position - earth.position).magnitude > before, before + ", then " + (SkyCore.skyViewer.Position - earth.position).magnitude);
         }
 
         // Job 8: zoomed out from the Earth in orrery mode, the solar-system stage shows the
