@@ -11,7 +11,9 @@ namespace App.Tests {
     // commands, each with its own saved state (the tutorial already seen) and no network.
     public class StoreJobsTests {
         // Builds a fresh scene over the saved files given (name, text) and runs the commands;
-        // returns the screen and log lines.
+        // returns the screen and log lines. The screens are written through Console.Out, the lock
+        // the downloads' threads log through: written to the StringWriter itself, a line that a
+        // failed download logged meanwhile could split a screen's line, or the writer could throw.
         static string[] Run(string commands, params string[] files) {
             AppScene.NewScene();
             for (int i = 0; i < files.Length; i += 2)
@@ -21,7 +23,7 @@ namespace App.Tests {
             Console.SetOut(output);
             try {
                 StartScene.Build();
-                Program.Run(new StringReader(commands), output);
+                Program.Run(new StringReader(commands), Console.Out);
             } finally {
                 Console.SetOut(console);
             }
