@@ -1,5 +1,6 @@
 using System.Linq;
 using Evrerel;
+using Evrerel.MathLib;
 using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
@@ -8,9 +9,10 @@ using Xunit;
 using static App.Tests.AppScene;
 
 namespace App.Tests {
-    // Jobs 1, 4, 8, 12 and 21 through the start's scene: the asteroid belt, a short drag on a
+    // Jobs 1, 4, 6, 8, 12 and 21 through the start's scene: the asteroid belt, a short drag on a
     // tutorial slide, the calendar's pinned today row, Mars's orrery stage, the orrery's zoom out
-    // from the planets and its solar-system stage.
+    // from the planets and the Moon, the zoom out from Pluto and Charon, and the orrery's
+    // solar-system stage.
     public class SkyTouchJobsTests {
         const string TopBar = "Interface/TopBar(Clone)/";
         const string Today = "PanelManager/CalendarView/ListClippingPanel/EventsCategoriesView/EventList/TodayRow(Clone)/";
@@ -87,6 +89,55 @@ namespace App.Tests {
                 Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
                 Assert.True(Caption(lines, planet.name), planet.name);
             }
+        }
+
+        // Jobs 6 and 8: in real and orrery mode the zoom out from Pluto and from Charon (locked: premium
+        // recorded by this test only) goes outward at every stage and never into the Sun, from Pluto's
+        // stage straight to the solar stage.
+        [Fact]
+        public void ZoomsOutwardFromPlutoAndCharon() {
+            Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            try {
+                foreach (bool orrery in new[] { false, true })
+                    foreach (int id in new[] { 91, 92 }) {
+                        StartApp();
+                        if (orrery)
+                            Run("tap " + TopBar + "OrreryButton\nframes 200");
+                        OpenURLManager.Instance.Open(System.FormattableString.Invariant($"solarwalk2://select/typeID=2&objectID={id}&jd={FixedJD}"));
+                        Run("frames 300");
+                        CameraManager camera = SkyCore.skyViewer.cameraManager;
+                        string name = SkyCore.selection.SelectedObject.name + (orrery ? " (orrery)" : "");
+                        double sunRadius = SkyCore.skyViewer.SurfaceRadius(Objects.sun), last = camera.CameraDistance;
+                        for (int i = 0; i < 12 && SkyCore.skyViewer.FollowTaggedObject.GetTag() != "solar"; i++) {
+                            Run("wheel 512 384 " + (camera.CameraDistance > 0.99 * camera.MaxDistance ? "-5" : "-2") + "\nframes 100");
+                            Assert.True(camera.CameraDistance >= last, name + ": " + last + ", then " + camera.CameraDistance);
+                            Assert.True((SkyCore.skyViewer.Position - Objects.sun.position).magnitude > sunRadius, name + ": in the Sun");
+                            last = camera.CameraDistance;
+                        }
+                        Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
+                    }
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
+        }
+
+        // Job 8: in orrery mode, with the camera turned to the Moon's far side at its stage's outer
+        // limit, a zoom out to the Earth's stage moves it away from the Earth.
+        [Fact]
+        public void OrreryZoomOutFromTheMoonsFarSideMovesAway() {
+            StartApp();
+            Run("tap " + TopBar + "OrreryButton\nframes 200");
+            OpenURLManager.Instance.Open(System.FormattableString.Invariant($"solarwalk2://select/typeID=2&objectID=31&jd={FixedJD}"));
+            Run("frames 300");
+            CameraManager camera = SkyCore.skyViewer.cameraManager;
+            SolarObject moon = (SolarObject)SkyCore.selection.SelectedObject, earth = Objects.earth;
+            for (int i = 0; i < 8 && camera.CameraDistance < 0.99 * camera.MaxDistance; i++)
+                Run("wheel 512 384 -2\nframes 100");
+            camera.FixCamera(camera.MaxDistance, QuaternionD.LookRotation(earth.position - moon.position, Vector3D.up));
+            double before = (SkyCore.skyViewer.Position - earth.position).magnitude;
+            Run("wheel 512 384 -5\nframes 100");
+            Assert.Equal("Earth", SkyCore.skyViewer.FollowObject.Title);
+            Assert.True((SkyCore.skyViewer.Position - earth.position).magnitude > before, before + ", then " + (SkyCore.skyViewer.Position - earth.position).magnitude);
         }
 
         // Job 8: zoomed out from the Earth in orrery mode, the solar-system stage shows the
