@@ -175,7 +175,7 @@ namespace App.Tests {
             StringWriter output = new StringWriter();
             Console.SetOut(output);
             try {
-                Program.Run(new StringReader(TapRow(tab, "Perseverance") + "frames 400\n"), output);
+                Program.Run(new StringReader(TapRow(tab, "Perseverance") + "frames 400\n"), Console.Out);
             } finally {
                 Console.SetOut(console);
             }
