@@ -74,21 +74,26 @@ namespace App.Tests {
                 Run("tap " + TopBar + "OrreryButton\nframes 200");
                 OpenURLManager.Instance.Open(System.FormattableString.Invariant($"solarwalk2://select/typeID=2&objectID={id}&jd={FixedJD}"));
                 Run("frames 300");
-                CameraManager camera = SkyCore.skyViewer.cameraManager;
                 SolarObject planet = (SolarObject)SkyCore.selection.SelectedObject, sun = Objects.sun;
-                double sunRadius = SkyCore.skyViewer.SurfaceRadius(sun);
-                Assert.True(camera.MaxDistance + sunRadius < (planet.position - sun.position).magnitude, planet.name);
-                double last = camera.CameraDistance;
-                string[] lines = null;
-                for (int i = 0; i < 20 && SkyCore.skyViewer.FollowTaggedObject.GetTag() != "solar"; i++) {
-                    lines = Run("wheel 512 384 " + (camera.CameraDistance > 0.99 * camera.MaxDistance ? "-5" : "-0.5") + "\nframes 100");
-                    Assert.True(camera.CameraDistance >= last, planet.name + ": " + last + ", then " + camera.CameraDistance);
-                    Assert.True((SkyCore.skyViewer.Position - sun.position).magnitude > sunRadius, planet.name + ": in the Sun");
-                    last = camera.CameraDistance;
-                }
-                Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
-                Assert.True(Caption(lines, planet.name), planet.name);
+                Assert.True(SkyCore.skyViewer.cameraManager.MaxDistance + SkyCore.skyViewer.SurfaceRadius(sun) < (planet.position - sun.position).magnitude, planet.name);
+                Assert.True(Caption(ZoomOutToTheSolarStage(planet.name, "-0.5"), planet.name), planet.name);
             }
+        }
+
+        // Zooms out from the followed object's stage to the solar stage, each step further out than
+        // the last and outside the Sun; returns the last screen.
+        static string[] ZoomOutToTheSolarStage(string name, string step) {
+            CameraManager camera = SkyCore.skyViewer.cameraManager;
+            double sunRadius = SkyCore.skyViewer.SurfaceRadius(Objects.sun), last = camera.CameraDistance;
+            string[] lines = null;
+            for (int i = 0; i < 20 && SkyCore.skyViewer.FollowTaggedObject.GetTag() != "solar"; i++) {
+                lines = Run("wheel 512 384 " + (camera.CameraDistance > 0.99 * camera.MaxDistance ? "-5" : step) + "\nframes 100");
+                Assert.True(camera.CameraDistance >= last, name + ": " + last + ", then " + camera.CameraDistance);
+                Assert.True((SkyCore.skyViewer.Position - Objects.sun.position).magnitude > sunRadius, name + ": in the Sun");
+                last = camera.CameraDistance;
+            }
+            Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
+            return lines;
         }
 
         // Jobs 6 and 8: in real and orrery mode the zoom out from Pluto and from Charon (locked: premium
@@ -105,16 +110,7 @@ namespace App.Tests {
                             Run("tap " + TopBar + "OrreryButton\nframes 200");
                         OpenURLManager.Instance.Open(System.FormattableString.Invariant($"solarwalk2://select/typeID=2&objectID={id}&jd={FixedJD}"));
                         Run("frames 300");
-                        CameraManager camera = SkyCore.skyViewer.cameraManager;
-                        string name = SkyCore.selection.SelectedObject.name + (orrery ? " (orrery)" : "");
-                        double sunRadius = SkyCore.skyViewer.SurfaceRadius(Objects.sun), last = camera.CameraDistance;
-                        for (int i = 0; i < 12 && SkyCore.skyViewer.FollowTaggedObject.GetTag() != "solar"; i++) {
-                            Run("wheel 512 384 " + (camera.CameraDistance > 0.99 * camera.MaxDistance ? "-5" : "-2") + "\nframes 100");
-                            Assert.True(camera.CameraDistance >= last, name + ": " + last + ", then " + camera.CameraDistance);
-                            Assert.True((SkyCore.skyViewer.Position - Objects.sun.position).magnitude > sunRadius, name + ": in the Sun");
-                            last = camera.CameraDistance;
-                        }
-                        Assert.Equal("solar", SkyCore.skyViewer.FollowTaggedObject.GetTag());
+                        ZoomOutToTheSolarStage(SkyCore.selection.SelectedObject.name + (orrery ? " (orrery)" : ""), "-2");
                     }
             } finally {
                 Billing.Instance.ClearPurchases();
