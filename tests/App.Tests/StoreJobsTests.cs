@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Evrerel.Interface;
+using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
@@ -66,14 +68,20 @@ namespace App.Tests {
         }
 
         // A locked item (a dwarf planet, unpaid) opens the store; buying there is refused by the
-        // store, and restore finds nothing: the products stay on offer.
+        // store, and restore finds nothing: the products stay on offer. The tap waits for the online
+        // satellite search that the text started (it fails here), whose end makes the list's rows again.
         [Fact]
         public void LockedSearchItemOpensStoreThatStaysUnpaid() {
-            string[] lines = Run("frames 300\ntap Interface/SearchButton\nframes 30\ntype ceres\nframes 5\n" +
-                "tap PanelManager/SearchView/SearchList/Row 0 0\nframes 60\nscreen\n" +
+            Run("frames 300\ntap Interface/SearchButton\nframes 30\ntype ceres\nframes 5\nquit\n", LimitedTimeOfferEngine.ConfigFileName, NoOffer);
+            for (int i = 0; i < 100 && SatellitesCollection.IsSearching(); i++) {
+                Thread.Sleep(20);
+                AppScene.Run("frames 1");
+            }
+            string log;
+            string[][] screens = AppScene.Run("tap PanelManager/SearchView/SearchList/Row 0 0\nframes 60\nscreen\n" +
                 "tap PanelManager/PremiumView/StoreList(Clone)/StoreItem(Clone)\nframes 30\nscreen\n" +
-                "tap PanelManager/Alert/Box/ButtonOk\nframes 5\ntap PanelManager/PremiumView/NavigationBar/RestoreButton\nframes 30\nscreen\nquit\n",
-                LimitedTimeOfferEngine.ConfigFileName, NoOffer);
+                "tap PanelManager/Alert/Box/ButtonOk\nframes 5\ntap PanelManager/PremiumView/NavigationBar/RestoreButton\nframes 30\nscreen\n", out log);
+            string[] lines = screens.SelectMany(l => l).Concat(log.Split('\n')).ToArray();
             Assert.Contains("Error: OpenStore from Search", lines);
             Assert.True(Shows(lines, "PanelManager/PremiumView/NavigationBar/Title", "Premium Access"));
             Assert.True(Shows(lines, "PanelManager/PremiumView/StoreList(Clone)/StoreItem(Clone)/Price", "$4.99"));
