@@ -111,7 +111,7 @@ namespace App.Tests {
                 lines = RunUntilRow("type zzzz\nframes 10", "No more satellites");
                 Assert.Equal("\"Nothing found\"", Text(lines, List + "Row 0 0/Text"));
 
-                lines = Run("type starlink-1036\nframes 10");
+                lines = RunUntilRow("type starlink-1036\nframes 10", "No more satellites");
                 lines = Run("tap " + Row(lines, "STARLINK-1036") + "\nframes 60");
                 Assert.Contains(lines, l => l.StartsWith("PanelManager/PremiumView ") || l.StartsWith("PanelManager/LTOScreen "));
                 Assert.Contains(Objects.Instance.satellitesObj, s => s.id == 44742);

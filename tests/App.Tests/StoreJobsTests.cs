@@ -36,6 +36,15 @@ namespace App.Tests {
         const string Offer = "{\"enabled\": true, \"baseProductId\": \"SLW2_UnlockPremium\", \"saleProductId\": \"SLW2_UnlockPremiumSale\", " +
             "\"periodDays\": 1, \"intervalDays\": 7, \"places\": [\"MENU\", \"TOPBAR\", \"SEARCH\"]}";
 
+        // Typed text also starts the online satellite search (it fails here), whose end makes the
+        // list's rows again and would lose a tap on a row landing meanwhile: a tap waits for it.
+        static void WaitForOnlineSearch() {
+            for (int i = 0; i < 100 && SatellitesCollection.IsSearching(); i++) {
+                Thread.Sleep(20);
+                AppScene.Run("frames 1");
+            }
+        }
+
         static bool Shows(string[] lines, string path, string text) {
             return lines.Any(l => l.StartsWith(path) && l.Contains("\"" + text + "\""));
         }
@@ -54,6 +63,7 @@ namespace App.Tests {
             Assert.Contains(found, l => l.EndsWith("\"Uranus\""));
             Assert.All(found, l => Assert.Contains("Uranus", lines[Array.IndexOf(lines, l) + 1] + l));
             string uranus = found.First(l => l.EndsWith("\"Uranus\""));
+            WaitForOnlineSearch();
             StringWriter output = new StringWriter();
             Program.Run(new StringReader("tap " + uranus.Substring(0, uranus.IndexOf("/Text ")) + "\nframes 600\nscreen\nquit\n"), output);
             Assert.True(Shows(output.ToString().Split('\n'), "Interface/TopBar(Clone)/Title", "Uranus"));
@@ -68,15 +78,11 @@ namespace App.Tests {
         }
 
         // A locked item (a dwarf planet, unpaid) opens the store; buying there is refused by the
-        // store, and restore finds nothing: the products stay on offer. The tap waits for the online
-        // satellite search that the text started (it fails here), whose end makes the list's rows again.
+        // store, and restore finds nothing: the products stay on offer.
         [Fact]
         public void LockedSearchItemOpensStoreThatStaysUnpaid() {
             Run("frames 300\ntap Interface/SearchButton\nframes 30\ntype ceres\nframes 5\nquit\n", LimitedTimeOfferEngine.ConfigFileName, NoOffer);
-            for (int i = 0; i < 100 && SatellitesCollection.IsSearching(); i++) {
-                Thread.Sleep(20);
-                AppScene.Run("frames 1");
-            }
+            WaitForOnlineSearch();
             string log;
             string[][] screens = AppScene.Run("tap PanelManager/SearchView/SearchList/Row 0 0\nframes 60\nscreen\n" +
                 "tap PanelManager/PremiumView/StoreList(Clone)/StoreItem(Clone)\nframes 30\nscreen\n" +
