@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
@@ -58,6 +59,15 @@ namespace App.Tests {
             }
             log = logged.ToString();
             return output.ToString().Split("> screen").Select(s => s.Split('\n')).ToArray();
+        }
+
+        // Typed text also starts the online satellite search (it fails here), whose end makes the
+        // list's rows again and would lose a tap on a row landing meanwhile: a tap waits for it.
+        public static void WaitForOnlineSearch() {
+            for (int i = 0; i < 100 && SatellitesCollection.IsSearching(); i++) {
+                Thread.Sleep(20);
+                Run("frames 1");
+            }
         }
 
         // What the screen shows at that path (the text in quotes), or null.

@@ -58,8 +58,10 @@ namespace App.Tests {
                 Assert.Same(Objects.sun.baseObject, planet.baseObject.Parent(f.JD));
                 Assert.Contains(planet, f.Objects.map[SkyObjectType.Planet]);
             }
-            // The Pluto system's barycentre has no parent, so the zoom out from Pluto goes on to the solar stage.
-            Assert.Null(Body(9).baseObject.Parent(f.JD));
+            // The Pluto system's barycentre orbits the small bodies' Sun, which no sky object holds, so
+            // the zoom out from Pluto goes on to the solar stage.
+            Assert.Same(SolarConstructor.baseSun, Body(9).baseObject.Parent(f.JD));
+            Assert.DoesNotContain(f.Objects.solarObjects, o => o.baseObject == SolarConstructor.baseSun);
         }
 
         [Fact]

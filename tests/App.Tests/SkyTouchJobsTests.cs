@@ -117,6 +117,42 @@ namespace App.Tests {
             }
         }
 
+        // Jobs 5, 6 and 9: in real and orrery mode Charon flies to Pluto, picked in the search, and
+        // Pluto to Charon by a tap on its caption (Charon locked: premium recorded by this test only);
+        // each flight ends on its target, with the search closed and no exception.
+        [Fact]
+        public void PlutoAndCharonFlyToEachOther() {
+            Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            try {
+                foreach (bool orrery in new[] { false, true }) {
+                    StartApp();
+                    if (orrery)
+                        Run("tap " + TopBar + "OrreryButton\nframes 200");
+                    OpenURLManager.Instance.Open(System.FormattableString.Invariant($"solarwalk2://select/typeID=2&objectID=92&jd={FixedJD}"));
+                    Run("frames 300\ntap Interface/SearchButton\nframes 60\ntype pluto\nframes 30");
+                    WaitForOnlineSearch();
+                    string row = Run("frames 1").First(l => l.StartsWith("PanelManager/SearchView/SearchList/Row ") && l.Contains("/Text  [") && l.EndsWith("\"Pluto\""));
+                    string log;
+                    string[] lines = Run("tap " + row.Substring(0, row.IndexOf("/Text  ")) + "\nframes 600\nscreen\n", out log)[1];
+                    Assert.DoesNotContain("Exception", log);
+                    Assert.DoesNotContain(lines, l => l.StartsWith("PanelManager/SearchView"));
+                    Assert.Equal("Pluto", SkyCore.skyViewer.FollowObject.name);
+
+                    for (int i = 0; i < 8 && !Caption(lines, "Charon"); i++)
+                        lines = Run("wheel 512 384 -1\nframes 100");
+                    string caption = lines.First(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"Charon\""));
+                    int[] r = caption.Substring(caption.IndexOf('[') + 1, caption.IndexOf(']') - caption.IndexOf('[') - 1).Split(' ').Select(int.Parse).ToArray();
+                    Run("tap " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2) + "\nframes 600\n", out log);
+                    Assert.DoesNotContain("Exception", log);
+                    Assert.Equal("Charon", SkyCore.skyViewer.FollowObject.name);
+                    Vector3D camera = SkyCore.skyViewer.Position;
+                    Assert.True((camera - SkyCore.skyViewer.FollowObject.position).magnitude < (camera - Objects.Instance.FindSolarObjectById(91).position).magnitude / 2);
+                }
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
+        }
+
         // Job 8: in orrery mode, with the camera turned to the Moon's far side at its stage's outer
         // limit, a zoom out to the Earth's stage moves it away from the Earth.
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Evrerel.Interface;
 using Evrerel.Sky;
 using Evrerel.SolarWalk;
@@ -36,15 +35,6 @@ namespace App.Tests {
         const string Offer = "{\"enabled\": true, \"baseProductId\": \"SLW2_UnlockPremium\", \"saleProductId\": \"SLW2_UnlockPremiumSale\", " +
             "\"periodDays\": 1, \"intervalDays\": 7, \"places\": [\"MENU\", \"TOPBAR\", \"SEARCH\"]}";
 
-        // Typed text also starts the online satellite search (it fails here), whose end makes the
-        // list's rows again and would lose a tap on a row landing meanwhile: a tap waits for it.
-        static void WaitForOnlineSearch() {
-            for (int i = 0; i < 100 && SatellitesCollection.IsSearching(); i++) {
-                Thread.Sleep(20);
-                AppScene.Run("frames 1");
-            }
-        }
-
         static bool Shows(string[] lines, string path, string text) {
             return lines.Any(l => l.StartsWith(path) && l.Contains("\"" + text + "\""));
         }
@@ -63,7 +53,7 @@ namespace App.Tests {
             Assert.Contains(found, l => l.EndsWith("\"Uranus\""));
             Assert.All(found, l => Assert.Contains("Uranus", lines[Array.IndexOf(lines, l) + 1] + l));
             string uranus = found.First(l => l.EndsWith("\"Uranus\""));
-            WaitForOnlineSearch();
+            AppScene.WaitForOnlineSearch();
             StringWriter output = new StringWriter();
             Program.Run(new StringReader("tap " + uranus.Substring(0, uranus.IndexOf("/Text ")) + "\nframes 600\nscreen\nquit\n"), output);
             Assert.True(Shows(output.ToString().Split('\n'), "Interface/TopBar(Clone)/Title", "Uranus"));
@@ -82,7 +72,7 @@ namespace App.Tests {
         [Fact]
         public void LockedSearchItemOpensStoreThatStaysUnpaid() {
             Run("frames 300\ntap Interface/SearchButton\nframes 30\ntype ceres\nframes 5\nquit\n", LimitedTimeOfferEngine.ConfigFileName, NoOffer);
-            WaitForOnlineSearch();
+            AppScene.WaitForOnlineSearch();
             string log;
             string[][] screens = AppScene.Run("tap PanelManager/SearchView/SearchList/Row 0 0\nframes 60\nscreen\n" +
                 "tap PanelManager/PremiumView/StoreList(Clone)/StoreItem(Clone)\nframes 30\nscreen\n" +

@@ -82,6 +82,11 @@ namespace Evrerel.Sky {
                     parentPlanet,
                     planetsDict[planetObject.id],
                     isSatellite);
+                // A parentless body other than the Sun (the Pluto system's barycentre) orbits the
+                // Sun that the small bodies share and no sky object holds: its orbit has a parent
+                // for its local rotation, and a climb from it finds no parent object.
+                if (parentPlanet == null && planetObject.id != 0)
+                    s.baseObject.orbits[0].parent = CreateBaseSun();
 
                 planets.Add(s);
             }
