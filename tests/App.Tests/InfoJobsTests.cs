@@ -84,6 +84,14 @@ namespace App.Tests {
             Assert.Contains(missions, l => l.Contains("CommonList/ListItem(Clone)/Comment") && l.EndsWith("\"Orbiter\""));
         }
 
+        // Job 10: the top bar's info button, drawn over the open info view, closes it.
+        [Fact]
+        public void InfoButtonClosesTheInfo() {
+            string[] lines = RunInfo("screen\ntap Interface/TopBar(Clone)/InfoButton\nframes 60\nscreen\n");
+            Assert.Contains(Screen(lines, 0), l => l.StartsWith("PanelManager/InfoView  "));
+            Assert.DoesNotContain(Screen(lines, 1), l => l.StartsWith("PanelManager/InfoView"));
+        }
+
         // Job 11: the slider's tab, where it shows over the item's list, closes the slider and opens it again.
         [Fact]
         public void SliderTabClosesAndOpensTheSlider() {
@@ -114,7 +122,7 @@ namespace App.Tests {
                     Match asked = Regex.Match(log, "loading error: http://(\\S+\\.zip) (\\S+)");
                     Assert.True(asked.Success, name);
                     Zip.ExtractFiles(Path.Combine(www, asked.Groups[1].Value), Path.GetDirectoryName(asked.Groups[2].Value));
-                    string[] screen = AppScene.Run(open + "screen\n", out log)[1];
+                    string[] screen = AppScene.Run(open + "screen\nkey escape\nframes 60\n", out log)[1];
                     Assert.Contains(screen, l => l.Contains("InfographicsImageRow(Clone)/LeftContainer/Content/Image  ["));
                     Assert.DoesNotContain(screen, l => l.Contains("InfographicsImageRow(Clone)/LeftContainer/Error  ["));
                 }
