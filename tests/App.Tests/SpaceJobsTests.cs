@@ -189,19 +189,41 @@ namespace App.Tests {
         // opens). The device date is fixed by faketime, in a start of its own with its own saved state.
         [Fact]
         public void SleighStartsInItsSeason() {
+            string output = StartOn24December("frames 300\nkey escape\nframes 30\nscreen\nurl solarwalk2://select/typeID=8&objectID=0&jd=2461399.0\nframes 300\n");
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains("TopBar(Clone)/Title", output);
+            Assert.Contains("ObjectName=Santa JD=2461399", output);
+        }
+
+        // The output of the start (its own saved state, no server) at the device date of 24 December
+        // 2026, 12:00, fixed by faketime: the commands, then quit.
+        static string StartOn24December(string commands, string option = null) {
             ProcessStartInfo info = new ProcessStartInfo("faketime") { RedirectStandardInput = true, RedirectStandardOutput = true };
-            foreach (string arg in new[] { "2026-12-24 12:00:00", "dotnet", typeof(Program).Assembly.Location })
+            foreach (string arg in new[] { "2026-12-24 12:00:00", "dotnet", typeof(Program).Assembly.Location, option }.Where(a => a != null))
                 info.ArgumentList.Add(arg);
             info.Environment["TMPDIR"] = Directory.CreateTempSubdirectory().FullName;
             info.Environment.Remove("HTTP_PROXY");
             using Process start = Process.Start(info);
-            start.StandardInput.Write("frames 300\nkey escape\nframes 30\nscreen\nurl solarwalk2://select/typeID=8&objectID=0&jd=2461399.0\nframes 300\nquit\n");
+            start.StandardInput.Write(commands + "quit\n");
             start.StandardInput.Close();
             string output = start.StandardOutput.ReadToEnd();
             start.WaitForExit();
-            Assert.DoesNotContain("Exception", output);
-            Assert.Contains("TopBar(Clone)/Title", output);
-            Assert.Contains("ObjectName=Santa JD=2461399", output);
+            return output;
+        }
+
+        // Job 13: in its season the sleigh is listed under the Earth: last in the TV dock's Earth
+        // column, where Click selects it, and in the search, whose pick opens the store (unpaid).
+        [Fact]
+        public void SleighIsListedUnderTheEarthInItsSeason() {
+            string[] tv = StartOn24December("frames 300\nkey return\nframes 30\nkey return\nframes 30\n" +
+                string.Concat(Enumerable.Repeat("key rightarrow\nframes 20\n", 3)) + string.Concat(Enumerable.Repeat("key uparrow\nframes 5\n", 20)) +
+                "frames 60\nscreen\nkey return\nframes 200\nscreen\n", "--tv").Split("> screen");
+            Assert.Contains("Interface/PanelManager/SelectionPanel/Selection/Vertical/Santa  [175 600 100 100]", tv[1]);
+            Assert.Contains("TopBar(Clone)/Title  [88 733 848 26]  \"Santa\"", tv[2]);
+            string[] phone = StartOn24December("frames 300\nkey escape\nframes 30\ntap Interface/SearchButton\nframes 60\ntype santa\nframes 30\nscreen\n" +
+                "tap PanelManager/SearchView/SearchList/Row 0 0\nframes 60\nscreen\n").Split("> screen");
+            Assert.Contains("SearchList/Row 0 0/Text  [16 634 40 20]  \"Santa\"", phone[1]);
+            Assert.Contains("PremiumView/NavigationBar/Title  [80 734 864 24]  \"Premium Access\"", phone[2]);
         }
 
         // Job 13: the sleigh laps the Earth at its period, on its orbit outside the Earth, all
