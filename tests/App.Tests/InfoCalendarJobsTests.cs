@@ -21,7 +21,8 @@ namespace App.Tests {
         }
 
         // Job 10: the figures come from each object's own kind: Mars' period in years, the Moon's
-        // distance in km, and a star's right ascension and spectral class.
+        // distance in km, a star's right ascension and spectral class, and Pluto's period and moons
+        // those of its system (round the Sun; Charon).
         [Fact]
         public void FiguresReadInTheirUnitsForPlanetsMoonAndStars() {
             StartApp();
@@ -32,6 +33,9 @@ namespace App.Tests {
             string[] sirius = FiguresOf(Objects.Instance.map[SkyObjectType.Star].First(o => o.ShortTitle == "Sirius"));
             Assert.Contains("\"Right ascension\"", sirius);
             Assert.Contains("\"A1V\"", sirius);
+            string[] pluto = FiguresOf(Objects.Instance.FindSolarObjectById(91));
+            Assert.Contains("\"247.85 years\"", pluto);
+            Assert.Equal("\"1\"", pluto[System.Array.IndexOf(pluto, "\"Moons\"") + 1]);
         }
 
         // Jobs 22 and 23: the music plays, looped, from the start; the menu's Music switch stops it

@@ -189,6 +189,9 @@ namespace Evrerel.Sky {
 
             Vector3D observer = navigator.Center(JD) + navigator.Position(JD);
             Vector3D position = baseObject.GetHeliocentricEclipticPosition(JD);
+            // Pluto (91), no moon though it orbits the Pluto system's barycentre, has the system's
+            // period round the Sun and its moons.
+            BaseSolarObject system = id == 91 ? baseObject.Parent(JD) : baseObject;
             switch (key) {
                 case "RA":
                     return FormatUtils.HourToString(SkyUtils.WorldToRaDec(position - observer).x);
@@ -205,7 +208,7 @@ namespace Evrerel.Sky {
                 case "RADIUS":
                     return FormatUtils.FormatKM(baseObject.Radius * AstroConstants.EarthRadiusKM);
                 case "PERIOD":
-                    return FormatUtils.FormatPeriod(baseObject.Period(JD));
+                    return FormatUtils.FormatPeriod(system.Period(JD));
                 case "DISTANCE_FROM_SUN":
                     return FormatUtils.FormatDistanceAU(Vector3D.Distance(position, Objects.sun.baseObject.GetHeliocentricEclipticPosition(JD)) / AstroConstants.AU);
                 case "DISTANCE_FROM_EARTH":
@@ -213,7 +216,7 @@ namespace Evrerel.Sky {
                     double distance = Vector3D.Distance(position, observer);
                     return distance < AstroConstants.AU / 100 ? FormatUtils.FormatKM(distance * AstroConstants.EarthRadiusKM) : FormatUtils.FormatDistanceAU(distance / AstroConstants.AU);
                 case "SATELLITES":
-                    int count = Objects.Instance.solarObjects.FindAll(x => x.IsMoon && x.baseObject.Parent(JD) == baseObject).Count;
+                    int count = Objects.Instance.solarObjects.FindAll(x => x.IsMoon && x.baseObject.Parent(JD) == system).Count;
                     return count > 0 ? count.ToString() : null;
             }
             return null;
