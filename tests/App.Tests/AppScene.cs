@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -68,6 +69,15 @@ namespace App.Tests {
                 Thread.Sleep(20);
                 Run("frames 1");
             }
+        }
+
+        // "tap X Y" at the centre of the caption showing that name.
+        public static string TapCaption(string[] screen, string name) {
+            string line = screen.Last(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"" + name + "\""));
+            string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');
+            float x = float.Parse(r[0], CultureInfo.InvariantCulture) + float.Parse(r[2], CultureInfo.InvariantCulture) / 2;
+            float y = float.Parse(r[1], CultureInfo.InvariantCulture) + float.Parse(r[3], CultureInfo.InvariantCulture) / 2;
+            return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}\n", x, y);
         }
 
         // What the screen shows at that path (the text in quotes), or null.

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Evrerel;
@@ -38,15 +37,6 @@ namespace App.Tests {
             return line.Substring(line.IndexOf('"')).Trim('"');
         }
 
-        // "tap X Y" at the centre of the caption showing that name.
-        static string TapCaption(string[] screen, string name) {
-            string line = screen.Last(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"" + name + "\""));
-            string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');
-            float x = float.Parse(r[0], CultureInfo.InvariantCulture) + float.Parse(r[2], CultureInfo.InvariantCulture) / 2;
-            float y = float.Parse(r[1], CultureInfo.InvariantCulture) + float.Parse(r[3], CultureInfo.InvariantCulture) / 2;
-            return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}\n", x, y);
-        }
-
         static bool Shows(string[] screen, string path) {
             return screen.Any(l => l.StartsWith(path + "  "));
         }
@@ -61,7 +51,7 @@ namespace App.Tests {
             Assert.Contains(screen, l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"Sun\""));
             Assert.Contains(screen, l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"Venus\""));
 
-            screen = Run(TapCaption(screen, "Venus") + "frames 400\nscreen\n");
+            screen = Run(AppScene.TapCaption(screen, "Venus") + "frames 400\nscreen\n");
             Assert.Equal("Venus", Title(screen));
             Assert.Same(SkyCore.selection.SelectedObject, SkyCore.skyViewer.FollowObject);
             Assert.False(SkyCore.skyViewer.cameraManager.Flying);
@@ -75,7 +65,7 @@ namespace App.Tests {
             // Any of Venus's craft in view is locked.
             SkyObject mission = Objects.Instance.missionObjects.First(m => screen.Any(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"" + m.Title + "\"")));
             Assert.True(mission.IsLocked());
-            screen = Run(TapCaption(screen, mission.Title) + "frames 60\nscreen\n");
+            screen = Run(AppScene.TapCaption(screen, mission.Title) + "frames 60\nscreen\n");
             Assert.Contains(screen, l => l.StartsWith("PanelManager/PremiumView  "));
             Assert.Equal("Venus", SkyCore.selection.SelectedObject.Title);
         }
@@ -112,7 +102,7 @@ namespace App.Tests {
             StartApp();
             double framed = SkyCore.skyViewer.cameraManager.CameraDistance;
             string[] screen = Run(ZoomOut + "screen\n");
-            Run(TapCaption(screen, "Venus") + "frames 400\n");
+            Run(AppScene.TapCaption(screen, "Venus") + "frames 400\n");
 
             screen = Run("tap " + TopBar + "BackButton\nframes 400\nscreen\n");
             Assert.Equal("Earth", Title(screen));

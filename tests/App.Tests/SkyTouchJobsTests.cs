@@ -140,9 +140,7 @@ namespace App.Tests {
 
                     for (int i = 0; i < 8 && !Caption(lines, "Charon"); i++)
                         lines = Run("wheel 512 384 -1\nframes 100");
-                    string caption = lines.First(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"Charon\""));
-                    int[] r = caption.Substring(caption.IndexOf('[') + 1, caption.IndexOf(']') - caption.IndexOf('[') - 1).Split(' ').Select(int.Parse).ToArray();
-                    Run("tap " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2) + "\nframes 600\n", out log);
+                    Run(TapCaption(lines, "Charon") + "frames 600\n", out log);
                     Assert.DoesNotContain("Exception", log);
                     Assert.Equal("Charon", SkyCore.skyViewer.FollowObject.name);
                     Vector3D camera = SkyCore.skyViewer.Position;
