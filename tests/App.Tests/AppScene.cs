@@ -71,9 +71,9 @@ namespace App.Tests {
             }
         }
 
-        // "tap X Y" at the centre of the caption showing that name.
-        public static string TapCaption(string[] screen, string name) {
-            string line = screen.Last(l => l.StartsWith("Captions/CaptionText") && l.EndsWith("\"" + name + "\""));
+        // "tap X Y" at the centre of the caption (or of the control at path) showing that name.
+        public static string TapCaption(string[] screen, string name, string path = "Captions/CaptionText") {
+            string line = screen.Last(l => l.StartsWith(path) && l.EndsWith("\"" + name + "\""));
             string[] r = line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1).Split(' ');
             float x = float.Parse(r[0], CultureInfo.InvariantCulture) + float.Parse(r[2], CultureInfo.InvariantCulture) / 2;
             float y = float.Parse(r[1], CultureInfo.InvariantCulture) + float.Parse(r[3], CultureInfo.InvariantCulture) / 2;

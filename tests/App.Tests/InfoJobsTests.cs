@@ -2,7 +2,9 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Evrerel;
+using Evrerel.MathLib;
 using Evrerel.Sky;
+using Evrerel.Sky.Atlas;
 using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
@@ -90,6 +92,39 @@ namespace App.Tests {
             string[] lines = RunInfo("screen\ntap Interface/TopBar(Clone)/InfoButton\nframes 60\nscreen\n");
             Assert.Contains(Screen(lines, 0), l => l.StartsWith("PanelManager/InfoView  "));
             Assert.DoesNotContain(Screen(lines, 1), l => l.StartsWith("PanelManager/InfoView"));
+        }
+
+        // Job 10: a feature picked in the atlas list turns the camera, at its distance from the body it
+        // follows, until the feature's place on the drawn body faces it; the info stays in the atlas.
+        [Fact]
+        public void AtlasPickTurnsThePickedFeatureToTheCamera() {
+            AppScene.StartApp();
+            TimeManager.Instance.JD = AppScene.FixedJD;
+            SkyObject mars = Objects.Instance.map[SkyObjectType.Planet].First(o => o.ShortTitle == "Mars");
+            SkyCore.selection.SelectedObject = mars;
+            Billing.Instance.RecordPurchase(StoreManager.UnlockPremiumID);
+            try {
+                AppScene.Run("frames 300\ntap Interface/TopBar(Clone)/InfoButton\nframes 120\n" + Menu + "Atlas\nframes 100");
+                PlanetAtlas atlas = AtlasProvider.Instance.CurrentAtlas;
+                AtlasSurface labels = EngineLoop.GetRootGameObjects().SelectMany(r => r.GetComponentsInChildren<AtlasSurface>(true)).Single(a => a.gameObject.activeInHierarchy);
+                Vector3D previous = Vector3D.zero;
+                foreach (string name in new[] { "Olympus Mons", "Gale" }) {
+                    string[] list = AppScene.Run("tap PanelManager/InfoView/PanelSlider/SlideButtonView/SlideButton\nframes 100");
+                    double distance = SkyCore.skyViewer.cameraManager.CameraDistance;
+                    string[] screen = AppScene.Run(AppScene.TapCaption(list, name, "PanelManager/InfoView/PanelSlider/MainView/AtlasView(Clone)/ListItem(Clone)/Text") + "frames 60");
+                    FeatureData feature = Enumerable.Range(0, atlas.FeatureDataCount).Select(atlas.GetFeatureDataByIndex).Single(f => f.name == name);
+                    Vector3D place = ((Vector3D)(labels.transform.TransformPoint(feature.loc) - labels.transform.position)).normalized;
+                    Assert.True(Vector3D.Dot(SkyCore.skyViewer.Forward, place) < -0.999);
+                    Assert.True(Vector3D.Dot(previous, place) < 0.9);
+                    previous = place;
+                    Assert.Same(mars, SkyCore.skyViewer.FollowObject);
+                    Assert.Equal(1, SkyCore.skyViewer.cameraManager.CameraDistance / distance, 2);
+                    Assert.Equal("Mars - Atlas", Text(screen, "Interface/TopBar(Clone)/Title"));
+                    Assert.True(labels.gameObject.activeInHierarchy);
+                }
+            } finally {
+                Billing.Instance.ClearPurchases();
+            }
         }
 
         // Job 11: the slider's tab, where it shows over the item's list, closes the slider and opens it again.

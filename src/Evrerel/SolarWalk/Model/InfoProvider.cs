@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Evrerel.MathLib;
 using Evrerel.Sky;
 using Evrerel.Sky.Atlas;
 using UnityEngine;
@@ -248,9 +249,11 @@ namespace Evrerel.SolarWalk {
             return Localization.Localize(item);
         }
 
-        // A feature picked in the atlas: back to the object's view.
+        // A feature picked in the atlas: the camera, at its distance, turns to face the feature's
+        // place on the body as the body is turned now; the info stays in the atlas.
         public void AtlasItemSelected(FeatureData feature) {
-            OpenItem("MenuObject");
+            Vector3D place = ((SolarObject)Shown).baseObject.GetLocalRotation(TimeManager.Instance.JD) * (Vector3D)feature.loc;
+            SkyCore.skyViewer.cameraManager.FixCamera(null, QuaternionD.LookRotation(-place, SkyCore.skyViewer.Up));
         }
 
         // A mission picked in the missions list: select it at a time when it flies.
