@@ -169,7 +169,7 @@ public class Belt : MonoBehaviour
         // Scale factors are read every frame so the belt follows orbit scaling of both bounding
         // planets.
         float smallOrbitMult = smallBase.OrbitLocalMultiplier * smallBase.OrbitGlobalMultiplier;
-        float bigOrbitMult = bigBase.OrbitLocalMultiplier * smallBase.OrbitGlobalMultiplier;
+        float bigOrbitMult = bigBase.OrbitLocalMultiplier * bigBase.OrbitGlobalMultiplier;
 
         double smallRadius = this.smallRadius * smallOrbitMult;
         double bigRadius = this.bigRadius * bigOrbitMult;
