@@ -546,7 +546,7 @@ public class CaptionsScript : Control
                 // Only hiders lying on the same side as the captioned object are tested. The hider
                 // must also be nearer to the viewer than the object (tlSq <= ploSq) and must not
                 // be the object itself.
-                bool nonOppose = Vector3D.Dot(observ, h.position) < 0;
+                bool nonOppose = Vector3D.Dot(observ, h.position - skyViewer.Position) < 0;
                 if (!nonOppose)
                 {
                     Vector3D tr = skyViewer.Position - h.position;
