@@ -228,9 +228,10 @@ public class Dock : Control
 	// update items z
 
 	if (zStep > 0) {
-	    // Each item's z is offset from the previous one, so the stack recedes in order. This
-	    // assumes every item is non-null.
+	    // Each item's z is offset from the previous one, so the stack recedes in order. Pairs
+	    // involving a null item are skipped.
 	    for (var i = 1; i < itemCount; ++i) {
+		if (items[i - 1] == null || items[i] == null) continue;
 		float z = items[i - 1].transform.localPosition.z + zStep * ca;
 		items[i].transform.localPosition = new Vector3(
 		    items[i].transform.localPosition.x,
@@ -347,8 +348,8 @@ public class Dock : Control
 	var end = begin + items.Keys.Count() - 1;
 
 	for (var i = end; i >= begin; i--) {
-	    items[i].gameObject.SetActive(false);
-	    if (destroy) {
+	    if (items[i] != null) items[i].gameObject.SetActive(false);
+	    if (destroy && items[i] != null) {
 		Destroy(items[i].gameObject);
 		Destroy(items[i]);
 	    }
