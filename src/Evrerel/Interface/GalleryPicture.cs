@@ -379,6 +379,7 @@ namespace Evrerel.Interface
 				}
 				break;
 				case ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT:
+				case ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT_CALINFO:
 				{
 					float svx = ImageSize.x / size.x;
 					float svy = ImageSize.y / size.y;
