@@ -120,7 +120,8 @@ namespace Evrerel.Interface
             {
                 int width = tex.width / downsample;
                 int height = tex.height / downsample;
-                // A new blur target is made for each image; the previous one is not released here.
+                // A new blur target is made for each image; the previous one is released first.
+                if (blurTexture != null) { blurTexture.Release(); Destroy(blurTexture); }
                 blurTexture = new RenderTexture(width, height, 0);
                 blurTexture.Create();
                 Graphics.Blit(tex, blurTexture);

@@ -15,6 +15,9 @@ namespace UnityEngine {
         public void MarkRestoreExpected() {
         }
 
+        public void Release() {
+        }
+
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) {
             return new RenderTexture(width, height, depthBuffer);
         }
