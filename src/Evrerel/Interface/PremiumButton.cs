@@ -76,11 +76,14 @@ namespace Evrerel.Interface
 						_title.Text = Localization.Localize(text, "store");
 				}
 
-				// Unlike the setter, _price has no null check here.
-				_price.Text = string.Empty;
-				string price = StoreManager.Instance.PriceForProduct(StoreId);
-				if(price != null)
-					_price.Text = Localization.Localize(price) + (astericsEnabled ? "*" : string.Empty);
+				// As in the setter, _price is checked for null here.
+				if(_price != null)
+				{
+					_price.Text = string.Empty;
+					string price = StoreManager.Instance.PriceForProduct(StoreId);
+					if(price != null)
+						_price.Text = Localization.Localize(price) + (astericsEnabled ? "*" : string.Empty);
+				}
 
 				OnButtonClick += x =>
 				{

@@ -44,9 +44,9 @@ namespace Evrerel.Interface
 			
 			if (!String.IsNullOrEmpty(CrossStoreId))
 			{
-				_priceCross.Text = string.Empty;
+				if (_priceCross != null) _priceCross.Text = string.Empty;
 				string price = StoreManager.Instance.PriceForProduct(CrossStoreId);
-				if(price != null) _priceCross.Text = Localization.Localize(price);
+				if(price != null && _priceCross != null) _priceCross.Text = Localization.Localize(price);
 
 				string priceNow = StoreManager.Instance.PriceForProduct(StoreId);
 				// A discount that is null or empty hides the star, but the label still shows "-".
