@@ -21,6 +21,11 @@ public class MissionList : ListControl
         StoreManager.Instance.OnSubscriptionChanged += ResetContent;
 	}
 
+	void OnDestroy()
+	{
+		StoreManager.Instance.OnSubscriptionChanged -= ResetContent;
+	}
+
 	public List<MissionData> missionItems;
 
     public override int SectionCount ()

@@ -14,12 +14,8 @@ namespace Evrerel.Interface
 
 		void Start()
 		{
-			// The handler stays subscribed after this view is destroyed.
-			StoreManager.Instance.OnSubscriptionChanged += () => 
-			{
-				_viewList.ResetContent();
-				UpdateTitle();
-			};
+			// The handler is removed when this view is destroyed.
+			StoreManager.Instance.OnSubscriptionChanged += HandleSubscriptionChanged;
 
 			// The navigation bar needs children named Title, BackButton and RestoreButton.
 			title = _navigationBar.transform.Find("Title").GetComponent<SpriteText>();
@@ -74,6 +70,17 @@ namespace Evrerel.Interface
 		void OnBackButton()
 		{
 			Close();
+		}
+
+		void HandleSubscriptionChanged()
+		{
+			_viewList.ResetContent();
+			UpdateTitle();
+		}
+
+		public override void OnDestroy()
+		{
+			StoreManager.Instance.OnSubscriptionChanged -= HandleSubscriptionChanged;
 		}
 
 		void UpdateTitle()
