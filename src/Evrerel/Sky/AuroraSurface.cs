@@ -13,6 +13,7 @@ namespace Evrerel.Sky
 
 		private bool lodGameObjectShouldBeActive;
 		private AnimatedFloat alphaAnim = new AnimatedFloat();
+		private float sizeFade = 1f;
 		private float animationTime = 0.3f;
 		
 		public AuroraSurface()
@@ -92,10 +93,10 @@ namespace Evrerel.Sky
 			float fade = Mathf.InverseLerp(minimum, max, obj.verticalScreenSize);
 
 			lodGameObjectShouldBeActive = !Helper.Zero(fade);
+			sizeFade = fade;
 
-			// Size-based opacity; Update then overwrites it with the show/hide animation value in
-			// the same frame.
-			Utils.UpdateMaterialRecursively(prefabLoader.lodGameObject.transform, x => x.SetFloat("_Opacity", mainColor.a * fade));
+			// Size-based opacity, combined with the show/hide animation value.
+			Utils.UpdateMaterialRecursively(prefabLoader.lodGameObject.transform, x => x.SetFloat("_Opacity", mainColor.a * fade * alphaAnim.Current));
 		}
 
 		protected override void Update()
@@ -139,7 +140,7 @@ namespace Evrerel.Sky
 			{
 				float t = alphaAnim.Update(Time.deltaTime);
 
-				Utils.UpdateMaterialRecursively(prefabLoader.lodGameObject.transform, x => x.SetFloat("_Opacity", mainColor.a * t));
+				Utils.UpdateMaterialRecursively(prefabLoader.lodGameObject.transform, x => x.SetFloat("_Opacity", mainColor.a * t * sizeFade));
 			}
 		}
 
