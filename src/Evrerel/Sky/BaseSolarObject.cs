@@ -171,6 +171,7 @@ namespace Evrerel.Sky
 								  {
 									  new SolarOrbit(orbit.name, orbit.parent, SolarOrbit.OrbitType.Orbiting, body, orbit.regularOrbit, orbit.orbit.Accuracy),		
 								  };
+			lastPositionJD = double.NaN;
 			if (OrbitsNeedToUpdate != null) OrbitsNeedToUpdate();
 		}
 
@@ -183,7 +184,7 @@ namespace Evrerel.Sky
 		public virtual Vector3D GetEclipticPosition( double JD)
 		{
 			var orbit = OrbitByJD( JD);
-			return orbit.orbit.GetPositionFromCache(JD);
+			return orbit != null ? orbit.orbit.GetPositionFromCache(JD) : default(Vector3D);
 		}
 
 		/// <summary>
@@ -213,6 +214,8 @@ namespace Evrerel.Sky
 					JD = orbit.finishJD;
 				}
 			}
+			if (orbit == null)
+				return default(Vector3D);
 			// Only the unscaled result is cached and keyed by JD alone; the scaled path recomputes
 			// from lastLocalPosition on every call.
 			if (lastPositionJD!=JD) {
@@ -256,7 +259,7 @@ namespace Evrerel.Sky
 			var orbit = OrbitByJD(JD);
 			// Near the end of the orbit the sample pair is shifted back so that JD2 never passes
 			// finishJD and both samples stay in the same orbit.
-			if (JD2 > orbit.finishJD) {
+			if (orbit != null && JD2 > orbit.finishJD) {
 				JD = JD - Math.Min(0.001, Period(JD) / 1000);
 				JD2 = orbit.finishJD;
 			}
