@@ -17,7 +17,7 @@ namespace Evrerel.Sky
 
         public PlainLineMesh tail;
 
-        SortedDictionary<int, Vector3D> tailPath;
+        SortedDictionary<int, Vector3D> tailPath = new SortedDictionary<int, Vector3D>();
 
         public float scaleDistanceKoef = 1000000.0f;
 
@@ -39,7 +39,7 @@ namespace Evrerel.Sky
             bool shouldActivateTail = currentObjectDistance < SolarObject.MaxCometTailDistance;
 
             // The tail object is only toggled when the wanted state changes, and the path
-            // dictionary is created lazily on the first change.
+            // dictionary is created with the surface.
             if (shouldActivateTail != tail.gameObject.activeSelf)
             {
                 tail.gameObject.SetActive(shouldActivateTail);
@@ -86,7 +86,7 @@ namespace Evrerel.Sky
                 {
                     // Indexed assignment overwrites the same keys every frame, so the path always
                     // holds exactly tailSigmentLength points.
-                    tailPath[i] = o - rotation_point * (tailSigmentLength - i - 1) / (tailSigmentLength - 1);
+                    tailPath[i] = o + rotation_point * (tailSigmentLength - i - 1) / (tailSigmentLength - 1);
                 }
 
                 tail.GenerateMesh(tailPath, 0, tailSigmentLength, o);
