@@ -31,7 +31,7 @@ namespace Evrerel.Sky.HiRes
 		{
 			CreateInstance();
 			selfIndex = instanceCounter;
-			pinned = System.Runtime.InteropServices.GCHandle.Alloc(this,GCHandleType.Pinned);
+			pinned = System.Runtime.InteropServices.GCHandle.Alloc(this,GCHandleType.Normal);
 			_impl = new Evrerel.Sky.HiRes.Android.ImageLoaderImpl(selfIndex);
 			_impl.RegisterOnDataLoadedCallback(selfIndex,pinned,"ReadTextureDataCallback");
 			// The key is the same index passed to the plugin, which static callbacks use to find
