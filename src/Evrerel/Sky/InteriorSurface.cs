@@ -31,6 +31,7 @@ namespace Evrerel.Sky
         /// before IsReady.
         /// </summary>
         private int countLoaded = -1;
+        private int loadGeneration;
         static Action<Material> atu = null;
 
 
@@ -135,6 +136,7 @@ namespace Evrerel.Sky
             if (countLoaded < 0)
 			{
                 countLoaded = 0;
+                var generation = loadGeneration;
 
                 var pathPrefix = PathManager.InteriorSurfacePathPrefix();
 
@@ -142,9 +144,9 @@ namespace Evrerel.Sky
 
                 Action<LodResource<Mesh>> callback = (meshRes) =>
 				{
-                    // A callback arriving after UnloadResources sees -1 and is ignored, so late
-                    // loads cannot raise the count.
-                    if (countLoaded < 0 || meshRes == null) return;
+                    // A callback arriving after UnloadResources sees a changed generation and is
+                    // ignored, so late loads cannot raise the count.
+                    if (countLoaded < 0 || generation != loadGeneration || meshRes == null) return;
 
                     mesh1 = meshRes;
                     o1.GetComponent<MeshFilter>().mesh = meshRes.Asset;
@@ -159,7 +161,7 @@ namespace Evrerel.Sky
                 // mesh goes to its own object.
                 callback = (meshRes) =>
 				{
-                    if (countLoaded < 0 || meshRes == null) return;
+                    if (countLoaded < 0 || generation != loadGeneration || meshRes == null) return;
 
                     mesh2 = meshRes;
                     o2.GetComponent<MeshFilter>().mesh = meshRes.Asset;
@@ -171,7 +173,7 @@ namespace Evrerel.Sky
 
                 Action<LodResource<Texture>> textCallback = (textureRes) =>
                 {
-                    if (countLoaded < 0 || textureRes == null) return;
+                    if (countLoaded < 0 || generation != loadGeneration || textureRes == null) return;
 
                     tex1 = textureRes;
                     // Texture goes to material slot 1 on both parts, and slot 2 on o1 when it has
@@ -193,6 +195,7 @@ namespace Evrerel.Sky
         public override void UnloadResources()
         {
             countLoaded = -1;
+            ++loadGeneration;
             mesh1 = null;
             mesh2 = null;
             tex1 = null;
