@@ -22,8 +22,8 @@ namespace Evrerel.Sky.Network
 			char lastSymbol = (char)((int)searchText[searchText.Length - 1] + 1);
 			string searchText2 = String.Format("{0}{1}", searchText.Substring(0, searchText.Length - 1), lastSymbol);
 
-			// The search text is put into the query string without escaping.
-			string url = String.Format("http://satellites.couchdb.{0}/-/search?start_key=\"{1}\"&end_key=\"{2}\"&include_docs=true&limit={3}&skip={4}", serverURL, searchText, searchText2, limit, skip);
+			// The search text is JSON-encoded and escaped for the query string.
+			string url = String.Format("http://satellites.couchdb.{0}/-/search?start_key={1}&end_key={2}&include_docs=true&limit={3}&skip={4}", serverURL, Uri.EscapeDataString(Json.Serialize(searchText)), Uri.EscapeDataString(Json.Serialize(searchText2)), limit, skip);
 			
 			return SendRequest(url, null, complete, ParseRequest);
 		}
