@@ -77,7 +77,7 @@ namespace Evrerel.Sky
 				if (this.name == "Sun")
 				{
 					// The Sun also gets the 34-arcminute refraction allowance.
-					result += DifractionAngle;
+					result += DifractionAngle * Math.PI / 180.0;
 				}
 				return result;
 			}

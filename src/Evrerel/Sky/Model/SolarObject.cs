@@ -124,7 +124,7 @@ namespace Evrerel.Sky {
             get { return SpheroidAngularSize; }
         }
 
-        // Degrees added to the horizon altitude for rising and setting.
+        // Radians added to the horizon altitude for rising and setting.
         protected virtual double RiseSetCorrection {
             get { return 0; }
         }
