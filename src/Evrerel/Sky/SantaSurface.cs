@@ -27,8 +27,8 @@ namespace Evrerel.Sky
         }
 
         /// <summary>
-        /// Returns false until the model child exists; the particle systems are looked up only when
-        /// the model is found here, not when it is assigned in the inspector.
+        /// Returns false until the model child exists; the particle systems are looked up once the
+        /// model is known, whether it is found here or assigned in the inspector.
         /// </summary>
         private bool Init()
         {
@@ -41,6 +41,10 @@ namespace Evrerel.Sky
                 }
 
                 santaModelGameObject = findChildRecursively.gameObject;
+            }
+
+            if (leftParticleSystem == null)
+            {
                 leftParticleSystem =
                     santaModelGameObject.transform.FindChild("Particle System Left").GetComponent<ParticleSystem>();
                 rightParticleSystem =
