@@ -44,6 +44,7 @@ namespace Evrerel.Sky
 		private static int currentSkip = 0;
 		
 		private static bool isSearching = false;
+		private static int searchGeneration = 0;
 		
 		public delegate void EventCategoryHandler(string name);
 		public static event EventCategoryHandler IsLoading;
@@ -202,6 +203,7 @@ namespace Evrerel.Sky
 			// Must run before reading the file: when no cached file exists, this copies the
 			// bundled one into place first.
 			needLoadRequest = CheckCategoryLastUpdate(name);
+			bool categoryNeedLoadRequest = needLoadRequest;
 			
 			if (!loadFileCacheAsync)
 			{
@@ -221,7 +223,10 @@ namespace Evrerel.Sky
 						RefreshNeeded(name);
 			
 					if (withRequest == true)
+					{
+						needLoadRequest = categoryNeedLoadRequest;
 						SendCategoryRequest(name);
+					}
 				});
 			}
 		}
@@ -524,6 +529,8 @@ namespace Evrerel.Sky
 		/// </summary>
 		public static void CancelSearch()
 		{
+			Instantiate();
+			searchGeneration++;
 			foundedSatellites.Clear();
 			isSearchEnded = false;
 			isSearching = false;
@@ -546,9 +553,13 @@ namespace Evrerel.Sky
 		/// </summary>
 		public static IEnumerator FindMore(string searchText, Action<ICollection<SatelliteSolarObject>> complete)
 		{
+			int searchId = searchGeneration;
 			isSearching = true;
 			return SatellitesLoader.FindSatellites(searchText, SATELLITES_FIND_COUNT, currentSkip, (BaseConnectionPool.RequestStatus status, IDictionary dictionary) => 
 			{
+				if (searchId != searchGeneration)
+					return;
+				
 				List<SatelliteSolarObject> resultList = null;
 				
 				if (status == BaseConnectionPool.RequestStatus.Received)
