@@ -14,7 +14,7 @@ namespace Evrerel.Sky
 
             // Custom models come from a local asset bundle only when streaming assets are not in
             // use; all other models use the bundle under "Planets/Default".
-            lodLoader.meshType = !PathManager.UseStreamingAssets && solarObject.ObjectModelType == ModelType.Custom ? ResourceSourceType.StreamingAssetsAssetBundle : ResourceSourceType.LocalAssetBundle;
+            lodLoader.meshType = !PathManager.UseStreamingAssets && solarObject.ObjectModelType == ModelType.Custom ? ResourceSourceType.LocalAssetBundle : ResourceSourceType.StreamingAssetsAssetBundle;
             lodLoader.meshPath = solarObject.ObjectModelType == ModelType.Custom ? Path.Combine(texturesPath, Path.Combine(solarObject.TypeIdentifier, solarObject.tag)) : Path.Combine("Planets", "Default");
 
 
