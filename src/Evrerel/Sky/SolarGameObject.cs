@@ -126,8 +126,10 @@ namespace Evrerel.Sky {
 
         public void ResetSolarObject(SolarObject solarObj) {
             solarObject = solarObj;
-            surfaceBody.UpdateSolarObject(solarObj);
-            pointBody.UpdateSolarObject(solarObj);
+            if (surfaceBody != null)
+                surfaceBody.UpdateSolarObject(solarObj);
+            if (pointBody != null)
+                pointBody.UpdateSolarObject(solarObj);
         }
 
         /// <summary>
