@@ -152,6 +152,8 @@ namespace Evrerel.Sky
             set
             {
                 userParent = value;
+                lastBSOJD = double.NaN;
+                lastPeriodJD = double.NaN;
             }
         }
 
