@@ -185,6 +185,7 @@ namespace Evrerel.Sky
 			
 			starOrder.Clear();
 			Depth = 0;
+			if (head != null) starOrder[ head ] = 0;						//Головная звезда всегда в моменте = 0
 			
 			if (head != null && starsCount > 1)								//Если звезда есть и она не одна - анимируем
 			{
