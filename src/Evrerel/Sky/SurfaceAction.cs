@@ -143,14 +143,14 @@ namespace Evrerel.Sky
 			else
 			if (!xIsMain)
 			{
-				if (xIsOpen)
+				if (!yIsOpen)
 					return 1;
 				else
 					return -1;
 			}
 			else
 			{
-				if (yIsOpen)
+				if (!xIsOpen)
 					return -1;
 				else
 					return  1;
@@ -197,16 +197,16 @@ namespace Evrerel.Sky
 			if (q.Count > 0)
 			{
 				Debug.Log("Frame: " + Time.frameCount + ", Queue after optimize: " + Description);
-				// If the queue now holds the opposite of the running action, the running action is
-				// replaced by the queue head.
+				// If the queue now holds the opposite of the running action, that entry replaces it,
+				// and its surface turns back from where it is.
 				if (currentAction != null)
 				{
 					for (int i = 0; i < Count; i++)
 					{
 						if (currentAction.SurfaceName == q[i].SurfaceName && currentAction.Open != q[i].Open)
 						{
-							currentAction = Peek();
-							Dequeue();
+							currentAction = q[i];
+							q.RemoveAt(i);
 							StartCurrentAction();
 							break;
 						}
