@@ -33,7 +33,8 @@ namespace App.Tests {
         // The program makes a game object for each deep-sky object of the database under the sky's
         // Gala layer, of the kind its data names, at its place on the sky. With the Orion nebula selected
         // by a link and its info open, the nebula renders its tomography and shows it over the flat
-        // image; closing the info fades the tomography out and tears it down.
+        // image; closing the info fades the tomography out and tears it down, and reopening it before
+        // the fade has ended fades it in again.
         [Fact]
         public void DeepSkyObjectsAreMadeAndTheNebulaShowsItsTomographyInInfo() {
             StartApp();
@@ -55,6 +56,12 @@ namespace App.Tests {
             Assert.True(nebula.infoBody.activeSelf);
             Assert.Equal(1f, nebula.fade);
             Assert.Same(nebula.renderTexture, nebula.infoBodyRenderer.material.mainTexture);
+
+            // Reopened before it has faded out, the tomography fades in again.
+            Run("key escape\nframes 30");
+            Assert.InRange(nebula.fade, 0.01f, 0.99f);
+            Run("tap Interface/TopBar(Clone)/InfoButton\nframes 200");
+            Assert.Equal(1f, nebula.fade);
 
             Run("key escape\nframes 200");
             Assert.Equal(0f, nebula.fade);

@@ -111,6 +111,11 @@ namespace Evrerel.Sky
         infoBody.gameObject.SetActive(true);
         showTomography = true;
       }
+      // Re-entering info mode while the body is still shown resumes the fade-in.
+      if (InfoState.isInfoMode && infoBody.gameObject.activeSelf && !showTomography)
+      {
+        showTomography = true;
+      }
       // On leaving info mode, fade is first run down to 0 before anything is torn down.
       if (!InfoState.isInfoMode && fade != 0 && showTomography)
       {
@@ -128,6 +133,11 @@ namespace Evrerel.Sky
         tomographyCamera.material = null;
         tomographyCamera.mesh = null;
         tomographyCamera.renderTexture = null;
+        if (renderTexture != null)
+        {
+          renderTexture.Release();
+          UnityEngine.Object.Destroy(renderTexture);
+        }
         renderTexture = null;
       }
     }
