@@ -143,6 +143,9 @@ namespace Evrerel.Sky
             }
             else
             {
+                alphaAnimation.OnFinish = null;
+                alphaAnimation.src = alphaAnimation.target = 1f;
+                alphaAnimation.StopAnimation();
                 openingAnimation.src = openingAnimation.target = 1f;
                 openingAnimation.StopAnimation();
             }
