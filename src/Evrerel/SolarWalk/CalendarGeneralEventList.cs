@@ -141,7 +141,10 @@ namespace Evrerel.SolarWalk
 		public override float GetItemSpace(int section, int index)
 		{
 			if (index == _todayIndex)
+			{
+				InitTodayControl();
 				return _todayControl.DesignSize.y;
+			}
 
 			return base.GetItemSpace(section, index);
 		}
