@@ -119,6 +119,9 @@ namespace Evrerel.SolarWalk {
 					DownloadFile.LoadWithDate(new Uri(url), filename, (DownloadFile.DownloadStatus status) => {
 						
 						if (status == DownloadFile.DownloadStatus.NotModified) {
+							if (eventsDownloaded != null) {
+								eventsDownloaded(true);
+							}
 							eventsDownloaded = null;
 							downloadingEvents = false;
 							return;
@@ -248,6 +251,9 @@ namespace Evrerel.SolarWalk {
 					DownloadFile.LoadWithDate(new Uri(url), filename, (DownloadFile.DownloadStatus status) => {
 						
 						if (status == DownloadFile.DownloadStatus.NotModified) {
+							if (eventTypesDownloaded != null) {
+								eventTypesDownloaded(true);
+							}
 							eventTypesDownloaded = null;
 							downloadingEventTypes = false;
 							return;
@@ -346,6 +352,9 @@ namespace Evrerel.SolarWalk {
 					DownloadFile.LoadWithDate(new Uri(url), filename, (DownloadFile.DownloadStatus status) => {
 						
 						if (status == DownloadFile.DownloadStatus.NotModified) {
+							if (categoriesDownloaded != null) {
+								categoriesDownloaded(true);
+							}
 							categoriesDownloaded = null;
 							downloadingCategories = false;
 							return;
