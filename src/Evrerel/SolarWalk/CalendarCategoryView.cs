@@ -70,7 +70,7 @@ namespace Evrerel.SolarWalk
 		/// Called again by UpdateView and UpdateData, so each step here runs once per call as long
 		/// as the base Init succeeds.
 		/// </summary>
-		protected virtual bool Init()
+		protected override bool Init()
 		{
 			if (!base.Init()) return false;
 

@@ -41,7 +41,7 @@ namespace Evrerel.SolarWalk
 		/// false once this view is already set up; otherwise the handlers would be subscribed again
 		/// on each call.
 		/// </summary>
-		protected virtual bool Init()
+		protected override bool Init()
 		{
 			if (!base.Init())
 				return false;

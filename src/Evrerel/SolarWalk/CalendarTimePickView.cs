@@ -38,7 +38,7 @@ namespace Evrerel.SolarWalk {
             _setButton.DesignSize.x = Mathf.Max(120f, _setButton.sufficient_size(selfOnly : true).x);
         }
 
-        protected virtual bool Init() {
+        protected override bool Init() {
             if (!base.Init()) {
                 return false;
             }

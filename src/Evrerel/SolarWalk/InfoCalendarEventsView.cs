@@ -33,7 +33,7 @@ namespace Evrerel.SolarWalk
 		}
 
 
-        protected virtual bool Init() {
+        protected override bool Init() {
 			if (!base.Init())
 				return false;
 
