@@ -37,9 +37,9 @@ namespace Evrerel.SolarWalk
 				minimumPos = Mathf.Max(maximumPos, minimumPos);
 				float pos = Mathf.Clamp(_viewButtonItem.BorderMax.y, minimumPos, groundPos);
 				// Maps the scroll position into 0..1 and inverts it, so 0 is unscrolled and 1 is
-				// fully scrolled. When the text fits, ground and minimum can be equal and this
-				// divides by zero.
-				float offset = (pos - minimumPos) / (groundPos - minimumPos);
+				// fully scrolled. When the text fits, ground and minimum can be equal; that case
+				// counts as unscrolled.
+				float offset = groundPos != minimumPos ? (pos - minimumPos) / (groundPos - minimumPos) : 1.0f;
 				
 				return 1.0f - offset;
 			}
