@@ -1731,17 +1731,19 @@ namespace Evrerel.SolarWalk
 
 
 
-			// Rate border is rewritten only when the slider panel has moved, so this layout stays
-			// frozen while the slider is still.
-			if (prevSliderProgress != sliderPanel.transform.position.x)
+			// With rateProg 1 the view is pushed down by its full height; with rateProg 0 and
+			// appearance 1 it sits at 0.
+			float rateBorder = ((1.0f - rateProg) * _appearanceProgress - 1.0f) * rateView.DesignSize.y;
+
+			// Rate border is rewritten only when its computed value has changed, so this layout
+			// stays frozen while nothing it depends on moves.
+			if (prevSliderProgress != rateBorder)
 
 			{
 
-				// With rateProg 1 the view is pushed down by its full height; with rateProg 0 and
-				// appearance 1 it sits at 0.
-				rateView.BorderMin.y = ((1.0f - rateProg) * _appearanceProgress - 1.0f) * rateView.DesignSize.y;
+				rateView.BorderMin.y = rateBorder;
 
-				prevSliderProgress = sliderPanel.transform.position.x;
+				prevSliderProgress = rateBorder;
 
 			}
 
