@@ -155,7 +155,7 @@ namespace Evrerel.SolarWalk
 					foreach (var isFahrenheit in fahrenheitPreferences)
 				{
 						var imageName = CombineImageName(magnitudeName, objectName, pixelScale, isImperial, isFahrenheit);
-					path = filePaths.FirstOrDefault(x => x.EndsWith(imageName));
+					path = filePaths.FirstOrDefault(x => Path.GetFileName(x) == imageName);
 						if (path != null)
 						{
 							break;
