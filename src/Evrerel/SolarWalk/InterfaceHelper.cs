@@ -56,7 +56,7 @@ namespace Evrerel.SolarWalk {
             path = path.Replace("%BUNDLE_ID%", Versions.BundleId);
             if (path.StartsWith("com.")) {
                 path = "market://details?id=" + path;
-            } else if (!path.StartsWith("http://")) {
+            } else if (!path.StartsWith("http://") && !path.StartsWith("https://")) {
                 path = "market://search?q=pub:" + path;
             }
 
