@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Evrerel.Sky;
 using Evrerel.SolarWalk;
@@ -19,11 +20,23 @@ namespace App.Tests {
             return Run("");
         }
 
-        // A link selects Mars at 2000-01-01; a shortcut selects the Sun (the app otherwise starts on the Earth).
+        // A link selects Mars at 2000-01-01, also where numbers take a decimal comma; a shortcut selects the Sun (the app otherwise starts on the Earth).
         [Fact]
         public void LaunchByLinkAndByShortcut() {
             string[] lines = Launch("--url", "solarwalk2://select/typeID=2&objectID=4&jd=2451545.0");
             Assert.Equal("\"Mars\"", Text(lines, "Interface/TopBar(Clone)/Title"));
+            Assert.Equal("\"2000\"", Text(lines, "Interface/TextClock(Clone)/Year"));
+
+            // The link's date reads the same on a device whose numbers take a decimal comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator = ".";
+            try {
+                lines = Launch("--url", "solarwalk2://select/typeID=2&objectID=4&jd=2451545.0");
+            } finally {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal("\"2000\"", Text(lines, "Interface/TextClock(Clone)/Year"));
 
             lines = Launch("--shortcut", Application.bundleIdentifier + ".Sun");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -1791,7 +1792,7 @@ namespace Evrerel.SolarWalk
 				typeId = Convert.ToInt64(match.Groups[1].Value);
 				objectId = Convert.ToInt64(match.Groups[2].Value);
 				string jdString = match.Groups[4].Value;
-				jd = string.IsNullOrEmpty(jdString) ? 0 : Convert.ToDouble(jdString);
+				jd = string.IsNullOrEmpty(jdString) ? 0 : Convert.ToDouble(jdString, CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -1802,7 +1803,7 @@ namespace Evrerel.SolarWalk
 				if (match.Success)
 				{
 					string jdString = match.Groups[1].Value;
-					jd = string.IsNullOrEmpty(jdString) ? 0 : Convert.ToDouble(jdString);
+					jd = string.IsNullOrEmpty(jdString) ? 0 : Convert.ToDouble(jdString, CultureInfo.InvariantCulture);
 				}
 			}
 
