@@ -145,6 +145,11 @@ namespace Evrerel.SolarWalk
             pi.transparentSorter = sorter;
 			
 			pi.surfaceBody = LoadSurface(pi);
+            if (pi.surfaceBody == null)
+            {
+                Object.Destroy(go);
+                return null;
+            }
             pi.surfaceBody.gameObject.SetLayerRecursively(solarLayer);
 
             pi.transform.localPosition = Vector3.zero;
@@ -218,7 +223,7 @@ namespace Evrerel.SolarWalk
 
 		private static BaseBody LoadSurface(InterfaceSolarGameObject pi)
 		{
-            // Non-selectable objects get no body, which makes Create fail when it sets the layer.
+            // Non-selectable objects get no body, so Create discards the item and returns null.
             if (!pi.solarObject.IsSelectable)
             {
                 return null;
