@@ -101,6 +101,7 @@ namespace Evrerel.SolarWalk
 					if (val != "Interior") return;
 					if (!body.HasSurface("Interior")) return;
 
+					DestroyInterface();
 					interiorSurface = body.GetSurface("Interior") as InteriorSurface;
 
 					// Uses Unity's object bool check, so a missing or destroyed surface, or one
