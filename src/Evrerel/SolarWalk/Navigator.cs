@@ -64,6 +64,7 @@ namespace Evrerel.SolarWalk
 			this.observer.LocationChanged -= LocationChanged;
 			this.observer = observer;
 			this.observer.LocationChanged += LocationChanged;
+			LocationChanged();
 		}
 
 		public Vector3D Center(double jd)
