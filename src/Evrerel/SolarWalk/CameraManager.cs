@@ -114,6 +114,11 @@ namespace Evrerel.SolarWalk
             InfoProvider.OnInfoModeChanged += HandleInfoModeChanged;
         }
 
+        void OnDestroy()
+        {
+            InfoProvider.OnInfoModeChanged -= HandleInfoModeChanged;
+        }
+
         private void HandleInfoModeChanged(string infoMode, IInfoObject infoObject)
         {
             // Reacts only when the object whose info mode changed is the current selection and the

@@ -71,6 +71,12 @@ namespace Evrerel.SolarWalk
             SatellitesCollection.RefreshNeeded += RefreshCaterogy;
         }
 
+        void OnDestroy()
+        {
+            SatellitesCollection.RefreshNeeded -= RefreshCaterogy;
+            InfoProvider.OnInfoModeChanged -= InfoModeChanged;
+        }
+
         /// <summary>
         /// PrepareGameObjects must run before UpdateEllipticals, because the elliptical callback
         /// reads and changes _gameObjects.
@@ -210,6 +216,10 @@ namespace Evrerel.SolarWalk
         /// </summary>
         public void AddSatellite(SatelliteSolarObject satellite)
         {
+            if (_gameObjects == null)
+            {
+                return;
+            }
             if (SatelliteExists(satellite)) {
                 return;
             }
