@@ -229,8 +229,8 @@ public class SpeedControl : Slider
 			}
 		}
 		float sliderPos = GetY(this, Progress);
-		bool isPlayIcon = CheckIntersection(sliderPos, upperButton, upperButtonIcon) || 
-			CheckIntersection(sliderPos, lowerButton, lowerButtonIcon) ||
+		bool isPlayIcon = CheckIntersection(sliderPos, upperButton, upperButtonIcon) | 
+			CheckIntersection(sliderPos, lowerButton, lowerButtonIcon) |
 			CheckIntersection(sliderPos, pauseButton, pauseButtonIcon);
 		MathEx.go_to(ref playIcon.alpha, isPlayIcon ? 1u : 0u, Time.deltaTime / 0.25f);
 		// While over a button, the handle fades against the play icon; a handle hidden by
