@@ -349,6 +349,9 @@ public class TextDrum : Colored
 		POIMeshBuilder builder = POIMeshBuilder.Instance;
 		Mesh mesh = builder.BuildPlainTextMesh(strings [index], font, (int)(fontSize * PixelScale));
 		builder.MakeCylindricalMesh (-meshNum * 360f / N, drumRadius * PixelScale, ref mesh);
+		if (poiMeshes[meshNum] != null && poiMeshes[meshNum] != mesh) {
+			Destroy (poiMeshes[meshNum]);
+		}
 		poiMeshes[meshNum] = mesh;
 	}
 
