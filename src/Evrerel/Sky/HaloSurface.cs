@@ -21,8 +21,8 @@ namespace Evrerel.Sky
         public override void Init(BaseBody bb)
         {
             base.Init(bb);
-            // Starts at alpha 0 with zero duration, so the halo is invisible until Show animates
-            // it up.
+            // Goes to alpha 1 at once (zero duration): a main surface is added active, and Show
+            // then reports it shown without a fade.
             alphaAnim.StartAnimation(1f, 0f, Curve.NonLinear, 0f);
         }
         private void OnMainSurfaceWillRender(BaseBody.WillRenderInfo obj)
