@@ -893,13 +893,13 @@ namespace Evrerel.SolarWalk
         {
             // The far plane depends on zNear: 1e14 above 0.01, otherwise 1e10. The projection
             // matrix itself is infinite and does not use the far plane.
-            float nearClipPlane = zNear > 0.01f ? 100000000000000f : 10000000000f;
+            float farClipPlane = zNear > 0.01f ? 100000000000000f : 10000000000f;
             float y = Tangent * zNear;
             float x = Tangent * zNear * ((float)MainCamera.pixelWidth / (float)MainCamera.pixelHeight);
 
             Matrix4x4 persp2 = GetInfiniteMatrix(x * 2, y * 2, zNear);
 
-            UpdateCameraView(MainCamera, persp2, zNear, nearClipPlane);
+            UpdateCameraView(MainCamera, persp2, zNear, farClipPlane);
 
             ZNear = zNear;
         }
