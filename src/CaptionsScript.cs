@@ -546,8 +546,8 @@ public class CaptionsScript : Control
                 // Only hiders lying on the same side as the captioned object are tested. The hider
                 // must also be nearer to the viewer than the object (tlSq <= ploSq) and must not
                 // be the object itself.
-                bool nonOppose = Vector3D.Dot(observ, h.position - skyViewer.Position) < 0;
-                if (!nonOppose)
+                bool oppositeSide = Vector3D.Dot(observ, h.position - skyViewer.Position) < 0;
+                if (!oppositeSide)
                 {
                     Vector3D tr = skyViewer.Position - h.position;
                     double tlSq = tr.sqrMagnitude;
