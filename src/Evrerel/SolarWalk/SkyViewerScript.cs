@@ -528,7 +528,7 @@ namespace Evrerel.SolarWalk
             {
                 return;
             }
-            else//zoom        //SW-238
+            else//zoom
             {
                 // Distances below about a finger width, with a minimum of 20 px or dpi/2.5, are
                 // padded by the same amount in both samples. This damps the zoom ratio when the
@@ -703,7 +703,7 @@ namespace Evrerel.SolarWalk
 
             SkyObject flyTo = cameraManager.FlyToObject;
             SkyObject flyFrom = cameraManager.FlyFromObject;
-            //SW-245 zeropoint change from world to star
+            // zeropoint change from world to star
             if (flyFrom == null && flyTo == null)
             {
                 _trackedObject = FollowObject;
@@ -1245,7 +1245,7 @@ namespace Evrerel.SolarWalk
 
         public float TrajectoryAlpha(ITrajectoryObject obj)
         {
-            //NOTE: SW-201 antialiasing behavior debug mode
+            //NOTE: antialiasing behavior debug mode
             if (SkyCore.Instance.TrajectoryAlphaOneForInspector)
             {
                 return 1.0f;
