@@ -107,8 +107,8 @@ namespace Evrerel.Sky
 		{
 			get { return JDspeed * Time.deltaTime; }
 		}
-		public double MinJD = 1356538.5;
-		public double MaxJD = 3912514.5;
+		public double MinJD = FromJD;
+		public double MaxJD = ToJD;
 		public double MaxSpeed = double.PositiveInfinity;
 		
 		#region UnityMethods

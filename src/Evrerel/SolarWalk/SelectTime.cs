@@ -66,8 +66,8 @@ namespace Evrerel.SolarWalk
 
             // Default time limits for objects that are not missions. Missions use their own launch
             // and stop instead.
-            var launchJD = 1356538.5;
-            var stopJD = 3912514.5;
+            var launchJD = TimeManager.FromJD;
+            var stopJD = TimeManager.ToJD;
             var missionObj = obj as MissionSolarObject;
 
             if (missionObj != null)
