@@ -1447,9 +1447,8 @@ namespace Evrerel.SolarWalk
 				{
                     alpha = 0;
                     Layout();
-                    GameObject wsp;
-					wsp = ((GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Interface/Watermark"))) as GameObject;
-					watermarkSprite = wsp.GetComponent<Sprite>();
+                    GameObject watermark = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Interface/Watermark"));
+					watermarkSprite = watermark.GetComponent<Sprite>();
 					watermarkSprite.Layout();
                     Debug.Log(watermarkSprite);
                     if (signatureMessage != null)
@@ -1460,7 +1459,7 @@ namespace Evrerel.SolarWalk
                         screenshootText.Layout();
                         signature.SetLayerRecursively(LayerMask.NameToLayer("Watermark"));
                     }
-					wsp.SetLayerRecursively (LayerMask.NameToLayer ("Watermark"));
+					watermark.SetLayerRecursively (LayerMask.NameToLayer ("Watermark"));
 				}
 			};
 			
