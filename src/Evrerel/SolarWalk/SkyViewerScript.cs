@@ -548,7 +548,7 @@ namespace Evrerel.SolarWalk
 
         public static float ScaleByFov(double fov)
         {
-            return (float)1.0;
+            return 1f;
         }
 
         public float Scale
