@@ -7,7 +7,7 @@ using Evrerel.MathLib;
 /// </summary>
 public class Belt : MonoBehaviour
 { 
-    const double LightDaysToGameScale = 23481.065876628472;
+    const double AuToGameScale = Evrerel.Astronomy.AstroConstants.AU;
 
     public int N = 2000;
     public double MinRadius = 2.5;
@@ -179,19 +179,19 @@ public class Belt : MonoBehaviour
 
         double MeanRadius = (MaxRadius + MinRadius) / 2;
 
-        float _MeanRadius = (float)(MeanRadius * LightDaysToGameScale);
-        float _rVariance = (float)(((MaxRadius - MinRadius) / 2) * LightDaysToGameScale);
+        float _MeanRadius = (float)(MeanRadius * AuToGameScale);
+        float _rVariance = (float)(((MaxRadius - MinRadius) / 2) * AuToGameScale);
         // Vertical thickness is scaled by the same ratio the mean radius changed by, keeping the
         // belt's proportions.
-        float _yVariance = (float)(yVariance * LightDaysToGameScale * MeanRadius / this.MeanRadius);
+        float _yVariance = (float)(yVariance * AuToGameScale * MeanRadius / this.MeanRadius);
 
-        float _MeanDistance = (float)(MeanRadius * LightDaysToGameScale / viewer.UniversalTan);
+        float _MeanDistance = (float)(MeanRadius * AuToGameScale / viewer.UniversalTan);
 
         Vector3 position = (Vector3)(viewer.Position + viewer.ZeroPoint);
         // Time in Julian years since J2000 (JD 2451545.0), matching the year units of the angular
         // speeds.
         float _Year = (float)((Evrerel.Sky.TimeManager.Instance.JD - 2451545.0) / 365.25); // J2000 is zero
-        double asteroidPixelSize = Evrerel.Sky.SkyUtils.PixelSizeByRadius(viewer.UniversalHeight, viewer.UniversalTan, MinRadius * LightDaysToGameScale, position.magnitude);
+        double asteroidPixelSize = Evrerel.Sky.SkyUtils.PixelSizeByRadius(viewer.UniversalHeight, viewer.UniversalTan, MinRadius * AuToGameScale, position.magnitude);
         double showFrom = 10 * Utils.NotRoundedPixelScale(1);
         double showUpTo = 15 * Utils.NotRoundedPixelScale(1);
         // Fades the belt in as an asteroid at the inner edge grows from 10 to 15 scaled pixels;
@@ -221,7 +221,7 @@ public class Belt : MonoBehaviour
     void SetMeshBounds(double maxRadius)
     { 
         // Mesh bounds instead of extents
-        var bounds = new Bounds(transform.position, Vector3.one * ((float)(10 * maxRadius * LightDaysToGameScale)));
+        var bounds = new Bounds(transform.position, Vector3.one * ((float)(10 * maxRadius * AuToGameScale)));
         // Bounds are set far larger than the belt so Unity never culls it, since vertices are
         // moved in the shader.
         meshFilter.mesh.bounds = bounds;
