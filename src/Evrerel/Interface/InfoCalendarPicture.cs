@@ -34,16 +34,16 @@ namespace Evrerel.Interface
         private Material blurMaterial;
         private RenderTexture blurTexture;
         public Action<string> OnPictureClick;
-        private Action aft;
+        private Action imageUpdatedHandlers;
         /// <summary>
         /// Raised after each texture or dummy change so owners can resize to the new ImageSize.
         /// </summary>
         public event Action imageUpdated {
             add {
-                aft += value;
+                imageUpdatedHandlers += value;
             }
             remove {
-                aft -= value;
+                imageUpdatedHandlers -= value;
             }
         }
 
@@ -169,8 +169,8 @@ namespace Evrerel.Interface
                 blurImageSprite.SetMaterial(pictureProvider.DummyMaterial(isThumb));
                 blurImageSprite.SetTexture(blurTexture);
                 ImageSize = new Vector2(imageSprite.material.mainTexture.width, imageSprite.material.mainTexture.height); 
-                if (aft != null)
-                    aft ();
+                if (imageUpdatedHandlers != null)
+                    imageUpdatedHandlers ();
             }
         }
 
@@ -201,8 +201,8 @@ namespace Evrerel.Interface
                 blurImageSprite.SetMaterial(ImageMaterial);
                 blurImageSprite.SetTexture(blurTexture);
                 ImageSize = new Vector2(texture.width, texture.height); 
-                if (aft != null)
-                    aft ();
+                if (imageUpdatedHandlers != null)
+                    imageUpdatedHandlers ();
             }
         }
         
@@ -217,8 +217,8 @@ namespace Evrerel.Interface
                 blurImageSprite.SetMaterial(ImageMaterial);
                 blurImageSprite.SetTexture(blurTexture);
                 ImageSize = new Vector2(texture.width, texture.height); 
-                if (aft != null)
-                    aft ();
+                if (imageUpdatedHandlers != null)
+                    imageUpdatedHandlers ();
                 // isThumb is never set in this class, so after the thumbnail a full-size texture
                 // is always requested too.
                 if (! isThumb && pictureProvider != null) {
