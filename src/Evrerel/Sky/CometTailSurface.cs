@@ -38,16 +38,10 @@ namespace Evrerel.Sky
 
             bool shouldActivateTail = currentObjectDistance < SolarObject.MaxCometTailDistance;
 
-            // The tail object is only toggled when the wanted state changes, and the path
-            // dictionary is created with the surface.
+            // The tail object is only toggled when the wanted state changes.
             if (shouldActivateTail != tail.gameObject.activeSelf)
             {
                 tail.gameObject.SetActive(shouldActivateTail);
-
-                if (tailPath == null)
-                {
-                    tailPath = new SortedDictionary<int, Vector3D>();
-                }
             }
 
             if (shouldActivateTail)
