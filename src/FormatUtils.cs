@@ -189,9 +189,8 @@ public class FormatUtils
 
         try
         {
-            // hh is a 12-hour clock without AM/PM. Conversion failures for out-of-range JD return
-            // "errorJD".
-            result = Evrerel.TimeUtils.LocalDate(JD).ToString("yyyy-MMM-dd hh:mm:ss");
+            // HH is a 24-hour clock. Conversion failures for out-of-range JD return "errorJD".
+            result = Evrerel.TimeUtils.LocalDate(JD).ToString("yyyy-MMM-dd HH:mm:ss");
         }
         catch
         {

@@ -233,8 +233,7 @@ namespace App.Tests {
         [Fact]
         public void SleighLapsTheEarthAtItsPeriod() {
             Start(true);
-            Santa sleigh = new Santa(new MissionData { id = 0, name = "Santa", launchJD = 2461398.916667, stopJD = 2461400.0,
-                OrbitData = new OrbitData { Kind = OrbitKind.Santa, ParentID = 3, Period = 0.0625, Inclination = 66.56 } });
+            Santa sleigh = NewSleigh();
             Func<double, Evrerel.MathLib.Vector3D> place = jd => sleigh.baseObject.GetHeliocentricEclipticPosition(jd) - Objects.earth.baseObject.GetHeliocentricEclipticPosition(jd);
             for (double jd = 2461398.93; jd < 2461399.99; jd += 0.01) {
                 // 10 s of a lap of 89.5 to 90 minutes turn it 0.67 degrees; its orbit is 6,562 to
@@ -242,6 +241,26 @@ namespace App.Tests {
                 Assert.InRange(Evrerel.MathLib.Vector3D.Angle(place(jd), place(jd + 10 / 86400.0)) * 180 / Math.PI, 0.6, 0.75);
                 Assert.InRange(place(jd).magnitude * 6371, 6500, 6650);
             }
+        }
+
+        static Santa NewSleigh() {
+            return new Santa(new MissionData { id = 0, name = "Santa", launchJD = 2461398.916667, stopJD = 2461400.0,
+                OrbitData = new OrbitData { Kind = OrbitKind.Santa, ParentID = 3, Period = 0.0625, Inclination = 66.56 } });
+        }
+
+        // Job 13: selecting the sleigh with the sounds on fades the sound in from silence, back to
+        // its level within half a second.
+        [Fact]
+        public void SelectingTheSleighFadesTheSoundIn() {
+            Start(true);
+            Run("frames 300\n");
+            float level = Audio.Volume;
+            Objects.Instance.santa = NewSleigh();
+            SkyCore.selection.SelectedObject = Objects.Instance.santa;
+            Run("frames 2\n");
+            Assert.True(Audio.Volume < level / 2);
+            Run("frames 30\n");
+            Assert.Equal(level, Audio.Volume);
         }
 
         // Job 14: a followed satellite is drawn at its altitude above the Earth.

@@ -289,9 +289,9 @@ namespace Evrerel.Interface
 						imageSprite.uv_left = 0;
 						imageSprite.uv_top = 0;
 						imageSprite.Anchor = new anchor[2]{ anchor.CENTER, anchor.CENTER };
-						// Sprite takes the image's own pixel size and is not cropped; e.g. 200x100
-						// at PixelScale 2 gives 100x50.
-						imageSprite.DesignSize = ImageSize / PixelScale;
+						// Sprite is stretched to fill the tile and is not cropped; e.g. a 200x100
+						// image in a 100x100 tile at PixelScale 2 gives 50x50.
+						imageSprite.DesignSize = size / PixelScale;
 						
 		        break;
 				case ScaleMode.ASPECT_FILL:

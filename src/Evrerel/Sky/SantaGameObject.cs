@@ -98,7 +98,7 @@ namespace Evrerel.Sky
                     lastVolume = Audio.Volume;
                     // Global volume ramps from 0 back to its previous level over half a second
                     // while the sleigh clip plays at 0.3.
-                    fade.StartAnimation(0, lastVolume, Curve.NonLinear, 0.5f);
+                    fade.StartAnimation(lastVolume, 0, Curve.NonLinear, 0.5f);
                 }
             }
 
